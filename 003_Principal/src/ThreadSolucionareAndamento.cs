@@ -1,0 +1,244 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using CamadaDados;
+using CamadaMetadados;
+using Principal.AlnevoImp;
+using System.Xml;
+
+namespace Principal {
+    /// <summary>
+    /// Imports court progress updates through the AlnevoImp web service on a background thread.
+    /// Each item is confirmed back to the service after it is handled.
+    /// </summary>
+    public class ThreadSolucionareAndamento {
+        TcpClient clientSocket;
+        string remetente;
+        DateTime dataInicial = DateTime.Now;
+        DateTime inicioImportacao = DateTime.Now;
+
+        static int idAdmin = 1;
+
+        public ThreadSolucionareAndamento(TcpClient _clientSocket, string _remetente) {
+            this.clientSocket = _clientSocket;
+            this.remetente = _remetente;
+            System.Threading.Thread sa = new System.Threading.Thread(ImportaSolucionareAndamento);
+            sa.Start();
+        }
+
+        void ImportaSolucionareAndamento() {
+            Servidor.executandoSolucionareAndamento = true;
+
+            string menssage = "Ocorreu algum problema na sua solicitação de comunicação. ";
+            try {
+                if (clientSocket != null) {
+                    RotinasMsn.unicast("41ADMIN@#MENSAGEM*O processo de importação dos andamentos via WebService foi iniciado pelo servidor. Você será notificado ao concluir.", clientSocket);
+                }
+
+                AlnevoImp.AlnevoImp ser = new AlnevoImp.AlnevoImp();
+                // The SOAP calls time out after 120000 ms, which is 2 minutes.
+                ser.Timeout = 120000;
+                XmlDocument dataHis = new XmlDocument();
+                DBProcesso dataB = new DBProcesso();
+
+                int qtdeDown = 0, qtdeImport = 0, qtdeErro = 0, qtdeSemProcesso = 0;
+
+                string sEmailGenerico = "<html><head></head><title>E-mail enviado pelo Alnevo</title><body><hr size=1 width='100%' align='center' color='#1E528C'><center><img src='https://www.alnevo.example/Alnevo_site/AlnevoImagens/Cabecalho_CentralAlertas.jpg' border='0'></center><BR><center><font size='5'>Andamentos Site Tribunais</font></center><br>";
+
+                // 901 is passed to the service as given. Its meaning is not defined here.
+                String docAndamSolucionareCont = ser.BuscaSolucionareAndamento(901);
+
+                dataHis.LoadXml(docAndamSolucionareCont);
+                XmlNodeList listNodes = dataHis.SelectNodes("/ArrayOfAndamento/Andamento");
+
+                ControleLog.GravaLog("Andamentos da Solucionare quantidade encontrada para gravação: " + listNodes.Count, 100003);
+                foreach (XmlNode nodeAndam in listNodes) {
+                    try {
+                        //Trecho para captura de erros
+                        if (listNodes.Count == 1) {
+                            String consultarHistorico = listNodes[0].SelectSingleNode("Historico").InnerText.Trim();
+                            if (consultarHistorico.StartsWith("ERRO:")) {
+                                ControleLog.GravaErro("Erro ao receber o andamento da Solucionare. Detalhes: " + consultarHistorico, 33);
+                                break;
+                            }
+                        }
+
+                        Processo processo = new Processo();
+                        Andamento andamento = new Andamento();
+
+                        andamento.Historico = nodeAndam.SelectSingleNode("Historico").InnerText;
+                        andamento.NrProcesso = nodeAndam.SelectSingleNode("NrProcesso").InnerText;
+                        // Lengths of 25 and 20 are treated as unified numbers, with the 20-digit
+                        // form converted by NrCNJ. Any other length goes into NrProcesso for
+                        // lookup instead.
+                        if (andamento.NrProcesso.Trim().Length == 25) processo.NrUnificado = andamento.NrProcesso;
+                        else if (andamento.NrProcesso.Trim().Length == 20) processo.NrUnificado = Conversores.NrCNJ(andamento.NrProcesso);
+                        else processo.NrProcesso = andamento.NrProcesso;
+                        andamento.Origem = -1;
+                        dataB.complementaDados(processo, andamento.Origem);
+
+                        if (processo.Idaut == 0) {
+                            processo.IdProcesso = 0;
+                            processo.Idaut = 0;
+                            qtdeSemProcesso++;
+                        }
+                        andamento.IdProcesso = processo.IdProcesso;
+                        andamento.IdDesdProc = processo.Idaut;
+                        andamento.Data = Conversores.Data(nodeAndam.SelectSingleNode("Data").InnerText);
+                        andamento.Interno = 0;
+                        // This throws on a non-numeric Controle. The per-item catch then skips
+                        // both the import and the confirmation.
+                        andamento.CodPublicacao = Convert.ToInt32(nodeAndam.SelectSingleNode("Controle").InnerText);
+                        andamento.Diario = "Via WebService Alnevo";
+
+                        if (Servidor.parametro.ConsAndAutom == 1 && processo.Idaut > 0) andamento.IdServico = 0;
+                        else andamento.IdServico = -1;
+                        qtdeDown++;
+
+                        DBAndamento dataBase = new DBAndamento();
+                        if (dataBase.incluir(andamento) != 0) {
+
+                            qtdeImport++;
+                            sEmailGenerico = sEmailGenerico + "<hr size=1 width='100%' align='center' color='#1E528C'><table width='100%' border='0' cellspacing='0' cellpadding='0'><tr><td align='left' bgcolor='#EDEDED'><B>Data:</B> " + WebUtility.HtmlEncode(nodeAndam.SelectSingleNode("Data").InnerText.ToString()) + "<BR><B>Processo:</B> " + WebUtility.HtmlEncode(nodeAndam.SelectSingleNode("NrProcesso").InnerText.ToString()) + "<BR><B>Histórico:</B> " + WebUtility.HtmlEncode(nodeAndam.SelectSingleNode("Historico").InnerText.ToString()) + "</table>";
+
+                            // gera audiências nos andamentos da Solucionare
+                            if (Servidor.parametro.GeraAudiencia > 0) {
+                                DateTime dataHoraCompromisso = DataHoraAudiencia(andamento.Historico);
+                                if (dataHoraCompromisso.Year > 1900 && ((Servidor.parametro.GeraAudiencia == 1 && dataHoraCompromisso.Date >= DateTime.Now.Date) || Servidor.parametro.GeraAudiencia == 2)) InserirCompromisso(dataHoraCompromisso, processo.NrUnificado, processo.Idaut, andamento.Historico);
+                            }
+                        } else ControleLog.GravaErro("Erro ao gravar um andamento. Código Andamento: " + andamento.CodPublicacao + " | Origem: " + andamento.Origem, 33);
+
+                        //Confirmando entrega do andamento...
+                        try {
+                            // Delivery is confirmed even when the insert returned 0. A failed item
+                            // is then not delivered again.
+                            ser.BuscaSolucionareAndamentoConfirma(Servidor.parametro.CodCliente, andamento.CodPublicacao);
+                        } catch (Exception erroTV2) {
+                            ControleLog.GravaErro("Erro ao confirmar a entrega do andamento da Solucionare. CodAndamento: " + andamento.CodPublicacao, 33);
+                        }
+                    } catch (Exception erroLin) {
+                        // This decrements even when the failure came before qtdeImport++, so the
+                        // reported count can undercount.
+                        qtdeImport--;
+                        qtdeErro++;
+                        ControleLog.GravaErro("Erro ao gravar andamento da Solucionare. Detalhes: " + erroLin.ToString(), 33);
+                    }
+                }
+
+                ControleLog.GravaLog("Andamento da Solucionare quantidade de êxito gravado: " + qtdeImport.ToString(),100003);
+
+                menssage = "A sua solicitação de busca dos andamentos via Alnevo, realizada em " + inicioImportacao + " foi concluída.";
+                if (qtdeDown > 0) {
+                    if (qtdeImport == 0) menssage += " Porém NENHUM andamento foi importado a partir dos " + qtdeDown + " processados.";
+                    else menssage += " Foram importados " + qtdeImport + " andamentos com sucesso a partir dos " + qtdeDown + " processados.";
+                } else menssage += " Não foram localizados andamentos no período informado.";
+                // The success message is sent only from inside the try. When an outer exception
+                // happens, the user gets no completion message.
+                if (clientSocket != null) RotinasMsn.unicast("41ADMIN@#MENSIMP*" + menssage, clientSocket);
+
+            } catch (Exception ex) {
+                menssage = "Ocorreu algum erro no processo de importação dos Andamentos da Solucionare: " + ex.ToString();
+                ControleLog.GravaErro(menssage, 33);
+            } finally {
+                // Running this in finally makes sure the running flag is cleared, even after an
+                // outer exception.
+                Servidor.executandoSolucionareAndamento = false;
+                ControleLog.GravaLog("Busca Andamentos Solucionare finalizada! A mesma será executada na próxima virada de hora.", 100003);
+            }
+        }
+        private static String RemoverAcentos(String texto) {
+            if (String.IsNullOrEmpty(texto))
+                return String.Empty;
+
+            byte[] bytes = System.Text.Encoding.GetEncoding("iso-8859-8").GetBytes(texto);
+            return System.Text.Encoding.UTF8.GetString(bytes);
+        }
+        private static DateTime DataHoraAudiencia(string andamento) {
+            try {
+                int nAno = 0, nMes = 0, nDia = 0, nHor = 0, nMin = 0;
+                int cont = RemoverAcentos(andamento).Trim().ToUpper().IndexOf("AUDIENCIA");
+                if (cont > -1 && andamento.IndexOf("/", cont) >= 0) {
+                    while ((cont = andamento.IndexOf("/", ++cont)) != -1) {
+                        nDia = BuscaNumero(-1, cont, andamento);
+                        if (nDia < 1 || nDia > 31) continue;
+                        nMes = BuscaNumero(1, cont, andamento);
+                        if (nMes < 1 || nMes > 12) continue;
+                        if ((cont = andamento.IndexOf("/", ++cont)) == 0) break;
+                        nAno = BuscaNumero(1, cont, andamento);
+                        if (nAno <= 2050) break;
+                    }
+
+                    while ((cont = andamento.IndexOf(":", ++cont)) != -1) {
+                        nHor = BuscaNumero(-1, cont, andamento);
+                        if (nHor < 1 || nHor > 24) continue;
+                        nMin = BuscaNumero(1, cont, andamento);
+                        if (nMin < 1 || nMin > 59) continue;
+                        break;
+                    }
+                }
+                return Convert.ToDateTime(new DateTime(nAno, nMes, nDia, nHor, nMin, 0));
+            } catch (Exception) { return Convert.ToDateTime(new DateTime(1900, 01, 01)); }
+        }
+        private static void InserirCompromisso(DateTime dataHoraCompromisso, string nrProcesso, int idDesdProc, string historico) {
+            try {
+                Calendario cEvents = new Calendario();
+                cEvents.Modo = "0";
+                cEvents.DataHora = dataHoraCompromisso;
+                cEvents.CreatedOn = DateTime.Now;
+                cEvents.CreatedBy = idAdmin;
+                cEvents.IdUsuario = idAdmin;
+                cEvents.Assunto = "Possível audência processo: " + nrProcesso;
+                cEvents.Notas = historico;
+                cEvents.IdDesdProc = idDesdProc;
+                DBProcesso bd1 = new DBProcesso();
+                cEvents.IdProcesso = bd1.BuscaIdCaso(idDesdProc);
+                DBPessoa bd2 = new DBPessoa();
+                cEvents.IdPessoa = bd2.BuscaIdPessoa(cEvents.IdProcesso);
+                cEvents.StartDate = dataHoraCompromisso.Date;
+                cEvents.EndDate = dataHoraCompromisso.Date;
+
+                string horaAudiencia = dataHoraCompromisso.ToShortTimeString();
+                if (horaAudiencia.Equals("00:00")) {
+                    cEvents.AllDay = "1";
+                    cEvents.StartTime = "09:00";
+                    cEvents.EndTime = "18:00";
+                } else {
+                    cEvents.AllDay = "0";
+                    cEvents.StartTime = horaAudiencia;
+                    cEvents.EndTime = horaAudiencia;
+                }
+
+                cEvents.TipoEvento = "A";
+                cEvents.Atribuido = 1;
+                cEvents.DireitosUsu = 2;
+                cEvents.Concluido = 0;
+
+                DBCalendario calendario = new DBCalendario();
+                calendario.IncluirCompromisso(cEvents);
+            } catch (Exception eEvents) { ControleLog.GravaErro("ERRO: Falha ao gravar compromisso de audiência. Detalhes: " + eEvents.ToString(), 53); }
+        }
+        private static int BuscaNumero(int sentido, int posInicial, string str) {
+            string numero = "";
+            if (sentido == 1) {
+                //sentido->[ 1 - Para frente / -1 - Para traz]
+                for (int cont = (posInicial + 1); cont < str.Length; cont++) {
+                    try {
+                        Convert.ToInt16(str.Substring(cont, 1));
+                        numero += str.Substring(cont, 1);
+                    } catch (Exception) { break; }
+                }
+            } else {
+                for (int cont = (posInicial - 1); cont >= 0; cont--) {
+                    try {
+                        Convert.ToInt16(str.Substring(cont, 1));
+                        numero = str.Substring(cont, 1) + numero;
+                    } catch (Exception) { break; }
+                }
+            }
+
+            try {
+                return Convert.ToInt16(numero);
+            } catch (Exception) { return -1; }
+        }
+    }
+}
