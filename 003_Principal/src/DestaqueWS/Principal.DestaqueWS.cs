@@ -10,6 +10,36 @@ namespace Principal.DestaqueWS {
     using System.Web.Services.Protocols;
     using System.Web.Services.Description;
 
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1586.0")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Web.Services.WebServiceBindingAttribute(Name="PublicacaoSoap", Namespace="http://www1.destaque.adv.br/wspublicacao/")]
+    public partial class Publicacao : System.Web.Services.Protocols.SoapHttpClientProtocol {
+        
+        /// <remarks/>
+        public Publicacao() {
+            this.Url = global::Principal.Properties.Settings.Default.Principal_DestaqueWS_Publicacao;
+        }
+        
+        /// <remarks/>
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www1.destaque.adv.br/wspublicacao/GetPublicacao", RequestNamespace="http://www1.destaque.adv.br/wspublicacao/", ResponseNamespace="http://www1.destaque.adv.br/wspublicacao/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public PublicacaoInfo[] GetPublicacao(string login, string senha) {
+            object[] results = this.Invoke("GetPublicacao", new object[] {
+                        login,
+                        senha});
+            return ((PublicacaoInfo[])(results[0]));
+        }
+        
+        /// <remarks/>
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://www1.destaque.adv.br/wspublicacao/CommitDownload", RequestNamespace="http://www1.destaque.adv.br/wspublicacao/", ResponseNamespace="http://www1.destaque.adv.br/wspublicacao/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public void CommitDownload(string login, string senha) {
+            this.Invoke("CommitDownload", new object[] {
+                        login,
+                        senha});
+        }
+    }
+
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.6.1586.0")]
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]

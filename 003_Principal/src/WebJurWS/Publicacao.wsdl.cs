@@ -5,6 +5,38 @@ namespace Principal.WebJurWS {
     
     
     /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1586.0")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Web.Services.WebServiceBindingAttribute(Name="wsPublicacaoSoap", Namespace="http://tempuri.org/")]
+    public partial class wsPublicacao : System.Web.Services.Protocols.SoapHttpClientProtocol {
+        
+        /// <remarks/>
+        public wsPublicacao() {
+            this.Url = global::Principal.Properties.Settings.Default.Principal_WebJurWS_wsPublicacao;
+        }
+        
+        /// <remarks/>
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/getPublicacoesNaoExportadas", RequestNamespace="http://tempuri.org/", ResponseNamespace="http://tempuri.org/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public publicacao[] getPublicacoesNaoExportadas(string usuario, string senha, int codGrupo) {
+            object[] results = this.Invoke("getPublicacoesNaoExportadas", new object[] {
+                        usuario,
+                        senha,
+                        codGrupo});
+            return ((publicacao[])(results[0]));
+        }
+        
+        /// <remarks/>
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/setPublicacoes", RequestNamespace="http://tempuri.org/", ResponseNamespace="http://tempuri.org/", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        public void setPublicacoes(string usuario, string senha, string publicacoes) {
+            this.Invoke("setPublicacoes", new object[] {
+                        usuario,
+                        senha,
+                        publicacoes});
+        }
+    }
+    
+    /// <remarks/>
     [System.SerializableAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.6.1586.0")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
