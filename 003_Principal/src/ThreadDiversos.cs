@@ -214,7 +214,7 @@ namespace Principal
             //hackery
             Type smtpClient = typeof(System.Net.Mail.SmtpClient);
             System.Reflection.FieldInfo fieldInfo = smtpClient.GetField("clientDomain", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-            fieldInfo.SetValue(this, client);
+            fieldInfo?.SetValue(this, client);
         }
 
         #endregion

@@ -144,7 +144,7 @@ namespace Principal
 
                         if (usuarioLogado != null && usuarioLogado.Idaut > 0)
                         {
-                            if (Servidor.siseaSrvTxt.Equals("S"))
+                            if (Servidor.fenviZaTxt.Equals("S"))
                             {
                                 foreach (DictionaryEntry Item in Servidor.clientsList)
 	                            {

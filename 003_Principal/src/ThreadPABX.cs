@@ -182,7 +182,7 @@ namespace Principal
                     {
                         String idUsuario = "";
 
-                        if (Servidor.siseaSrvTxt.Equals("S"))
+                        if (Servidor.fenviZaTxt.Equals("S"))
                         {
                             foreach (CamadaMetadados.Usuario destinatario in lstUsuarios)
                             {
