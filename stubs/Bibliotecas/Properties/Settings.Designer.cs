@@ -1,3 +1,5 @@
+// Settings of the stand-ins in this library, read from FenviZa.exe.config (applicationSettings/Bibliotecas.Properties.Settings):
+// the SMTP server the Amazon SES stand-in (AmazonSES.cs) delivers to.
 namespace Bibliotecas.Properties {
     
     
