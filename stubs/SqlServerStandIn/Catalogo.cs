@@ -98,7 +98,7 @@ namespace SqlServerStandIn
             {
                 return e;
             }
-            catch (SqliteException e)
+            catch (Exception e)
             {
                 return Erro(e.Message);
             }

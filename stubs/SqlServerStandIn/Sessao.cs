@@ -158,35 +158,34 @@ namespace SqlServerStandIn
             string proc = tam == 0xFFFF ? (r.U16() == 10 ? "sp_executesql" : "?") : r.Ucs(tam);
             r.U16();
             List<KeyValuePair<string, object>> ps = new List<KeyValuePair<string, object>>();
-            while (r.Pos < m.Length && m[r.Pos] < 0x80)
+            Dictionary<string, object> d = new Dictionary<string, object>();
+            try
             {
-                string nome = r.Ucs(r.U8()).ToLowerInvariant();
-                byte estado = r.U8();
-                object v = r.Valor();
-                ps.Add(new KeyValuePair<string, object>(nome, (estado & 2) != 0 ? Ausente : v));
+                while (r.Pos < m.Length && m[r.Pos] < 0x80)
+                {
+                    string nome = r.Ucs(r.U8()).ToLowerInvariant();
+                    byte estado = r.U8();
+                    object v = r.Valor();
+                    ps.Add(new KeyValuePair<string, object>(nome, (estado & 2) != 0 ? Ausente : v));
+                }
+                if (!string.Equals(proc, "sp_executesql", StringComparison.OrdinalIgnoreCase) || ps.Count == 0 || !(ps[0].Value is string))
+                    throw new ErroSql(2812, "Could not find stored procedure '" + proc + "'.");
+                foreach (KeyValuePair<string, object> p in ps.Skip(2))
+                {
+                    if (p.Value == Ausente)
+                        throw new ErroSql(8178, "The parameterized query '(" + ps[1].Value + ")" + ps[0].Value + "' expects the parameter '" + p.Key + "', which was not supplied.");
+                    d[p.Key] = p.Value;
+                }
             }
-            Escritor w = new Escritor();
-            if (!string.Equals(proc, "sp_executesql", StringComparison.OrdinalIgnoreCase) || ps.Count == 0 || !(ps[0].Value is string))
+            catch (Exception e)
             {
-                w.Erro(new ErroSql(2812, "Could not find stored procedure '" + proc + "'."), 16);
+                Escritor w = new Escritor();
+                w.Erro(e as ErroSql ?? new ErroSql(50000, e.Message), 16);
                 w.Write(Done(0xFE, 0x02, 0, 0));
                 Envia(w.Bytes());
                 return;
             }
-            string sql = (string)ps[0].Value;
-            Dictionary<string, object> d = new Dictionary<string, object>();
-            foreach (KeyValuePair<string, object> p in ps.Skip(2))
-            {
-                if (p.Value == Ausente)
-                {
-                    w.Erro(new ErroSql(8178, "The parameterized query '(" + ps[1].Value + ")" + sql + "' expects the parameter '" + p.Key + "', which was not supplied."), 16);
-                    w.Write(Done(0xFE, 0x02, 0, 0));
-                    Envia(w.Bytes());
-                    return;
-                }
-                d[p.Key] = p.Value;
-            }
-            Responde(sql, d, true);
+            Responde((string)ps[0].Value, d, true);
         }
 
         void Responde(string sql, Dictionary<string, object> ps, bool rpc)

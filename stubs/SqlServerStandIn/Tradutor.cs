@@ -193,6 +193,7 @@ namespace SqlServerStandIn
                     else if (primeiro == "WITH" && cte && !n.E("WITH") && !n.E("SET")) { inicio = false; cte = false; }
                     else if (primeiro == "INSERT" && n.E("SELECT") && !values) inicio = false;
                     else if (primeiro == "UPDATE" && n.E("SET")) inicio = false;
+                    else if (primeiro == "BACKUP" && n.E("WITH")) inicio = false;
                 }
                 if (inicio) Fecha(r, ref atual);
                 if (atual.Count == 0) { values = false; cte = n.E("WITH"); }
