@@ -187,7 +187,7 @@ namespace SqlServerStandIn
                 bool inicio = n.T == Tipo.Palavra && inicios.Contains(n.S.ToUpperInvariant()) && atual.Count > 0;
                 if (inicio)
                 {
-                    string primeiro = atual[0].S.ToUpperInvariant();
+                    string primeiro = (atual[0].S ?? "").ToUpperInvariant();
                     No ant = atual[atual.Count - 1];
                     if (ant.E("UNION") || ant.E("ALL") || ant.E("EXCEPT") || ant.E("INTERSECT")) inicio = false;
                     else if (primeiro == "WITH" && cte && !n.E("WITH") && !n.E("SET")) { inicio = false; cte = false; }
