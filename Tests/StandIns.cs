@@ -1,6 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using System.Text.RegularExpressions;
 using CamadaDados;
 
@@ -16,7 +21,7 @@ namespace FenviZa.Tests
     public static class StandIns
     {
         static readonly object trava = new object();
-        static Process sql;
+        static Process sql, web;
 
         public static int SqlPorta { get; private set; }
         public static string SqlPasta { get; private set; }
@@ -40,6 +45,95 @@ namespace FenviZa.Tests
             string nome = "T" + Guid.NewGuid().ToString("N").Substring(0, 12);
             ConnectionManager.strConnStr = "Data Source=127.0.0.1," + SqlPorta + ";Initial Catalog=" + nome + ";User ID=sa;Password=x";
             return nome;
+        }
+
+        public static int WebPorta { get; private set; }
+        public static string WebPasta { get; private set; }
+
+        /// <summary>
+        /// Starts the web services stand-in (once) and points every proxy URL of FenviZa.exe's
+        /// settings at it. Returns its data folder; write the data files there.
+        /// </summary>
+        public static string ServicosWeb()
+        {
+            lock (trava)
+            {
+                if (web == null)
+                {
+                    WebPasta = PastaNova("web");
+                    WebPorta = PortaLivre();
+                    string linha;
+                    web = Inicia(Path.Combine("stubs", "WebServicesStandIn"), "WebServicesStandIn.exe", WebPorta + " \"" + WebPasta + "\"", out linha);
+                }
+                foreach (SettingsProperty p in Principal.Properties.Settings.Default.Properties)
+                    Principal.Properties.Settings.Default[p.Name] = Regex.Replace((string)p.DefaultValue, @"//[^/]+/", "//127.0.0.1:" + WebPorta + "/");
+            }
+            return WebPasta;
+        }
+
+        /// <summary>
+        /// An SMTP server on a free port that keeps every message it receives; the SES stand-in
+        /// (Bibliotecas) is pointed at it too. Set SiseaSrv.HostSMTP/PortSMTP to 127.0.0.1/SmtpPorta.
+        /// </summary>
+        public static List<string> Mensagens = new List<string>();
+        public static int SmtpPorta { get; private set; }
+
+        public static int Smtp()
+        {
+            lock (trava)
+            {
+                if (SmtpPorta == 0)
+                {
+                    TcpListener escuta = new TcpListener(IPAddress.Loopback, 0);
+                    escuta.Start();
+                    SmtpPorta = ((IPEndPoint)escuta.LocalEndpoint).Port;
+                    new Thread(() => { while (true) AtendeSmtp(escuta.AcceptTcpClient()); }) { IsBackground = true }.Start();
+                }
+                Bibliotecas.Properties.Settings.Default["HostSMTP"] = "127.0.0.1";
+                Bibliotecas.Properties.Settings.Default["PortaSMTP"] = SmtpPorta;
+                Mensagens.Clear();
+            }
+            return SmtpPorta;
+        }
+
+        // Just enough SMTP for System.Net.Mail: each message is kept as its envelope recipients
+        // ("RCPT:<addr>" lines) followed by the raw DATA text.
+        static void AtendeSmtp(TcpClient c)
+        {
+            using (c)
+            {
+                NetworkStream ns = c.GetStream();
+                StreamReader r = new StreamReader(ns);
+                StreamWriter w = new StreamWriter(ns) { AutoFlush = true, NewLine = "\r\n" };
+                w.WriteLine("220 sink");
+                string env = "", linha;
+                while ((linha = r.ReadLine()) != null)
+                {
+                    string cmd = linha.ToUpperInvariant();
+                    if (cmd.StartsWith("EHLO") || cmd.StartsWith("HELO")) w.WriteLine("250 sink");
+                    else if (cmd.StartsWith("RCPT")) { env += "RCPT:" + linha.Substring(linha.IndexOf(':') + 1).Trim() + "\n"; w.WriteLine("250 ok"); }
+                    else if (cmd.StartsWith("DATA"))
+                    {
+                        w.WriteLine("354 go");
+                        System.Text.StringBuilder dados = new System.Text.StringBuilder(env);
+                        while ((linha = r.ReadLine()) != null && linha != ".") dados.Append(linha).Append("\n");
+                        lock (Mensagens) Mensagens.Add(dados.ToString());
+                        env = "";
+                        w.WriteLine("250 queued");
+                    }
+                    else if (cmd.StartsWith("QUIT")) { w.WriteLine("221 bye"); break; }
+                    else w.WriteLine("250 ok");
+                }
+            }
+        }
+
+        static int PortaLivre()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int porta = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return porta;
         }
 
         // An empty folder under the test output (standins/<nome>), emptied again on each run.

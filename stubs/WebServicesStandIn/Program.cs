@@ -30,6 +30,9 @@ namespace WebServicesStandIn
             listener.Prefixes.Add("http://127.0.0.1:" + porta + "/");
             listener.Start();
             Console.WriteLine("Web services stand-in listening on http://127.0.0.1:" + porta + "/ (data: " + pasta + ")");
+            Console.Out.Flush();
+            if (Environment.GetEnvironmentVariable("STANDIN_STOP_ON_STDIN_EOF") == "1")
+                new System.Threading.Thread(() => { while (Console.In.ReadLine() != null) { } Environment.Exit(0); }) { IsBackground = true }.Start();
             while (true)
             {
                 HttpListenerContext ctx = listener.GetContext();
