@@ -117,7 +117,7 @@ namespace Principal
                     objLogPrinter.Documento = impressao.Documento;
                     objLogPrinter.Justificativa = "Impressão de documentos.";
                     
-                    if (impressao.Documento.ToUpper().StartsWith("SISEA -") && Servidor.impressaoAdmTxt.Equals("S"))
+                    if (impressao.Documento.ToUpper().StartsWith("ALNEVO -") && Servidor.impressaoAdmTxt.Equals("S"))
                     {
                         objLogPrinter.IdProcesso = 0;
                         objLogPrinter.FlagTransf = 1;

@@ -90,7 +90,7 @@ namespace Principal
                     }
                     catch (Exception ex)
                     {
-                        ControleLog.GravaErro("Numero: " + objBilhete.Numero + " | Data: " + linha.Substring(0, 14) + " | Detalhes: " + ex.ToString(), 24);
+                        ControleLog.GravaErro("Numero: " + objBilhete.Numero + " | Data: " + linha.Substring(0, Math.Min(14, linha.Length)) + " | Detalhes: " + ex.ToString(), 24);
                         continue;
                     }
 
