@@ -56,6 +56,7 @@ namespace CamadaDados
                         {
                             EventosCobr objEventosCobr = new EventosCobr();
                             objEventosCobr.Idaut = Conversores.Inteiro(row["Idaut"].ToString());
+                            objEventosCobr.Id = row["Id"].ToString();
                             objEventosCobr.Nome = row["Nome"].ToString();
                             objEventosCobr.Vencimento = Conversores.Data(row["Vencimento"].ToString());
                             objEventosCobr.NrParcela = Conversores.Inteiro(row["NrParcela"].ToString());

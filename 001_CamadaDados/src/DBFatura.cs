@@ -41,6 +41,7 @@ namespace CamadaDados
                 {
                     fatura.TipoFatura = linha["TipoFatura"].ToString();
                     fatura.NrFatura = linha["NrFatura"].ToString();
+                    fatura.NrNFSe = linha["NrNFSe"].ToString();
                     fatura.Emissao = Conversores.Data(linha["Emissao"].ToString());
                     fatura.Valor = Conversores.Double(linha["Valor"].ToString());
                     fatura.Vencimento = Conversores.Data(linha["Vencimento"].ToString());

@@ -374,8 +374,8 @@ namespace Principal
                         if (teste.IdUsuario == nUsuarioAtual)
                             listTemp.Add(teste);
                         // A group is flushed either when the user changes or at the last row. On a
-                        // change, the current row is not added at the check above; it is added
-                        // after the flush instead.
+                        // change, the current row is not added at the check above; it is read again
+                        // after the flush, as the first row of the next group.
                         if ((teste.IdUsuario != nUsuarioAtual) || (i == list.Count - 1))
                         {
                             try
@@ -437,10 +437,10 @@ namespace Principal
                                 if (mails.Count > 0)
                                 {
                                     Email email = new Email();
-                                    email.IdUsuario = teste.IdUsuario;
+                                    email.IdUsuario = nUsuarioAtual;
                                     email.TpTab = "S";
                                     email.Tipo = "S";
-                                    email.Titulo = teste.Assunto;
+                                    email.Titulo = titleEmail;
                                     if (mails.Count > 0)
                                     {
                                         foreach (MailAddress m in mails)
@@ -451,7 +451,7 @@ namespace Principal
                                                 email.Para = email.Para + ";" + m.Address;
                                         }
                                     }
-                                    email.DataHora = teste.DataHora;
+                                    email.DataHora = listTemp[0].DataHora;
                                     email.Formato = "H";
                                     email.Corpo = corpo;
                                     email.StatusEnv = 0;
@@ -467,9 +467,10 @@ namespace Principal
                             // address. Here that falls outside the per-user try, so it ends
                             // processing of all remaining users.
                             mailadd = new MailAddress(teste.Email, teste.Destinatario);
+                            if (teste.IdUsuario != nUsuarioAtual)
+                                i--;
                             nUsuarioAtual = teste.IdUsuario;
                             listTemp.Clear();
-                            listTemp.Add(teste);
                         }
                     }
                 }
@@ -875,7 +876,7 @@ namespace Principal
                 "<hr size=1 width='100%' align='center' color='#1E528C'>" +
                 "<center><img src='https://www.alertas.example/imagens/cabecalho.jpg' border='0'></center>" +
                 "<hr size=1 width='100%' align='center' color='#1E528C'>" +
-                "<center>Empréstimos pendentes há mais de " + Servidor.parametro.DiasAtrsEmpr + " para <u>" + Html(emprestimosPessoa[0].NomePessoa) + ".</u></center>" +
+                "<center>Empréstimos pendentes há mais de " + Servidor.parametro.DiasAtrsEmpr + " dias para <u>" + Html(emprestimosPessoa[0].NomePessoa) + ".</u></center>" +
                 "<br><table width='100%' border='1' color='#1E528C' cellspacing='0' cellpadding='0'" +
                 "<tr>" +
                 "  <td width='20%' align='center'>NrPasta</td>" +
@@ -967,9 +968,7 @@ namespace Principal
                 List<DebitePendente> listTemp = new List<DebitePendente>();
                 if (listDebPend.Count > 0)
                 {                    
-                    // For the first person the greeting uses the address as display name. Later
-                    // groups use the person's Nome, set when a group is flushed.
-                    MailAddress mailadd = new MailAddress(listDebPend[0].Email,listDebPend[0].Email);
+                    MailAddress mailadd = new MailAddress(listDebPend[0].Email,listDebPend[0].Nome);
                     int nUsuarioAtual = listDebPend[0].IdPessoa;
                     for (int i = 0; i < listDebPend.Count; i++)
                     {
@@ -1049,9 +1048,10 @@ namespace Principal
                             // A malformed address for the next person throws outside the
                             // per-person try and ends the remaining groups.
                             mailadd = new MailAddress(teste.Email, teste.Nome);
+                            if (teste.IdPessoa != nUsuarioAtual)
+                                i--;
                             nUsuarioAtual = teste.IdPessoa;
                             listTemp.Clear();
-                            listTemp.Add(teste);
                         }
                     }
                 }
