@@ -44,7 +44,8 @@ namespace FenviZa.Tests
             return Convert.ToInt32(Sql(insert + " SELECT @@Identity", valores).Rows[0][0]);
         }
 
-        // A person with one contact; returns the Pessoas Idaut and gives the contact's.
+        // A person (a lawyer who keeps timesheets) with one contact; returns the Pessoas Idaut and
+        // gives the contact's.
         static int Pessoa(string nome, string email, out int contato)
         {
             int pessoa = Id("INSERT INTO Pessoas (Id, Classe, ControleTime, Status) VALUES (@p0, 'A', 1, 0)", nome.ToUpper());
@@ -81,10 +82,10 @@ namespace FenviZa.Tests
             Passe(false);
         }
 
-        static int Fila(string tpTab, string para, int idUsuario = 0, string titulo = "Aviso")
+        static int Fila(string tpTab, string para, int idUsuario = 0)
         {
-            return Id("INSERT INTO EMails (IdUsuario, TpTab, Titulo, Para, CCopia, Corpo, StatusEnv, DataHora) VALUES (@p0, @p1, @p2, @p3, '', '<b>corpo</b>', 0, @p4)",
-                idUsuario, tpTab, titulo, para, DateTime.Now);
+            return Id("INSERT INTO EMails (IdUsuario, TpTab, Titulo, Para, CCopia, Corpo, StatusEnv, DataHora) VALUES (@p0, @p1, 'Aviso', @p2, '', '<b>corpo</b>', 0, @p3)",
+                idUsuario, tpTab, para, DateTime.Now);
         }
 
         static string Estado(string tabela, int idaut)
@@ -106,7 +107,7 @@ namespace FenviZa.Tests
         // A report queued for this address went out: its EMails row says so and the sink got it.
         static string Enviado(string para, string assunto)
         {
-            DataRow r = (DataRow)Assert.Single(Sql("SELECT StatusEnv, MensErro, Titulo FROM EMails WHERE Para = @p0 AND Titulo = @p1", para, assunto).Rows);
+            DataRow r = (DataRow)Assert.Single(Sql("SELECT StatusEnv, MensErro FROM EMails WHERE Para = @p0 AND Titulo = @p1", para, assunto).Rows);
             Assert.Equal("1|OK", r["StatusEnv"] + "|" + r["MensErro"]);
             return Recebida(para, assunto);
         }
