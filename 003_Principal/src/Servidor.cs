@@ -339,9 +339,10 @@ namespace Principal
                                                         RotinasMsn.unicast("40" + "ADMIN@#DUPLACONEXAO*" + ipLogado, clientSocket);
                                                         ControleLog.GravaAviso("Usuário do Messenger em duplicidade: " + nomeUsuario,
                                                            1001);
-                                                        clientsList.Remove(cliente);
+                                                        clientsList.Remove(cliente.Key);
                                                         ControleLog.GravaAviso("Usuário do Messenger em duplicidade REMOVIDO: " + nomeUsuario,
                                                            1001);
+                                                        break;
                                                     }
                                                 }
                                                 clientsList.Add(nomeUsuario, conexao);

@@ -113,9 +113,7 @@ namespace Principal
             if (clientSocket != null)
                 RotinasMsn.unicast("41ADMIN@#MENSIMP*" + mensagemStatus, clientSocket);
 
-            // This clears executandoBusca, not the executandoBuscaAndamentos flag set at the
-            // start.
-            Servidor.executandoBusca = false;
+            Servidor.executandoBuscaAndamentos = false;
 
         }
 

@@ -130,7 +130,7 @@ namespace Principal
                                 DateTime dataLimite;
                                 int i = mensagemRecebida.IndexOf("#");
 
-                                if (i == 0)
+                                if (i < 0)
                                     dataLimite = DateTime.Now.AddDays(-30);
                                 else
                                 {
@@ -160,7 +160,7 @@ namespace Principal
                                 DateTime dataLimite;
                                 int i = mensagemRecebida.IndexOf("#");
 
-                                if (i == 0)
+                                if (i < 0)
                                     dataLimite = DateTime.Now;
                                 else
                                 {
@@ -198,7 +198,7 @@ namespace Principal
                                 DateTime dataLimite;
                                 int i = mensagemRecebida.IndexOf("#");
 
-                                if (i == 0)
+                                if (i < 0)
                                     dataLimite = DateTime.Now;
                                 else
                                 {
