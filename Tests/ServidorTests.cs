@@ -1,0 +1,150 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using CamadaDados;
+using Xunit;
+
+namespace FenviZa.Tests
+{
+    /// <summary>
+    /// The start and the messenger: FenviZa.exe started as the README starts it (cd /, mono "<folder>\FenviZa.exe"),
+    /// from a folder holding a copy of the exe, its config and an FenviZa.ini written here; clients over TCP.
+    /// </summary>
+    public class ServidorTests : IDisposable
+    {
+        readonly Process fenviza;
+        readonly int porta;
+
+        public ServidorTests()
+        {
+            StandIns.NovoBanco();
+            StandIns.ServicosWeb();
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            string pasta = Path.Combine(bin, "standins", "fenviza" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(pasta);
+            File.Copy(Path.Combine(bin, "FenviZa.exe"), Path.Combine(pasta, "FenviZa.exe"));
+            File.WriteAllText(Path.Combine(pasta, "FenviZa.exe.config"),
+                File.ReadAllText(Path.Combine(bin, "FenviZa.exe.config")).Replace("127.0.0.1:8090", "127.0.0.1:" + StandIns.WebPorta));
+            TcpListener livre = new TcpListener(IPAddress.Loopback, 0);
+            livre.Start();
+            porta = ((IPEndPoint)livre.LocalEndpoint).Port;
+            livre.Stop();
+            File.WriteAllText(Path.Combine(pasta, "FenviZa.ini"), "[DIV]\r\nConexaoStr=" + ConnectionManager.strConnStr +
+                "\r\nServidor=127.0.0.1\r\nPorta=" + porta + "\r\nRotinasImport=N\r\n");
+
+            // sh stops FenviZa.exe when its standard input closes: at Dispose, or when the test host dies.
+            ProcessStartInfo psi = new ProcessStartInfo("/bin/sh", "-c \"mono \\\"$FENVIZA\\\" & cat >/dev/null; kill $!\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                WorkingDirectory = "/"
+            };
+            psi.EnvironmentVariables["FENVIZA"] = pasta + "\\FenviZa.exe";
+            psi.EnvironmentVariables["LANG"] = "pt_BR.UTF-8";
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            psi.EnvironmentVariables["MONO_PATH"] = bin;
+            psi.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(pasta, "log");
+            fenviza = Process.Start(psi);
+
+            string log = Path.Combine(pasta, "log", "Application");
+            for (int t = 0; t < 300 && !(Directory.Exists(log) && Directory.GetFiles(log, "*.log").Any(f => File.ReadAllText(f).Contains("Servidor Socket FenviZa iniciado"))); t++)
+                Thread.Sleep(100);
+            Assert.Contains(Directory.GetFiles(log, "*.log"), f => File.ReadAllText(f).Contains("Arquivo FenviZa.ini processado com sucesso"));
+        }
+
+        public void Dispose()
+        {
+            fenviza.StandardInput.Close();
+            fenviza.WaitForExit(10000);
+        }
+
+        // A messenger client: sends lines ending in CR, reads the server's CRLF lines.
+        class Cliente
+        {
+            readonly TcpClient tcp;
+            readonly StreamReader leitor;
+
+            public Cliente(int porta, string login)
+            {
+                tcp = new TcpClient("127.0.0.1", porta);
+                tcp.ReceiveTimeout = 5000;
+                leitor = new StreamReader(tcp.GetStream(), Encoding.UTF8);
+                Envia(login);
+                Assert.StartsWith("10", leitor.ReadLine());
+            }
+
+            public void Envia(string msg)
+            {
+                byte[] b = Encoding.UTF8.GetBytes(msg + "\r");
+                tcp.GetStream().Write(b, 0, b.Length);
+            }
+
+            // Reads lines until one equals esperada (skipping others); fails on a timeout or a closed connection.
+            public void Espera(string esperada)
+            {
+                string linha;
+                while ((linha = leitor.ReadLine()) != esperada)
+                    Assert.NotNull(linha);
+            }
+
+            // msg does not arrive within a second.
+            public void NaoRecebe(string msg)
+            {
+                tcp.ReceiveTimeout = 1000;
+                try
+                {
+                    string linha;
+                    while ((linha = leitor.ReadLine()) != null)
+                        Assert.NotEqual(msg, linha);
+                }
+                catch (IOException)
+                {
+                }
+            }
+        }
+
+        [Fact]
+        public void LoginListaEMensagemPrivada()
+        {
+            Cliente ana = new Cliente(porta, "10ANA");
+            Cliente bel = new Cliente(porta, "11BEL");
+            ana.Espera("21BEL@");
+            bel.Espera("20ANA@");
+            Cliente caio = new Cliente(porta, "10CAIO");
+
+            caio.Envia("40BEL@Olá");
+            bel.Espera("40CAIO@Olá");
+            ana.NaoRecebe("40CAIO@Olá");
+        }
+
+        [Fact]
+        public void LoginDuplicadoSubstituiOAnterior()
+        {
+            Cliente ana = new Cliente(porta, "10ANA");
+            Cliente bel = new Cliente(porta, "10BEL");
+            Cliente novaAna = new Cliente(porta, "10ana");
+            novaAna.Espera("40ADMIN@#DUPLACONEXAO*127.0.0.1");
+
+            bel.Envia("40ANA@oi");
+            novaAna.Espera("40BEL@oi");
+            ana.NaoRecebe("40BEL@oi");
+        }
+
+        [Fact]
+        public void PedidoManualSemDataMantemAConexao()
+        {
+            Cliente ana = new Cliente(porta, "10ANA");
+            Cliente bel = new Cliente(porta, "10BEL");
+            ana.Envia("90AANDAM");
+            ana.Espera("41ADMIN@#MENSAGEM*O processo de importação foi iniciado pelo servidor. Você será notificado ao concluir.");
+
+            ana.Envia("40BEL@ainda");
+            bel.Espera("40ANA@ainda");
+        }
+    }
+}
