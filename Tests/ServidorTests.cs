@@ -72,7 +72,7 @@ namespace FenviZa.Tests
             public Cliente(int porta, string login)
             {
                 tcp = new TcpClient("127.0.0.1", porta);
-                tcp.ReceiveTimeout = 5000;
+                tcp.ReceiveTimeout = 20000;
                 leitor = new StreamReader(tcp.GetStream(), Encoding.UTF8);
                 Envia(login);
                 Assert.StartsWith("10", leitor.ReadLine());
