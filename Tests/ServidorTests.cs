@@ -129,6 +129,7 @@ namespace FenviZa.Tests
             Cliente bel = new Cliente(porta, "10BEL");
             Cliente novaAna = new Cliente(porta, "10ana");
             novaAna.Espera("40ADMIN@#DUPLACONEXAO*127.0.0.1");
+            novaAna.Espera("20BEL@");
 
             bel.Envia("40ANA@oi");
             novaAna.Espera("40BEL@oi");
@@ -140,6 +141,7 @@ namespace FenviZa.Tests
         {
             Cliente ana = new Cliente(porta, "10ANA");
             Cliente bel = new Cliente(porta, "10BEL");
+            ana.Espera("20BEL@");
             ana.Envia("90AANDAM");
             ana.Espera("41ADMIN@#MENSAGEM*O processo de importação foi iniciado pelo servidor. Você será notificado ao concluir.");
 
