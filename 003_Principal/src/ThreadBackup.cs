@@ -29,8 +29,8 @@ namespace Principal
         private string pathAtual = "";
         string erro = "";
         private string pathArqFinal = "";
-        private string dirRaiz = "C:\\Sisea";
-        private string dirBackup = "C:\\Sisea\\Backup";
+        private string dirRaiz = "C:\\Sisea".Replace('\\', Path.DirectorySeparatorChar);
+        private string dirBackup = "C:\\Sisea\\Backup".Replace('\\', Path.DirectorySeparatorChar);
 
         /// <summary>
         /// This is captured when the object is built, not when the backup ends. The web service
@@ -71,7 +71,7 @@ namespace Principal
                     // This is the file name SMO writes into dirBackup. It is later copied or moved
                     // under the rotating name held in nomeArqFinal.
                     nomeArqAtual = dbNome + "_" + Servidor.parametro.CodCliente + ".bak";
-                    pathAtual = dirBackup + "\\" + nomeArqAtual;
+                    pathAtual = Path.Combine(dirBackup, nomeArqAtual);
 
                     //Dados da conexão extraídos da string de conexão
                     string strConexao = ConnectionManager.strConnStr + ";";

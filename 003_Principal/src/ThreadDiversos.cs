@@ -155,7 +155,7 @@ namespace Principal
         {
             Servidor.executandoAlertas = true;
 
-            if (DateTime.Today > DateTime.Today.AddDays(-1) && DateTime.Today.Day.Equals(1))
+            if (DateTime.Today > DateTime.Today.AddDays(-1) && !DateTime.Today.Day.Equals(1))
                 ControleLog.GravaLog("Disparado Envio de Alertas Interno TORNEVIO/Sisea do dia " + DateTime.Now + ".", 1004);
             else
                 ControleLog.GravaLog("Disparado Envio de Alertas Interno TORNEVIO/Sisea de virada de mês. Dia " + DateTime.Now + ".", 1004);
@@ -167,7 +167,7 @@ namespace Principal
             try
             {
                 // Faz download do arquivo do backup da produção
-                string dir = "C:\\Sisea\\Backups\\";
+                string dir = "C:\\Sisea\\Backups\\".Replace('\\', System.IO.Path.DirectorySeparatorChar);
                 if (!System.IO.Directory.Exists(dir))
                     System.IO.Directory.CreateDirectory(dir);
 
