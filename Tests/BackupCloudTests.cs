@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Xml.Linq;
+using CamadaDados;
+using CamadaMetadados;
+using Principal;
+using Xunit;
+
+namespace FenviZa.Tests
+{
+    /// <summary>
+    /// Backup, cloud export and daily routines against the SQL Server and web services stand-ins.
+    /// </summary>
+    public class BackupCloudTests
+    {
+        readonly string banco = StandIns.NovoBanco();
+        readonly string web = StandIns.ServicosWeb();
+
+        static void Sql(string texto, params object[] valores)
+        {
+            new ConnectionManager().executarComando(texto, valores.Select((v, i) => new SqlParameter("@p" + i, v)).ToList());
+        }
+
+        static void Espera(Func<bool> condicao)
+        {
+            for (int i = 0; i < 600 && !condicao(); i++)
+                Thread.Sleep(100);
+            Assert.True(condicao(), "timed out");
+        }
+
+        List<XElement> Registros(string arquivo, string nome)
+        {
+            string f = Path.Combine(web, arquivo);
+            return File.Exists(f) ? XDocument.Load(f).Root.Elements(nome).ToList() : new List<XElement>();
+        }
+
+        static string Pasta(string nome)
+        {
+            string p = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "standins", nome + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(p);
+            return p;
+        }
+
+        [Fact]
+        public void BackupGeraArquivoRestauravelZipEAlerta()
+        {
+            string docs = Pasta("docs"), destino = Pasta("destino");
+            File.WriteAllText(Path.Combine(docs, "peticao.txt"), "inicial");
+            Sql("UPDATE SiseaSrv SET DiasBackup = 3, TipoBackup = 0, UltBackup = GETDATE() - 1");
+            Sql("UPDATE Parametros SET IdCliente = 9101, DirDocumentos = @p0", docs);
+            Servidor.parametro = Servidor.dbParametro.LerParametros();
+            Servidor.caminhoBackupTxt = destino;
+            Servidor.geraBackupDocsTxt = "S";
+
+            new ThreadBackup(3, 0);
+            Espera(() => !Servidor.executandoBackup);
+
+            // The SQL stand-in wrote it where the program looks: C:/Sisea/Backup under the shared current folder.
+            string original = Path.Combine("C:", "Sisea", "Backup", banco + "_9101.bak");
+            Assert.True(File.Exists(original));
+            File.Delete(original);
+            Parametro p = Servidor.dbParametro.LerParametros();
+            Assert.Equal(DateTime.Today, p.UltBackup.Date);
+            Assert.Equal(1, p.ContBackup);
+            using (Ionic.Zip.ZipFile zip = Ionic.Zip.ZipFile.Read(Path.Combine(destino, "DocsSisea.zip")))
+                Assert.Contains("peticao.txt", zip.EntryFileNames);
+            XElement alerta = Registros("alertas.xml", "AlertaBackup").Last(e => (string)e.Element("codCliente") == "9101");
+            Assert.Equal("SiseaWS", (string)alerta.Attribute("Servico"));
+            Assert.Contains(banco + "_1_de_3.bak", (string)alerta.Element("mensagem"));
+
+            // The copy, opened as a catalog of its own, is the same database.
+            string restaurado = "R" + banco;
+            File.Copy(Path.Combine(destino, banco + "_1_de_3.bak"), Path.Combine(StandIns.SqlPasta, restaurado + ".db"));
+            ConnectionManager.strConnStr = ConnectionManager.strConnStr.Replace(banco, restaurado);
+            p = Servidor.dbParametro.LerParametros();
+            Assert.Equal(9101, p.CodCliente);
+            Assert.Equal(docs, p.DirDocumentos);
+        }
+
+        [Fact]
+        public void TimerInformaAlnevoWSQuandoDataDoServicoAtrasa()
+        {
+            Sql("UPDATE SiseaSrv SET DiasBackup = 3, UltBackup = GETDATE()");
+            Sql("UPDATE Parametros SET IdCliente = 9102");
+            Servidor.parametro = Servidor.dbParametro.LerParametros();
+            Servidor.enviaEmailsTxt = Servidor.impressaoTxt = Servidor.rotinasImportTxt = "N";
+            Servidor.gerenciaBackupTxt = "S";
+            while (DateTime.Now.Minute == 59)
+                Thread.Sleep(1000);
+            // The previous tick at minute 59 of this hour makes this tick an hour change, not a day change.
+            typeof(Servidor).GetField("dataHoraAnterior", BindingFlags.NonPublic | BindingFlags.Static)
+                .SetValue(null, DateTime.Today.AddHours(DateTime.Now.Hour).AddMinutes(59));
+
+            typeof(Servidor).GetMethod("ProcessaThreadTimer", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null, null });
+
+            Assert.Contains(Registros("alertas.xml", "AlertaBackup"),
+                e => (string)e.Attribute("Servico") == "AlnevoWS" && (string)e.Element("codCliente") == "9102");
+        }
+
+        [Fact]
+        public void CloudExportaClientesEProcessosUmaVez()
+        {
+            string nome = "Cliente " + banco;
+            Sql("INSERT INTO Contatos (Nome) VALUES ('primeiro')");
+            Sql("INSERT INTO Pessoas (Id, Classe, Tipo, Apelido, Status) VALUES ('C1', 'C', 1, 'Apelido', 0)");
+            Sql("INSERT INTO Contatos (IdPessoa, Nome, CNPJ_CPF) VALUES (1, @p0, '123.456.789-00')", nome);
+            Sql("INSERT INTO Processos (Titulo) VALUES ('Titulo')");
+            Sql("INSERT INTO DesdProc (IdProcesso, NrUnificado, NrProcesso, Autor, PteContr) VALUES (1, @p0, '', 'Autor', 'Reu')", banco);
+            Sql("UPDATE Parametros SET URLCloud = @p0", "http://127.0.0.1:" + StandIns.WebPorta);
+            Servidor.parametro = Servidor.dbParametro.LerParametros();
+            Func<int> postados = () => Registros("cloud.xml", "INTEGRACLIENTE").Count + Registros("cloud.xml", "INTEGRAASSUNTO").Count;
+            int antes = postados();
+
+            Servidor.executandoIntegracaoCloud = true;
+            new ThreadCloud();
+            Espera(() => !Servidor.executandoIntegracaoCloud);
+
+            Assert.Equal(antes + 2, postados());
+            Assert.Contains(Registros("cloud.xml", "INTEGRACLIENTE"), e => (string)e.Element("razaoSocial") == nome);
+            Assert.Contains(Registros("cloud.xml", "INTEGRAASSUNTO"), e => (string)e.Element("numProcesso") == banco);
+            Assert.Empty(new DBPessoa().BuscaExportacao());
+            Assert.Empty(new DBProcesso().processosExportacao());
+
+            Servidor.executandoIntegracaoCloud = true;
+            new ThreadCloud();
+            Espera(() => !Servidor.executandoIntegracaoCloud);
+            Assert.Equal(antes + 2, postados());
+        }
+
+        [Fact]
+        public void RotinasDiariaChamaOServicoESobreviveAoFtp()
+        {
+            int antes = Registros("alertas.xml", "RotinasDiaria").Count;
+
+            Servidor.executandoAlertas = true;
+            new ThreadRotinasDiaria();
+            Espera(() => !Servidor.executandoAlertas);
+
+            Assert.Equal(antes + 1, Registros("alertas.xml", "RotinasDiaria").Count);
+        }
+    }
+}
