@@ -266,9 +266,7 @@ namespace Principal
             logImportacao.TProc_Alertas = Servidor.quantAlertas;
             logImportacao.TAnd_Importados = Servidor.quantAndImp;
             logImportacao.Data = DateTime.Now;
-            // .Seconds is only the 0-59 seconds component, not the total. For example, a 2 minute
-            // 5 second run stores 5.
-            logImportacao.Duracao = Convert.ToInt16(DateTime.Now.Subtract(Servidor.dataHoraUltBusca).Seconds);
+            logImportacao.Duracao = Convert.ToInt16(DateTime.Now.Subtract(Servidor.dataHoraUltBusca).TotalSeconds);
             DBLogImportacao objDBLogImportacao = new DBLogImportacao();
             int id = objDBLogImportacao.incluir(logImportacao);
             // The log items are saved only when the log header insert returned a positive id.
@@ -306,7 +304,7 @@ namespace Principal
 						TabelasC tpAnd = objDBTpAndamento.buscarPorDescricao(andamento.TipoAndamento);
                         // Unknown movement types are created on the fly with Tipo "AC". Their new
                         // id is then used for this andamento.
-                        if (tpAnd == null)
+                        if (tpAnd.Idaut == 0)
 						{
 							tpAnd = new TabelasC();
 							tpAnd.Tipo = "AC";
@@ -371,10 +369,9 @@ namespace Principal
 		{
 			if (string.IsNullOrEmpty(texto))
 				return string.Empty;
-			// The text is encoded with a single-byte code page and then decoded as UTF-8. The
-			// result is used only to locate the "AUDIENCIA" index.
-			byte[] bytes = Encoding.GetEncoding("iso-8859-8").GetBytes(texto);
-			return Encoding.UTF8.GetString(bytes);
+			// Accents are split off (form D) and dropped, so "Audiência" becomes "Audiencia" with
+			// the same length. The result is used only to locate the "AUDIENCIA" index.
+			return System.Text.RegularExpressions.Regex.Replace(texto.Normalize(System.Text.NormalizationForm.FormD), @"\p{Mn}", "");
 		}
 
 		/// <summary>

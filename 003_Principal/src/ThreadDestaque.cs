@@ -79,6 +79,7 @@ namespace Principal {
                             Andamento andamento = new Andamento();
                             Processo processo = new Processo();
                             andamento.NrProcesso = info.Processo;
+                            processo.NrProcesso = andamento.NrProcesso;
 
                             // Numbers shorter than 25 characters go through Conversores.NrCNJ.
                             // Longer ones are kept as they came.
@@ -240,16 +241,15 @@ namespace Principal {
         }
 
         /// <summary>
-        /// Despite its name, this encodes to the iso-8859-8 code page and decodes as UTF-8. The
-        /// result is used only to find the position of "AUDIENCIA", and that index is then applied
-        /// to the original string.
+        /// Splits accents off (form D) and drops them, keeping the length. The result is used only
+        /// to find the position of "AUDIENCIA", and that index is then applied to the original
+        /// string.
         /// </summary>
         private static String RemoverAcentos(String texto) {
             if (String.IsNullOrEmpty(texto))
                 return String.Empty;
 
-            byte[] bytes = System.Text.Encoding.GetEncoding("iso-8859-8").GetBytes(texto);
-            return System.Text.Encoding.UTF8.GetString(bytes);
+            return System.Text.RegularExpressions.Regex.Replace(texto.Normalize(System.Text.NormalizationForm.FormD), @"\p{Mn}", "");
         }
         /// <summary>
         /// Looks for a hearing date after the word "AUDIENCIA". It takes the first valid

@@ -335,7 +335,7 @@ namespace Principal
                             {
                                 DBTabelasC dbTabelasC = new DBTabelasC();
                                 TabelasC tabelasC = dbTabelasC.buscarPorDescricao(andamento.TipoAndamento);
-                                if (tabelasC == null)
+                                if (tabelasC.Idaut == 0)
                                 {
                                     tabelasC = new TabelasC();
                                     tabelasC.Tipo = "AC";
@@ -488,7 +488,8 @@ namespace Principal
                 mensagem = "Ocorreu algum erro no processo de importação Advise: " + ex.ToString();
             }
 
-            mensagem = "A sua solicitação de busca das notas do fornecedor Advise, realizada em " + inicioImportacao + " foi concluída.";
+            if (mensagem.StartsWith("Ocorreu algum problema"))
+                mensagem = "A sua solicitação de busca das notas do fornecedor Advise, realizada em " + inicioImportacao + " foi concluída.";
             if (TotalNotas > 0)
                 if (TotalAndAdicionados == 0)
                     mensagem += " Porém NENHUM andamento foi importado a partir dos " + TotalNotas + " processados.";
@@ -516,8 +517,7 @@ namespace Principal
                 return String.Empty;
             else
             {
-                byte[] bytes = Encoding.GetEncoding("iso-8859-8").GetBytes(texto);
-                return Encoding.UTF8.GetString(bytes);
+                return System.Text.RegularExpressions.Regex.Replace(texto.Normalize(System.Text.NormalizationForm.FormD), @"\p{Mn}", "");
             }
         }
 

@@ -260,8 +260,7 @@ namespace Principal
             if (string.IsNullOrEmpty(texto))
                 return string.Empty;
 
-            byte[] bytes = System.Text.Encoding.GetEncoding("iso-8859-8").GetBytes(texto);
-            return System.Text.Encoding.UTF8.GetString(bytes);
+            return System.Text.RegularExpressions.Regex.Replace(texto.Normalize(System.Text.NormalizationForm.FormD), @"\p{Mn}", "");
         }
 
         /// <summary>

@@ -45,8 +45,7 @@ namespace Principal {
 
                 string sEmailGenerico = "<html><head></head><title>E-mail enviado pelo Alnevo</title><body><hr size=1 width='100%' align='center' color='#1E528C'><center><img src='https://www.alnevo.example/Alnevo_site/AlnevoImagens/Cabecalho_CentralAlertas.jpg' border='0'></center><BR><center><font size='5'>Andamentos Site Tribunais</font></center><br>";
 
-                // 901 is passed to the service as given. Its meaning is not defined here.
-                String docAndamSolucionareCont = ser.BuscaSolucionareAndamento(901);
+                String docAndamSolucionareCont = ser.BuscaSolucionareAndamento(Servidor.parametro.CodCliente);
 
                 dataHis.LoadXml(docAndamSolucionareCont);
                 XmlNodeList listNodes = dataHis.SelectNodes("/ArrayOfAndamento/Andamento");
@@ -150,8 +149,7 @@ namespace Principal {
             if (String.IsNullOrEmpty(texto))
                 return String.Empty;
 
-            byte[] bytes = System.Text.Encoding.GetEncoding("iso-8859-8").GetBytes(texto);
-            return System.Text.Encoding.UTF8.GetString(bytes);
+            return System.Text.RegularExpressions.Regex.Replace(texto.Normalize(System.Text.NormalizationForm.FormD), @"\p{Mn}", "");
         }
         private static DateTime DataHoraAudiencia(string andamento) {
             try {

@@ -94,6 +94,7 @@ namespace Principal
                             Andamento andam = new Andamento();
                             Processo proc = new Processo();
                             andam.NrProcesso = andWebJur.numeroProcesso;
+                            proc.NrProcesso = andam.NrProcesso;
 
                             // Numbers shorter than 25 characters are converted by
                             // Conversores.NrCNJ; 25 or more are used unchanged as the unified
@@ -123,7 +124,7 @@ namespace Principal
                             {
                                 DBTabelasC dbTb = new DBTabelasC();
                                 TabelasC tb = dbTb.buscarPorDescricao(andam.TipoAndamento);
-                                if (tb == null)
+                                if (tb.Idaut == 0)
                                 {
                                     tb = new TabelasC();
                                     tb.Tipo = "AC";
@@ -320,10 +321,9 @@ namespace Principal
                 msgRetorno = "Ocorreu algum erro no processo de importação WebJur: " + ex.ToString();
             }
 
-            // This assignment always replaces msgRetorno, so the login error and the exception
-            // texts set above never reach the user; only the Conf/Export counts decide the final
-            // message.
-            msgRetorno = "A sua solicitação de busca das notas do fornecedor WebJur, realizada em " + inicioImportacao + " foi concluída.";
+            // A login error or exception text set above is kept, and the counts follow it.
+            if (msgRetorno.StartsWith("Ocorreu algum problema"))
+                msgRetorno = "A sua solicitação de busca das notas do fornecedor WebJur, realizada em " + inicioImportacao + " foi concluída.";
 
             if (Conf > 0)
             {
@@ -349,10 +349,9 @@ namespace Principal
         {
             if (string.IsNullOrEmpty(texto)) return string.Empty;
 
-            // Encodes to iso-8859-8 and decodes the bytes as UTF-8; characters outside ASCII come
-            // out changed, so the result is only used to locate "AUDIENCIA", not as text.
-            var bytes = Encoding.GetEncoding("iso-8859-8").GetBytes(texto);
-            return Encoding.UTF8.GetString(bytes);
+            // Accents are split off (form D) and dropped, keeping the length; the result is only
+            // used to locate "AUDIENCIA", not as text.
+            return System.Text.RegularExpressions.Regex.Replace(texto.Normalize(System.Text.NormalizationForm.FormD), @"\p{Mn}", "");
         }
 
         /// <summary>
