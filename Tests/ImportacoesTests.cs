@@ -120,7 +120,7 @@ namespace FenviZa.Tests
             TcpClient requisitante;
             new ThreadAndamentos(Conexao(out requisitante), "M", "ALICE", new DateTime(2026, 1, 1));
 
-            Assert.Contains("Foram importados 1 processos com sucesso a partir dos 1 processados.", Resumo(requisitante));
+            Assert.EndsWith("Foram importados 1 processos com sucesso a partir dos 1 processados.", Resumo(requisitante));
             DataTable acs = Sql("SELECT IdProcesso, IdDesdProc, NrProcesso, Data, IdTpAcomp, Historico, Codigo, Origem, IdServico FROM AcomProc ORDER BY Idaut");
             Assert.Equal(new[] { "4", "5" }, acs.Rows.Cast<DataRow>().Select(r => r["Codigo"].ToString()));
             DataRow ac = acs.Rows[1];
@@ -128,8 +128,8 @@ namespace FenviZa.Tests
             Assert.Equal(new object[] { 1, 2 }, acs.Rows.Cast<DataRow>().Select(r => r["IdTpAcomp"]));
             Assert.Equal("Audiência", Sql("SELECT Descricao FROM TabelasC WHERE Idaut = 2 AND Tipo = 'AC'").Rows[0][0]);
             AssertAudiencia(Cnj, "14:30");
-            DataRow log = Sql("SELECT Idaut, Executor, TProc_Importados, TProc_Erros, TProc_Alertas, TAnd_Importados FROM LogImportacao").Rows.Cast<DataRow>().Single();
-            Assert.Equal(new object[] { "ALICE", 1, 0, 1, 2 }, new[] { log["Executor"], log["TProc_Importados"], log["TProc_Erros"], log["TProc_Alertas"], log["TAnd_Importados"] });
+            DataRow log = Sql("SELECT Idaut, Executor, TProc_Importados, TProc_Erros, TProc_Alertas, TAnd_Importados, Observacao FROM LogImportacao").Rows.Cast<DataRow>().Single();
+            Assert.Equal(new object[] { "ALICE", 1, 0, 1, 2, "" }, new[] { log["Executor"], log["TProc_Importados"], log["TProc_Erros"], log["TProc_Alertas"], log["TAnd_Importados"], log["Observacao"] });
             Assert.Contains("Segredo de justiça", (string)Sql("SELECT Alerta FROM ItemLogImp WHERE IdLogImp = @p0 AND NrProcesso = @p1", log["Idaut"], Cnj).Rows[0][0]);
             // The request is confirmed and the case stamped, so the next runs bring nothing again.
             Assert.Equal(1, Confirmados("requisicoes.xml"));

@@ -240,7 +240,7 @@ namespace Principal
                     {
                         erroGeral += " Foram importados " + Servidor.quantProcessosExito
                             + " processos com sucesso a partir dos " + Servidor.quantProcessos + " processados.";
-                        if(Servidor.idReqAndamentoStr.Equals("0"))
+                        if(Servidor.idReqAndamentoStr.Equals("0") && !Servidor.parametro.HoraImport.Trim().Equals(""))
                             Servidor.horaBuscaAndamentos = Convert.ToInt16(Servidor.parametro.HoraImport.Trim().Substring(0, 2));
                     }
 				}
