@@ -91,6 +91,15 @@ namespace FenviZa.Tests
             }
         }
 
+        // The full e-mail pass (ThreadEmail) that the movement jobs start must end before the
+        // next test points the program at another catalog.
+        static void AguardaEmails()
+        {
+            for (int i = 0; i < 20 && !Servidor.executandoEmail; i++)
+                Thread.Sleep(100);
+            Aguarda(() => Servidor.executandoEmail);
+        }
+
         void AssertAudiencia(string assunto, string inicio)
         {
             DataRow a = Sql("SELECT Subject, StartTime, IdDesdProc, IdProcesso, Idaut FROM Atividades").Rows.Cast<DataRow>().Single();
@@ -116,7 +125,6 @@ namespace FenviZa.Tests
                 + "<Andamento><Data>" + Dia.ToString("yyyy-MM-dd") + "</Data><Controle>4</Controle><TipoAndamento>Despacho</TipoAndamento><Historico>Cite-se.</Historico></Andamento>"
                 + "<Andamento><Data>" + Dia.ToString("yyyy-MM-dd") + "</Data><Controle>5</Controle><TipoAndamento>Audiência</TipoAndamento><Historico>Audiência designada para 20/01/2027 às 14:30</Historico></Andamento>"
                 + "<Andamento><Data>2025-12-01</Data><Controle>3</Controle><TipoAndamento>Despacho</TipoAndamento><Historico>Antes da data pedida</Historico></Andamento></Processo>");
-            Servidor.executandoEmail = true;
             TcpClient requisitante;
             new ThreadAndamentos(Conexao(out requisitante), "M", "ALICE", new DateTime(2026, 1, 1));
 
@@ -135,22 +143,21 @@ namespace FenviZa.Tests
             Assert.Equal(1, Confirmados("requisicoes.xml"));
             Assert.NotEqual(DBNull.Value, Sql("SELECT UltImportacao FROM DesdProc").Rows[0][0]);
             // The e-mail pass tells DestImport of the new movements of a case with no team.
-            Aguarda(() => Servidor.executandoEmail);
             Assert.Contains("Cite-se.", (string)Sql("SELECT Corpo FROM EMails WHERE Para = 'notas@escritorio.example' AND Titulo LIKE '%sem equipe definida%'").Rows[0][0]);
+            AguardaEmails();
         }
 
         [Fact]
         public void BuscaLocalDeAndamentosResumeEAvisaDosAndamentosDoDia()
         {
             Sql("INSERT INTO AcomProc (IdProcesso, IdDesdProc, NrProcesso, Data, Historico, Origem) VALUES (1, 1, @p0, @p1, 'Juntada de documentos', -1)", Cnj, Dia);
-            Servidor.executandoEmail = true;
             TcpClient requisitante;
             new ThreadBuscaAndamentos(Conexao(out requisitante), "S", "SYS", new DateTime(1900, 1, 1));
 
             // The Buscador stand-in searches nothing, so no case was processed.
             Assert.Equal("Ocorreu algum problema na sua solicitação de comunicação. ", Resumo(requisitante));
             Assert.Contains("Juntada de documentos", (string)Sql("SELECT Corpo FROM EMails WHERE Para = 'notas@escritorio.example' AND Titulo LIKE '%andamentos novos%'").Rows[0][0]);
-            Aguarda(() => Servidor.executandoEmail);
+            AguardaEmails();
         }
 
         [Fact]
