@@ -281,6 +281,8 @@ namespace Principal
             }
             if (clientSocket != null)
                 RotinasMsn.unicast("41ADMIN@#MENSIMP*" + erroGeral, clientSocket);
+            // The pending requests were searched; the next hourly poll tells whether more came.
+            Servidor.idReqAndamentoStr = "0";
             Servidor.executandoBusca = false;
 		}
 
