@@ -11,6 +11,8 @@ using CamadaMetadados;
 using Principal;
 using Xunit;
 
+using static FenviZa.Tests.StandIns;
+
 namespace FenviZa.Tests
 {
     /// <summary>
@@ -21,35 +23,16 @@ namespace FenviZa.Tests
         readonly string banco = StandIns.NovoBanco();
         readonly string web = StandIns.ServicosWeb();
 
-        static void Sql(string texto, params object[] valores)
-        {
-            new ConnectionManager().executarComando(texto, valores.Select((v, i) => new SqlParameter("@p" + i, v)).ToList());
-        }
-
-        static void Espera(Func<bool> condicao)
-        {
-            for (int i = 0; i < 600 && !condicao(); i++)
-                Thread.Sleep(100);
-            Assert.True(condicao(), "timed out");
-        }
-
         List<XElement> Registros(string arquivo, string nome)
         {
             string f = Path.Combine(web, arquivo);
             return File.Exists(f) ? XDocument.Load(f).Root.Elements(nome).ToList() : new List<XElement>();
         }
 
-        static string Pasta(string nome)
-        {
-            string p = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "standins", nome + Guid.NewGuid().ToString("N").Substring(0, 8));
-            Directory.CreateDirectory(p);
-            return p;
-        }
-
         [Fact]
         public void BackupGeraArquivoRestauravelZipEAlerta()
         {
-            string docs = Pasta("docs"), destino = Pasta("destino");
+            string docs = PastaNova("docs" + Guid.NewGuid().ToString("N").Substring(0, 8)), destino = PastaNova("destino" + Guid.NewGuid().ToString("N").Substring(0, 8));
             File.WriteAllText(Path.Combine(docs, "peticao.txt"), "inicial");
             Sql("UPDATE SiseaSrv SET DiasBackup = 3, TipoBackup = 0, UltBackup = GETDATE() - 1");
             Sql("UPDATE Parametros SET IdCliente = 9101, DirDocumentos = @p0", docs);

@@ -13,6 +13,8 @@ using CamadaMetadados;
 using Principal;
 using Xunit;
 
+using static FenviZa.Tests.StandIns;
+
 namespace FenviZa.Tests
 {
     /// <summary>
@@ -53,32 +55,14 @@ namespace FenviZa.Tests
             Directory.Delete(pasta, true);
         }
 
-        static DataTable Sql(string texto, params object[] valores)
-        {
-            List<SqlParameter> ps = valores.Select((v, i) => new SqlParameter("@p" + i, v)).ToList();
-            return new ConnectionManager().retornarTabela(texto, ps, "t");
-        }
-
         // ALICE logged in: a loopback pair whose server end is in Servidor.clientsList; returns that end.
         TcpClient ConectaAlice()
         {
-            TcpListener escuta = new TcpListener(IPAddress.Loopback, 0);
-            escuta.Start();
-            alice = new TcpClient();
-            alice.Connect((IPEndPoint)escuta.LocalEndpoint);
-            TcpClient ponta = escuta.AcceptTcpClient();
-            escuta.Stop();
+            TcpClient ponta = Par(out alice);
             alice.ReceiveTimeout = 20000;
             recebido = new StreamReader(alice.GetStream());
             Servidor.clientsList["ALICE"] = new Conexao { clientSocket = ponta };
             return ponta;
-        }
-
-        static void Espera(Func<bool> condicao)
-        {
-            for (int i = 0; i < 200 && !condicao(); i++)
-                Thread.Sleep(100);
-            Assert.True(condicao());
         }
 
         static int Conta(string texto)
@@ -99,7 +83,7 @@ namespace FenviZa.Tests
             Servidor.bilhetesTxt1 = pastaIni + "\\bilhetes.txt";
             File.WriteAllLines(Path.Combine(pasta, "bilhetes.txt"), linhas);
             new ThreadPABX(1);
-            Espera(() => !Servidor.executandoPABX);
+            Espera(() => !Servidor.executandoPABX, 20);
         }
 
         [Fact]
@@ -171,7 +155,7 @@ namespace FenviZa.Tests
 
             new ThreadImpressaoModo(Servidor.impressaoModoMonImp, DateTime.Now);
 
-            Espera(() => Conta("SELECT QtImpAdm FROM Usuarios WHERE Id = 'ALICE'") == 4);
+            Espera(() => Conta("SELECT QtImpAdm FROM Usuarios WHERE Id = 'ALICE'") == 4, 20);
             DataRow[] logs = Sql("SELECT * FROM LogPrinter ORDER BY Id").Rows.Cast<DataRow>().ToArray();
             Assert.Equal(new object[] { 3, 4 }, logs.Select(l => l["Id"]));
             Assert.Equal(new object[] { 0, 1 }, logs.Select(l => l["FlagTransf"]));
@@ -204,7 +188,7 @@ namespace FenviZa.Tests
             Assert.Contains("40PRINTER@#IMPRESSAO*" + log["Idaut"], respostas);
             Assert.Contains("41ADMIN@#MENSIMP*O reprocessamento das impressões foi concluido com sucesso!", respostas);
             alice.Close();
-            Espera(() => !Servidor.clientsList.ContainsKey("ALICE"));
+            Espera(() => !Servidor.clientsList.ContainsKey("ALICE"), 20);
         }
 
         static ManagementBaseObject EventoDeImpressao(int job, string documento)
@@ -235,7 +219,7 @@ namespace FenviZa.Tests
             string aviso = recebido.ReadLine();
             new ThreadImpressao(EventoDeImpressao(8, "ALNEVO - Relatorio"));
 
-            Espera(() => Conta("SELECT QtImpAdm FROM Usuarios WHERE Id = 'ALICE'") == 3);
+            Espera(() => Conta("SELECT QtImpAdm FROM Usuarios WHERE Id = 'ALICE'") == 3, 20);
             DataRow[] logs = Sql("SELECT * FROM LogPrinter ORDER BY Idaut").Rows.Cast<DataRow>().ToArray();
             Assert.Equal("40PRINTER@#IMPRESSAO*" + logs[0]["Idaut"], aviso);
             Assert.Equal(new object[] { 0, 1 }, logs.Select(l => l["FlagTransf"]));

@@ -7,6 +7,8 @@ using CamadaDados;
 using CamadaMetadados;
 using Xunit;
 
+using static FenviZa.Tests.StandIns;
+
 namespace FenviZa.Tests
 {
     /// <summary>
@@ -17,13 +19,6 @@ namespace FenviZa.Tests
         public CamadaDadosTests()
         {
             StandIns.NovoBanco();
-        }
-
-        // Rows the code only reads are put in with the data layer's own ConnectionManager.
-        static DataTable Sql(string texto, params object[] valores)
-        {
-            List<SqlParameter> ps = valores.Select((v, i) => new SqlParameter("@p" + i, v)).ToList();
-            return new ConnectionManager().retornarTabela(texto, ps, "t");
         }
 
         [Fact]

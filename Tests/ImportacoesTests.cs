@@ -13,6 +13,8 @@ using CamadaDados;
 using Principal;
 using Xunit;
 
+using static FenviZa.Tests.StandIns;
+
 namespace FenviZa.Tests
 {
     /// <summary>
@@ -41,12 +43,6 @@ namespace FenviZa.Tests
             Servidor.parametro = Servidor.dbParametro.LerParametros();
         }
 
-        static DataTable Sql(string texto, params object[] valores)
-        {
-            List<SqlParameter> ps = valores.Select((v, i) => new SqlParameter("@p" + i, v)).ToList();
-            return new ConnectionManager().retornarTabela(texto, ps, "t");
-        }
-
         // A data file of the web stand-in (it reads the records under any root element).
         void Arquivo(string nome, string registros)
         {
@@ -58,37 +54,15 @@ namespace FenviZa.Tests
             return Regex.Matches(File.ReadAllText(Path.Combine(pasta, nome)), "Confirmado=").Count;
         }
 
-        // The job's end of a connected pair, as ThreadConexao hands it the requester's socket.
-        static TcpClient Conexao(out TcpClient requisitante)
-        {
-            TcpListener escuta = new TcpListener(IPAddress.Loopback, 0);
-            escuta.Start();
-            requisitante = new TcpClient();
-            requisitante.Connect((IPEndPoint)escuta.LocalEndpoint);
-            TcpClient lado = escuta.AcceptTcpClient();
-            escuta.Stop();
-            requisitante.ReceiveTimeout = 120000;
-            return lado;
-        }
-
         // The text of the job's 41ADMIN@#MENSIMP* summary, the messages before it skipped.
         static string Resumo(TcpClient requisitante)
         {
+            requisitante.ReceiveTimeout = 120000;
             StreamReader r = new StreamReader(requisitante.GetStream(), Encoding.UTF8);
             string linha;
             while (!(linha = r.ReadLine()).StartsWith("41ADMIN@#MENSIMP*"))
                 Assert.StartsWith("41ADMIN@#MENSAGEM*", linha);
             return linha.Substring(17);
-        }
-
-        static void Aguarda(Func<bool> rodando)
-        {
-            DateTime limite = DateTime.Now.AddMinutes(2);
-            while (rodando())
-            {
-                Assert.True(DateTime.Now < limite, "the job did not end");
-                Thread.Sleep(100);
-            }
         }
 
         // The full e-mail pass (ThreadEmail) that the movement jobs start must end before the
@@ -97,7 +71,7 @@ namespace FenviZa.Tests
         {
             for (int i = 0; i < 20 && !Servidor.executandoEmail; i++)
                 Thread.Sleep(100);
-            Aguarda(() => Servidor.executandoEmail);
+            Espera(() => !Servidor.executandoEmail, 120);
         }
 
         void AssertAudiencia(string assunto, string inicio)
@@ -126,7 +100,7 @@ namespace FenviZa.Tests
                 + "<Andamento><Data>" + Dia.ToString("yyyy-MM-dd") + "</Data><Controle>5</Controle><TipoAndamento>Audiência</TipoAndamento><Historico>Audiência designada para 20/01/2027 às 14:30</Historico></Andamento>"
                 + "<Andamento><Data>2025-12-01</Data><Controle>3</Controle><TipoAndamento>Despacho</TipoAndamento><Historico>Antes da data pedida</Historico></Andamento></Processo>");
             TcpClient requisitante;
-            new ThreadAndamentos(Conexao(out requisitante), "M", "ALICE", new DateTime(2026, 1, 1));
+            new ThreadAndamentos(Par(out requisitante), "M", "ALICE", new DateTime(2026, 1, 1));
 
             Assert.EndsWith("Foram importados 1 processos com sucesso a partir dos 1 processados.", Resumo(requisitante));
             DataTable acs = Sql("SELECT IdProcesso, IdDesdProc, NrProcesso, Data, IdTpAcomp, Historico, Codigo, Origem, IdServico FROM AcomProc ORDER BY Idaut");
@@ -152,7 +126,7 @@ namespace FenviZa.Tests
         {
             Sql("INSERT INTO AcomProc (IdProcesso, IdDesdProc, NrProcesso, Data, Historico, Origem) VALUES (1, 1, @p0, @p1, 'Juntada de documentos', -1)", Cnj, Dia);
             TcpClient requisitante;
-            new ThreadBuscaAndamentos(Conexao(out requisitante), "S", "SYS", new DateTime(1900, 1, 1));
+            new ThreadBuscaAndamentos(Par(out requisitante), "S", "SYS", new DateTime(1900, 1, 1));
 
             // The Buscador stand-in searches nothing, so no case was processed.
             Assert.Equal("Ocorreu algum problema na sua solicitação de comunicação. ", Resumo(requisitante));
@@ -169,7 +143,7 @@ namespace FenviZa.Tests
                 + "<P Usuario=\"wj\" Senha=\"s1\"><codPublicacao>12</codPublicacao><anoPublicacao>2026</anoPublicacao><numeroProcesso>583.00.2009.123456</numeroProcesso>"
                 + "<dataPublicacao>11/12/2026</dataPublicacao><nomeVinculo>Dra. Ana</nomeVinculo><processoPublicacao>Vista ao autor.</processoPublicacao><despachoPublicacao>Publique-se.</despachoPublicacao></P>");
             TcpClient requisitante;
-            new ThreadWebJur(Conexao(out requisitante), "ALICE", new DateTime(2026, 12, 1));
+            new ThreadWebJur(Par(out requisitante), "ALICE", new DateTime(2026, 12, 1));
 
             Assert.EndsWith("Foram importados 2 andamentos com sucesso a partir dos 2 processados.", Resumo(requisitante));
             DataTable acs = Sql("SELECT IdProcesso, IdDesdProc, NrProcesso, Data, IdTpAcomp, Obsv, Origem, IdServico FROM AcomProc ORDER BY Idaut");
@@ -189,7 +163,7 @@ namespace FenviZa.Tests
             Arquivo("advise.xml", "<P Usuario=\"ad\" Senha=\"s2\"><codPublicacao>21</codPublicacao><anoPublicacao>2026</anoPublicacao><numeroProcesso>" + Cnj + "</numeroProcesso>"
                 + "<dataPublicacao>10/12/2026</dataPublicacao><nomeVinculo>Dr. Rui</nomeVinculo><processoPublicacao>Audiência de conciliação em 05/02/2027 às 10:40</processoPublicacao><despachoPublicacao>Cumpra-se.</despachoPublicacao></P>");
             TcpClient requisitante;
-            new ThreadAdvise(Conexao(out requisitante), "ALICE", new DateTime(2026, 12, 1));
+            new ThreadAdvise(Par(out requisitante), "ALICE", new DateTime(2026, 12, 1));
 
             Assert.EndsWith("Foram importados 1 andamentos com sucesso a partir dos 1 processados.", Resumo(requisitante));
             Assert.Equal(new object[] { 1, 1, Cnj, new DateTime(2026, 12, 10), 1, "Cumpra-se.", 1, 0 },
@@ -204,7 +178,7 @@ namespace FenviZa.Tests
         {
             Arquivo("clientes.xml", "");
             TcpClient requisitante;
-            new ThreadAdvise(Conexao(out requisitante), "ALICE", new DateTime(2026, 12, 1));
+            new ThreadAdvise(Par(out requisitante), "ALICE", new DateTime(2026, 12, 1));
 
             Assert.StartsWith("Cliente " + cliente + " sem UsuarioAdvise cadastrado.", Resumo(requisitante));
             Assert.Equal(0, Sql("SELECT Idaut FROM AcomProc").Rows.Count);
@@ -219,7 +193,7 @@ namespace FenviZa.Tests
                 + "<Texto>Audiência una: 03/03/2027, 16:20.</Texto><Obs>DJE p. 4</Obs><Nome>Dra. Ana</Nome><Diario>DJSP</Diario><Pagina>4</Pagina></P>");
             Servidor.executandoDestaque = true;
             new ThreadDestaque(null, "SYS", DateTime.Now);
-            Aguarda(() => Servidor.executandoDestaque);
+            Espera(() => !Servidor.executandoDestaque, 120);
 
             Assert.Equal(new object[] { 1, 1, Cnj, new DateTime(2026, 12, 10), 0, "DJE p. 4", 2, 0 },
                 Sql("SELECT IdProcesso, IdDesdProc, NrProcesso, Data, IdTpAcomp, Obsv, Origem, IdServico FROM AcomProc").Rows.Cast<DataRow>().Single().ItemArray);
@@ -239,7 +213,7 @@ namespace FenviZa.Tests
                 + "<oab>123</oab><termoPesquisado>Ana</termoPesquisado><uf>SP</uf><vara>2ª Vara</vara></Solucionare>");
             Servidor.executandoSolucionare = true;
             new ThreadSolucionare(null, "SYS", DateTime.Now);
-            Aguarda(() => Servidor.executandoSolucionare);
+            Espera(() => !Servidor.executandoSolucionare, 120);
 
             DataRow ac = Sql("SELECT IdDesdProc, NrProcesso, Data, Codigo, Origem, Diario, Obsv FROM AcomProc").Rows.Cast<DataRow>().Single();
             Assert.Equal(new object[] { 1, "00012345620238260100", new DateTime(2026, 12, 10), "a1b2", 9, "DJSP | Ed. 3" }, ac.ItemArray.Take(6));
@@ -255,7 +229,7 @@ namespace FenviZa.Tests
                 + "<NrProcesso>" + Cnj + "</NrProcesso><Data>2026-12-10</Data><Controle>55</Controle></Andamento>");
             Servidor.executandoSolucionareAndamento = true;
             new ThreadSolucionareAndamento(null, "SYS");
-            Aguarda(() => Servidor.executandoSolucionareAndamento);
+            Espera(() => !Servidor.executandoSolucionareAndamento, 120);
 
             Assert.Equal(new object[] { 1, 1, Cnj, new DateTime(2026, 12, 10), -1, "Via WebService Alnevo", 0 },
                 Sql("SELECT IdProcesso, IdDesdProc, NrProcesso, Data, Origem, Diario, IdServico FROM AcomProc").Rows.Cast<DataRow>().Single().ItemArray);
@@ -272,7 +246,7 @@ namespace FenviZa.Tests
             Arquivo("indices.xml", "<Indice Data=\"" + DateTime.Today.ToString("yyyy-MM-dd") + "\"><DolarOC>5.1234</DolarOC><EuroC>6.10</EuroC><EuroV>6.20</EuroV></Indice>");
             Servidor.executandoBuscaIndFinanceiro = true;
             new ThreadIndFinanceiro();
-            Aguarda(() => Servidor.executandoBuscaIndFinanceiro);
+            Espera(() => !Servidor.executandoBuscaIndFinanceiro, 120);
 
             DataRow c = Sql("SELECT Data, Valor0, Valor1, Valor2 FROM Cotacoes").Rows.Cast<DataRow>().Single();
             Assert.Equal(new object[] { DateTime.Today, 5.1234m, 6.15m, DBNull.Value }, new[] { c["Data"], Convert.ToDecimal(c["Valor0"]), Convert.ToDecimal(c["Valor1"]), c["Valor2"] });

@@ -25,15 +25,11 @@ namespace FenviZa.Tests
             StandIns.NovoBanco();
             StandIns.ServicosWeb();
             string bin = AppDomain.CurrentDomain.BaseDirectory;
-            string pasta = Path.Combine(bin, "standins", "fenviza" + Guid.NewGuid().ToString("N").Substring(0, 8));
-            Directory.CreateDirectory(pasta);
+            string pasta = StandIns.PastaNova("fenviza" + Guid.NewGuid().ToString("N").Substring(0, 8));
             File.Copy(Path.Combine(bin, "FenviZa.exe"), Path.Combine(pasta, "FenviZa.exe"));
             File.WriteAllText(Path.Combine(pasta, "FenviZa.exe.config"),
                 File.ReadAllText(Path.Combine(bin, "FenviZa.exe.config")).Replace("127.0.0.1:8090", "127.0.0.1:" + StandIns.WebPorta));
-            TcpListener livre = new TcpListener(IPAddress.Loopback, 0);
-            livre.Start();
-            porta = ((IPEndPoint)livre.LocalEndpoint).Port;
-            livre.Stop();
+            porta = StandIns.PortaLivre();
             File.WriteAllText(Path.Combine(pasta, "FenviZa.ini"), "[DIV]\r\nConexaoStr=" + ConnectionManager.strConnStr +
                 "\r\nServidor=127.0.0.1\r\nPorta=" + porta + "\r\nRotinasImport=N\r\n");
 
@@ -52,8 +48,7 @@ namespace FenviZa.Tests
             fenviza = Process.Start(psi);
 
             string log = Path.Combine(pasta, "log", "Application");
-            for (int t = 0; t < 300 && !(Directory.Exists(log) && Directory.GetFiles(log, "*.log").Any(f => File.ReadAllText(f).Contains("Servidor Socket FenviZa iniciado"))); t++)
-                Thread.Sleep(100);
+            StandIns.Espera(() => Directory.Exists(log) && Directory.GetFiles(log, "*.log").Any(f => File.ReadAllText(f).Contains("Servidor Socket FenviZa iniciado")), 30);
             Assert.Contains(Directory.GetFiles(log, "*.log"), f => File.ReadAllText(f).Contains("Arquivo FenviZa.ini processado com sucesso"));
         }
 

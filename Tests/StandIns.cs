@@ -1,13 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Data;
+using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Text.RegularExpressions;
 using CamadaDados;
+using Xunit;
 
 // The program keeps its connection string and settings in statics, so tests run one at a time.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -127,7 +131,43 @@ namespace FenviZa.Tests
             }
         }
 
-        static int PortaLivre()
+        /// <summary>
+        /// Runs SQL on the current catalog through the data layer's ConnectionManager, the values
+        /// as @p0, @p1...; rows the code only reads are put in this way.
+        /// </summary>
+        public static DataTable Sql(string texto, params object[] valores)
+        {
+            List<SqlParameter> ps = valores.Select((v, i) => new SqlParameter("@p" + i, v)).ToList();
+            return new ConnectionManager().retornarTabela(texto, ps, "t");
+        }
+
+        /// <summary>Waits until condicao holds; the test fails after the given seconds.</summary>
+        public static void Espera(Func<bool> condicao, int segundos = 60)
+        {
+            DateTime limite = DateTime.Now.AddSeconds(segundos);
+            while (!condicao())
+            {
+                Assert.True(DateTime.Now < limite, "timed out");
+                Thread.Sleep(100);
+            }
+        }
+
+        /// <summary>
+        /// A connected loopback pair, as the messenger holds a client's socket: returns the
+        /// server's end and gives the client's.
+        /// </summary>
+        public static TcpClient Par(out TcpClient cliente)
+        {
+            TcpListener escuta = new TcpListener(IPAddress.Loopback, 0);
+            escuta.Start();
+            cliente = new TcpClient();
+            cliente.Connect((IPEndPoint)escuta.LocalEndpoint);
+            TcpClient servidor = escuta.AcceptTcpClient();
+            escuta.Stop();
+            return servidor;
+        }
+
+        public static int PortaLivre()
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
@@ -137,7 +177,7 @@ namespace FenviZa.Tests
         }
 
         // An empty folder under the test output (standins/<nome>), emptied again on each run.
-        static string PastaNova(string nome)
+        public static string PastaNova(string nome)
         {
             string p = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "standins", nome);
             if (Directory.Exists(p)) Directory.Delete(p, true);

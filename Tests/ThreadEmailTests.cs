@@ -14,6 +14,8 @@ using CamadaDados;
 using Principal;
 using Xunit;
 
+using static FenviZa.Tests.StandIns;
+
 namespace FenviZa.Tests
 {
     /// <summary>
@@ -31,12 +33,6 @@ namespace FenviZa.Tests
                 "SenhaCobr = 'x', EMailResp = 'resp@fenviza.test', DiasEnvioAtraso = '1111111', DataUEAniv = @p1", StandIns.Smtp(), Hoje);
             Servidor.alertaCompr = "0";
             Servidor.EmailsSMTPUserTxt = "N";
-        }
-
-        static DataTable Sql(string texto, params object[] valores)
-        {
-            List<SqlParameter> ps = valores.Select((v, i) => new SqlParameter("@p" + i, v)).ToList();
-            return new ConnectionManager().retornarTabela(texto, ps, "t");
         }
 
         static int Id(string insert, params object[] valores)
@@ -67,12 +63,7 @@ namespace FenviZa.Tests
             Servidor.parametro = new DBParametro().LerParametros();
             Servidor.executandoEmail = true;
             new ThreadEmail(viradaDia);
-            DateTime limite = DateTime.Now.AddSeconds(60);
-            while (Servidor.executandoEmail)
-            {
-                Assert.True(DateTime.Now < limite, "ThreadEmail did not finish");
-                Thread.Sleep(50);
-            }
+            Espera(() => !Servidor.executandoEmail);
         }
 
         // The day's first pass queues the reports; the next pass sends them.
