@@ -297,12 +297,9 @@ namespace WebServicesStandIn
         // setPublicacoes: "cod,ano|cod,ano" marks those publications of the user as exported.
         static void Exportadas(string arquivo, string usuario, string senha, string lista)
         {
-            foreach (string par in lista.Split('|'))
-            {
-                string[] c = par.Split(',');
-                Confirmar(arquivo, "Publicacoes", "Usuario", usuario, e => e.GetAttribute("Senha") == senha &&
-                    Campo(e, "codPublicacao") == c[0].Trim() && Campo(e, "anoPublicacao") == c[c.Length - 1].Trim());
-            }
+            string[][] pares = lista.Split('|').Select(par => par.Split(',')).ToArray();
+            Confirmar(arquivo, "Publicacoes", "Usuario", usuario, e => e.GetAttribute("Senha") == senha &&
+                pares.Any(c => Campo(e, "codPublicacao") == c[0].Trim() && Campo(e, "anoPublicacao") == c[c.Length - 1].Trim()));
         }
 
         static void Confirmar(string arquivo, string raiz, string atributo, string valor, Func<XmlElement, bool> filtro)
