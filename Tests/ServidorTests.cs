@@ -87,6 +87,11 @@ namespace FenviZa.Tests
                     Assert.NotNull(linha);
             }
 
+            public void Fecha()
+            {
+                tcp.Close();
+            }
+
             // msg does not arrive within a second.
             public void NaoRecebe(string msg)
             {
@@ -115,6 +120,10 @@ namespace FenviZa.Tests
             caio.Envia("40BEL@Olá");
             bel.Espera("40CAIO@Olá");
             ana.NaoRecebe("40CAIO@Olá");
+
+            // A manual request is not broadcast to the others.
+            caio.Envia("90AANDAM#01/12/2026");
+            bel.NaoRecebe("90AANDAM#01/12/2026");
         }
 
         [Fact]
@@ -122,13 +131,19 @@ namespace FenviZa.Tests
         {
             Cliente ana = new Cliente(porta, "10ANA");
             Cliente bel = new Cliente(porta, "10BEL");
-            Cliente novaAna = new Cliente(porta, "10ana");
+            Cliente novaAna = new Cliente(porta, "10ANA");
             novaAna.Espera("40ADMIN@#DUPLACONEXAO*127.0.0.1");
             novaAna.Espera("20BEL@");
 
             bel.Envia("40ANA@oi");
             novaAna.Espera("40BEL@oi");
             ana.NaoRecebe("40BEL@oi");
+
+            // The older connection ends: the list sent then still holds the new ANA, who still gets messages.
+            ana.Fecha();
+            bel.NaoRecebe("2");
+            bel.Envia("40ANA@de novo");
+            novaAna.Espera("40BEL@de novo");
         }
 
         [Fact]

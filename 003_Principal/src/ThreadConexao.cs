@@ -154,7 +154,7 @@ namespace Principal
                                     ThreadAndamentos call = new ThreadAndamentos(clientSocket, tipoConsulta, remetente, dataLimite);
                                 }
                             }
-                            if (mensagemRecebida.Contains("INOTAEXP"))
+                            else if (mensagemRecebida.Contains("INOTAEXP"))
                             {
                                 //Pedido de busca Advise
                                 DateTime dataLimite;
@@ -230,7 +230,9 @@ namespace Principal
 
             try
             {
-                clientsList.Remove(remetente);
+                // Um login duplicado já trocou a entrada: ela fica com a nova conexão
+                if (((CamadaMetadados.Conexao)clientsList[remetente])?.clientSocket == clientSocket)
+                    clientsList.Remove(remetente);
                 RotinasMsn.enviaListaUsuarios();
             }
             catch (Exception ex)
