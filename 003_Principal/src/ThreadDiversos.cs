@@ -172,7 +172,7 @@ namespace Principal
                     System.IO.Directory.CreateDirectory(dir);
 
                 string arquivoLocal = "Sisea_TORNEVIO_" + DateTime.Now.Day.ToString() + "-" + DateTime.Now.Month.ToString() + "-" + DateTime.Now.Year.ToString() + "_" + DateTime.Now.Hour.ToString() + "h" + DateTime.Now.Minute.ToString() + "m.zip";
-                baixarArquivo("ftp://download.servidor.example/backups/sisea_backup_" + DateTime.Now.Year + DateTime.Now.Month.ToString("00") + DateTime.Now.AddDays(-1).Day.ToString("00") + "_2300.zip", dir + arquivoLocal);
+                baixarArquivo("ftp://download.servidor.example/backups/sisea_backup_" + DateTime.Now.AddDays(-1).ToString("yyyyMMdd") + "_2300.zip", dir + arquivoLocal);
             }
             catch (Exception ex)
             {
