@@ -120,7 +120,6 @@ namespace SqlServerStandIn
         Resultado Executa(Comando c, Dictionary<string, object> parametros)
         {
             Resultado r = new Resultado { Tipo = c.Tipo };
-            if (c.Tipo == TipoComando.Nada) return r;
             if (c.Tipo == TipoComando.Backup) { Backup(c.Nos, parametros); return r; }
             using (SqliteCommand cmd = new SqliteCommand(c.Sql, con))
             {

@@ -200,7 +200,7 @@ namespace SqlServerStandIn
                 Resultado r = rs[i];
                 if (r.Colunas != null) w.Tabela(r);
                 ushort cmd = r.Tipo == TipoComando.Select ? (ushort)0xC1 : r.Tipo == TipoComando.Insert ? (ushort)0xC3 :
-                    r.Tipo == TipoComando.Update ? (ushort)0xC5 : r.Tipo == TipoComando.Delete ? (ushort)0xC4 : (ushort)0;
+                    r.Tipo == TipoComando.Update ? (ushort)0xC5 : (ushort)0;
                 bool ultimo = i == rs.Count - 1 && erro == null && !rpc;
                 w.Write(Done(done, (ushort)((r.Afetadas >= 0 ? 0x10 : 0) | (ultimo ? 0 : 1)), cmd, r.Afetadas < 0 ? 0 : r.Afetadas));
             }

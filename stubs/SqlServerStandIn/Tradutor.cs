@@ -33,7 +33,7 @@ namespace SqlServerStandIn
         }
     }
 
-    enum TipoComando { Select, Insert, Update, Delete, Backup, Nada, Outro }
+    enum TipoComando { Select, Insert, Update, Backup, Outro }
 
     class Comando
     {
@@ -58,11 +58,11 @@ namespace SqlServerStandIn
         {
             "SELECT", "FROM", "WHERE", "AND", "OR", "NOT", "ON", "JOIN", "LEFT", "RIGHT", "INNER", "OUTER", "CROSS",
             "WHEN", "THEN", "ELSE", "CASE", "SET", "BY", "AS", "LIKE", "IN", "IS", "BETWEEN", "HAVING", "VALUES",
-            "DISTINCT", "TOP", "UNION", "ALL", "EXISTS", "ESCAPE", "ORDER", "GROUP", "INTO", "INSERT", "UPDATE",
-            "DELETE", "WITH", "ASC", "DESC", "COLLATE", "LIMIT", "RETURN", "EXCEPT", "INTERSECT"
+            "DISTINCT", "TOP", "EXISTS", "ESCAPE", "ORDER", "GROUP", "INTO", "INSERT", "UPDATE",
+            "WITH", "ASC", "DESC", "COLLATE", "LIMIT", "RETURN"
         };
 
-        static readonly string[] Comparacoes = { "=", "<>", "!=", "<", ">", "<=", ">=", "!<", "!>" };
+        static readonly string[] Comparacoes = { "=", "<>", "<", ">", "<=", ">=" };
 
         public static string Junta(List<No> nos)
         {
@@ -127,7 +127,7 @@ namespace SqlServerStandIn
                 else
                 {
                     string dois = sql.Substring(i, Math.Min(2, n - i));
-                    string op = Array.IndexOf(new[] { "<=", ">=", "<>", "!=", "!<", "!>", "||" }, dois) >= 0 ? dois : c.ToString();
+                    string op = Array.IndexOf(new[] { "<=", ">=", "<>" }, dois) >= 0 ? dois : c.ToString();
                     r.Add(new No(Tipo.Op, op));
                     i += op.Length;
                 }
@@ -164,7 +164,7 @@ namespace SqlServerStandIn
                 Comando c = new Comando { Nos = inst, Tipo = TipoDe(inst) };
                 if (c.Tipo == TipoComando.Outro && inst[0].E("CREATE") && inst.Count > 2 && inst[1].E("TABLE"))
                     CriaTabela(inst);
-                else if (c.Tipo != TipoComando.Backup && c.Tipo != TipoComando.Nada)
+                else if (c.Tipo != TipoComando.Backup)
                     Reescreve(inst, catalogo);
                 c.Sql = Junta(inst);
                 c.JuntaParams(inst);
@@ -176,24 +176,20 @@ namespace SqlServerStandIn
         // T-SQL needs no ';' between statements: a statement keyword at the top level starts a new one.
         static List<List<No>> Divide(List<No> nos)
         {
-            string[] inicios = { "SELECT", "INSERT", "UPDATE", "DELETE", "WITH", "CREATE", "DROP", "ALTER", "BACKUP", "SET", "DECLARE", "USE", "GO", "TRUNCATE", "EXEC", "EXECUTE" };
+            string[] inicios = { "SELECT", "INSERT", "UPDATE", "WITH", "CREATE", "BACKUP" };
             List<List<No>> r = new List<List<No>>();
             List<No> atual = new List<No>();
             bool values = false, cte = false;
             for (int i = 0; i < nos.Count; i++)
             {
                 No n = nos[i];
-                if (n.E(";") || n.E("GO")) { Fecha(r, ref atual); continue; }
+                if (n.E(";")) { Fecha(r, ref atual); continue; }
                 bool inicio = n.T == Tipo.Palavra && inicios.Contains(n.S.ToUpperInvariant()) && atual.Count > 0;
                 if (inicio)
                 {
                     string primeiro = (atual[0].S ?? "").ToUpperInvariant();
-                    No ant = atual[atual.Count - 1];
-                    if (ant.E("UNION") || ant.E("ALL") || ant.E("EXCEPT") || ant.E("INTERSECT")) inicio = false;
-                    else if (primeiro == "WITH" && cte && !n.E("WITH") && !n.E("SET")) { inicio = false; cte = false; }
+                    if (primeiro == "WITH" && cte && !n.E("WITH")) { inicio = false; cte = false; }
                     else if (primeiro == "INSERT" && n.E("SELECT") && !values) inicio = false;
-                    else if (primeiro == "UPDATE" && n.E("SET")) inicio = false;
-                    else if (primeiro == "BACKUP" && n.E("WITH")) inicio = false;
                 }
                 if (inicio) Fecha(r, ref atual);
                 if (atual.Count == 0) { values = false; cte = n.E("WITH"); }
@@ -214,13 +210,11 @@ namespace SqlServerStandIn
         {
             No p = inst[0];
             if (p.E("WITH"))
-                p = inst.FirstOrDefault(n => n.E("SELECT") || n.E("INSERT") || n.E("UPDATE") || n.E("DELETE")) ?? p;
+                p = inst.FirstOrDefault(n => n.E("SELECT") || n.E("INSERT") || n.E("UPDATE")) ?? p;
             if (p.E("SELECT")) return TipoComando.Select;
             if (p.E("INSERT")) return TipoComando.Insert;
             if (p.E("UPDATE")) return TipoComando.Update;
-            if (p.E("DELETE")) return TipoComando.Delete;
             if (p.E("BACKUP")) return TipoComando.Backup;
-            if (p.E("SET") || p.E("USE")) return TipoComando.Nada;
             return TipoComando.Outro;
         }
 
@@ -389,7 +383,7 @@ namespace SqlServerStandIn
         static bool Fronteira(No n)
         {
             return n.T == Tipo.Virgula || (n.T == Tipo.Palavra && Chaves.Contains(n.S)) ||
-                (n.T == Tipo.Op && (Comparacoes.Contains(n.S) || n.S == "||" || n.S == ";"));
+                (n.T == Tipo.Op && (Comparacoes.Contains(n.S) || n.S == ";"));
         }
 
         static int FimPrimario(List<No> L, int k)
