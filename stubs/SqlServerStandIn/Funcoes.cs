@@ -11,7 +11,7 @@ namespace SqlServerStandIn
     {
         public const string Formato = "yyyy-MM-dd HH:mm:ss.fff";
         static readonly DateTime Base = new DateTime(1900, 1, 1);
-        static readonly string[] Formatos = { "yyyy-MM-dd HH:mm:ss.FFFFFFF", "yyyy-MM-ddTHH:mm:ss.FFFFFFF", "yyyy-MM-dd HH:mm", "yyyy-MM-dd", "yyyyMMdd", "yyyyMMdd HH:mm:ss.FFF" };
+        static readonly string[] Formatos = { "yyyy-MM-dd HH:mm:ss.FFFFFFF", "yyyy-MM-dd" };
 
         public static string Texto(DateTime d) { return d.ToString(Formato, CultureInfo.InvariantCulture); }
 
@@ -30,77 +30,24 @@ namespace SqlServerStandIn
             throw new ErroSql(241, "Conversion failed when converting date and/or time from character string.");
         }
 
-        public static string Parte(string p)
+        // The project's DATEADD and DATEDIFF name one datepart: dd (days).
+        static void Parte(string p)
         {
-            switch (p.ToLowerInvariant())
-            {
-                case "year": case "yy": case "yyyy": return "y";
-                case "quarter": case "qq": case "q": return "q";
-                case "month": case "mm": case "m": return "m";
-                case "dayofyear": case "dy": case "y": return "dy";
-                case "day": case "dd": case "d": return "d";
-                case "week": case "wk": case "ww": return "w";
-                case "weekday": case "dw": return "dw";
-                case "hour": case "hh": return "h";
-                case "minute": case "mi": case "n": return "mi";
-                case "second": case "ss": case "s": return "s";
-                case "millisecond": case "ms": return "ms";
-            }
-            throw new ErroSql(155, "'" + p + "' is not a recognized datepart option.");
+            if (p.ToLowerInvariant() != "dd")
+                throw new ErroSql(155, "'" + p + "' is not a recognized datepart option.");
         }
 
         public static DateTime Soma(string parte, double n, DateTime d)
         {
-            int i = (int)Math.Truncate(n);
-            switch (Parte(parte))
-            {
-                case "y": return d.AddYears(i);
-                case "q": return d.AddMonths(3 * i);
-                case "m": return d.AddMonths(i);
-                case "w": return d.AddDays(7 * i);
-                case "h": return d.AddHours(i);
-                case "mi": return d.AddMinutes(i);
-                case "s": return d.AddSeconds(i);
-                case "ms": return d.AddMilliseconds(i);
-                default: return d.AddDays(i);
-            }
+            Parte(parte);
+            return d.AddDays((int)Math.Truncate(n));
         }
 
-        // Counts the boundaries crossed between a and b, as DATEDIFF does.
+        // Counts the day boundaries crossed between a and b, as DATEDIFF(dd, ...) does.
         public static long Diferenca(string parte, DateTime a, DateTime b)
         {
-            switch (Parte(parte))
-            {
-                case "y": return b.Year - a.Year;
-                case "q": return (b.Year - a.Year) * 4 + (b.Month - 1) / 3 - (a.Month - 1) / 3;
-                case "m": return (b.Year - a.Year) * 12 + b.Month - a.Month;
-                case "w": return ((long)(b.Date - a.Date).TotalDays + (int)a.DayOfWeek - (int)b.DayOfWeek) / 7;
-                case "h": return (long)(Trunca(b, TimeSpan.TicksPerHour) - Trunca(a, TimeSpan.TicksPerHour)) / TimeSpan.TicksPerHour;
-                case "mi": return (long)(Trunca(b, TimeSpan.TicksPerMinute) - Trunca(a, TimeSpan.TicksPerMinute)) / TimeSpan.TicksPerMinute;
-                case "s": return (long)(Trunca(b, TimeSpan.TicksPerSecond) - Trunca(a, TimeSpan.TicksPerSecond)) / TimeSpan.TicksPerSecond;
-                case "ms": return (long)(b - a).TotalMilliseconds;
-                default: return (long)(b.Date - a.Date).TotalDays;
-            }
-        }
-
-        static long Trunca(DateTime d, long unidade) { return d.Ticks - d.Ticks % unidade; }
-
-        public static long ParteDe(string parte, DateTime d)
-        {
-            switch (Parte(parte))
-            {
-                case "y": return d.Year;
-                case "q": return (d.Month - 1) / 3 + 1;
-                case "m": return d.Month;
-                case "dy": return d.DayOfYear;
-                case "w": return (d.DayOfYear + (int)new DateTime(d.Year, 1, 1).DayOfWeek - 1) / 7 + 1;
-                case "dw": return (int)d.DayOfWeek + 1;
-                case "h": return d.Hour;
-                case "mi": return d.Minute;
-                case "s": return d.Second;
-                case "ms": return d.Millisecond;
-                default: return d.Day;
-            }
+            Parte(parte);
+            return (long)(b.Date - a.Date).TotalDays;
         }
     }
 
@@ -187,12 +134,6 @@ namespace SqlServerStandIn
         protected override object Calcula(object[] a) { return Datas.Diferenca((string)a[0], Datas.Le(a[1]), Datas.Le(a[2])); }
     }
 
-    [SqliteFunction(Name = "DATEPART", Arguments = 2, FuncType = FunctionType.Scalar)]
-    class FDatePart : Funcao
-    {
-        protected override object Calcula(object[] a) { return Datas.ParteDe((string)a[0], Datas.Le(a[1])); }
-    }
-
     // ISNUMERIC: 1 when the text converts to some numeric type (SQL Server also takes a currency sign).
     [SqliteFunction(Name = "ISNUMERIC", Arguments = 1, FuncType = FunctionType.Scalar)]
     class FIsNumeric : Funcao
@@ -223,9 +164,6 @@ namespace SqlServerStandIn
             throw new ErroSql(245, "Conversion failed when converting the nvarchar value '" + s + "' to data type int.");
         }
     }
-
-    [SqliteFunction(Name = "TSQL_DATETIME", Arguments = 1, FuncType = FunctionType.Scalar)]
-    class FDateTime : Funcao { protected override object Calcula(object[] a) { return Datas.Texto(Datas.Le(a[0])); } }
 
     // a + b and a - b: text + text concatenates, a datetime plus or minus a number moves by days,
     // text with a number converts the text to a number.

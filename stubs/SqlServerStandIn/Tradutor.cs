@@ -1,7 +1,7 @@
 // Stands in for Microsoft SQL Server (part of SqlServerStandIn): turns the T-SQL that the project
 // sends into SQLite statements. Batches are split into statements, TOP becomes LIMIT, + and - go
-// through functions that add text, numbers and datetimes as SQL Server does, CAST/CONVERT follow
-// SQL Server's conversions, and CREATE TABLE gets SQLite types and the SQL Server collation.
+// through functions that add text, numbers and datetimes as SQL Server does, CAST AS INT follows
+// SQL Server's conversion, and CREATE TABLE gets SQLite types and the SQL Server collation.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -258,34 +258,24 @@ namespace SqlServerStandIn
                 {
                     string v = n.S.ToUpperInvariant();
                     if (v == "@@IDENTITY") L[i] = Chamada("last_insert_rowid");
-                    else if (v == "@@ROWCOUNT") L[i] = Chamada("changes");
                     else throw new ErroSql(137, "Must declare the scalar variable \"" + n.S + "\".");
                     continue;
                 }
                 if (n.T != Tipo.Palavra) continue;
                 string nome = n.S.ToUpperInvariant();
-                if (nome == "CURRENT_TIMESTAMP") { L[i] = Chamada("GETDATE"); continue; }
                 if (i + 1 >= L.Count || L[i + 1].T != Tipo.Grupo || (i > 0 && L[i - 1].E("."))) continue;
                 List<No> args = L[i + 1].Filhos;
                 switch (nome)
                 {
-                    case "SYSDATETIME": n.S = "GETDATE"; break;
                     case "DB_NAME": L[i] = new No(Tipo.Texto, "'" + catalogo.Replace("'", "''") + "'"); L.RemoveAt(i + 1); break;
-                    case "SCOPE_IDENTITY": n.S = "last_insert_rowid"; break;
                     case "ISNULL": n.S = "IFNULL"; break;
                     case "SUBSTRING": n.S = "SUBSTR"; break;
-                    case "LEN": n.S = "LENGTH"; L[i + 1] = new No(Tipo.Grupo, new List<No> { new No(Tipo.Palavra, "RTRIM"), L[i + 1] }); break;
-                    case "DATEADD": case "DATEDIFF": case "DATEPART": case "DATENAME":
+                    case "DATEADD": case "DATEDIFF":
                         if (args.Count > 0 && args[0].T == Tipo.Palavra) args[0] = new No(Tipo.Texto, "'" + args[0].S.ToLowerInvariant() + "'");
                         break;
                     case "CAST":
                         int a = args.FindLastIndex(x => x.E("AS"));
                         if (a > 0) Converte(L, i, args.GetRange(0, a), args.GetRange(a + 1, args.Count - a - 1));
-                        break;
-                    case "CONVERT":
-                        int v = args.FindIndex(x => x.T == Tipo.Virgula);
-                        int w = args.FindIndex(v + 1, x => x.T == Tipo.Virgula);
-                        if (v > 0) Converte(L, i, args.GetRange(v + 1, (w < 0 ? args.Count : w) - v - 1), args.GetRange(0, v));
                         break;
                 }
             }
@@ -296,17 +286,12 @@ namespace SqlServerStandIn
             return new No(Tipo.Seq, new List<No> { new No(Tipo.Palavra, nome), new No(Tipo.Grupo, args.ToList()) });
         }
 
-        // CAST/CONVERT: to integer and datetime through functions that fail as SQL Server does.
+        // CAST(x AS INT), the one CAST the project sends: through a function that fails as SQL Server does.
         static void Converte(List<No> L, int i, List<No> valor, List<No> tipo)
         {
             string t = tipo.Count > 0 ? tipo[0].S.Trim('"').ToUpperInvariant() : "";
-            No v = new No(Tipo.Seq, valor);
-            No r;
-            if (t.Contains("INT") || t == "BIT") r = Chamada("TSQL_INT", v);
-            else if (t.Contains("DATE") || t.Contains("TIME")) r = Chamada("TSQL_DATETIME", v);
-            else if (t.Contains("CHAR") || t.Contains("TEXT")) r = Chamada("CAST", v, new No(Tipo.Palavra, "AS"), new No(Tipo.Palavra, "TEXT"));
-            else r = Chamada("CAST", v, new No(Tipo.Palavra, "AS"), new No(Tipo.Palavra, "REAL"));
-            L[i] = r;
+            if (!t.Contains("INT")) return;
+            L[i] = Chamada("TSQL_INT", new No(Tipo.Seq, valor));
             L.RemoveAt(i + 1);
         }
 
