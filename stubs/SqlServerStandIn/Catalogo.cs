@@ -20,8 +20,7 @@ namespace SqlServerStandIn
     // TDS types sent for result columns.
     static class TipoTds
     {
-        public const byte IntN = 0x26, BitN = 0x68, FltN = 0x6D, MoneyN = 0x6E, DateTimeN = 0x6F, NumericN = 0x6C,
-            NVarChar = 0xE7, VarBinary = 0xA5;
+        public const byte IntN = 0x26, FltN = 0x6D, DateTimeN = 0x6F, NumericN = 0x6C, NVarChar = 0xE7, VarBinary = 0xA5;
     }
 
     class Coluna
@@ -168,16 +167,12 @@ namespace SqlServerStandIn
         static Coluna Declarada(string d)
         {
             if (d == "") return null;
-            Func<string[], bool> tem = ps => ps.Any(p => d.Contains(p));
-            if (tem(new[] { "CHAR", "TEXT", "CLOB", "XML", "UNIQUEIDENTIFIER", "SYSNAME" })) return new Coluna { Tipo = TipoTds.NVarChar };
-            if (tem(new[] { "MONEY" })) return new Coluna { Tipo = TipoTds.MoneyN, Tam = 8 };
-            if (tem(new[] { "BIGINT" })) return new Coluna { Tipo = TipoTds.IntN, Tam = 8 };
-            if (tem(new[] { "INT" })) return new Coluna { Tipo = TipoTds.IntN, Tam = 4 };
-            if (d == "BIT") return new Coluna { Tipo = TipoTds.BitN, Tam = 1 };
-            if (tem(new[] { "DATE", "TIME" })) return new Coluna { Tipo = TipoTds.DateTimeN, Tam = 8 };
-            if (tem(new[] { "FLOAT", "REAL", "DOUBLE" })) return new Coluna { Tipo = TipoTds.FltN, Tam = 8 };
-            if (tem(new[] { "BINARY", "BLOB", "IMAGE" })) return new Coluna { Tipo = TipoTds.VarBinary };
-            if (tem(new[] { "DECIMAL", "NUMERIC" }))
+            if (d.Contains("NVARCHAR")) return new Coluna { Tipo = TipoTds.NVarChar };
+            if (d.Contains("INT")) return new Coluna { Tipo = TipoTds.IntN, Tam = 4 };
+            if (d.Contains("DATETIME")) return new Coluna { Tipo = TipoTds.DateTimeN, Tam = 8 };
+            if (d.Contains("FLOAT")) return new Coluna { Tipo = TipoTds.FltN, Tam = 8 };
+            if (d.Contains("VARBINARY")) return new Coluna { Tipo = TipoTds.VarBinary };
+            if (d.Contains("DECIMAL"))
             {
                 Match m = Regex.Match(d, @"\(\s*(\d+)\s*(,\s*(\d+)\s*)?\)");
                 return new Coluna { Tipo = TipoTds.NumericN, Tam = 17, Precisao = m.Success ? byte.Parse(m.Groups[1].Value) : (byte)18,
@@ -189,7 +184,7 @@ namespace SqlServerStandIn
         // An expression column has no declared type: its values decide.
         static Coluna PelosValores(List<object> vs)
         {
-            if (vs.Count > 0 && vs.All(v => v is long || v is int || v is bool)) return new Coluna { Tipo = TipoTds.IntN, Tam = 4 };
+            if (vs.Count > 0 && vs.All(v => v is long || v is int)) return new Coluna { Tipo = TipoTds.IntN, Tam = 4 };
             if (vs.Count > 0 && vs.All(v => v is long || v is int || v is double || v is decimal)) return new Coluna { Tipo = TipoTds.FltN, Tam = 8 };
             if (vs.Count > 0 && vs.All(v => v is DateTime || (v is string && DataCanonica.IsMatch((string)v)))) return new Coluna { Tipo = TipoTds.DateTimeN, Tam = 8 };
             if (vs.Count > 0 && vs.All(v => v is byte[])) return new Coluna { Tipo = TipoTds.VarBinary };
@@ -204,11 +199,9 @@ namespace SqlServerStandIn
             switch (c.Tipo)
             {
                 case TipoTds.IntN:
-                case TipoTds.BitN:
                     if (v is string) { double d; return double.TryParse((string)v, NumberStyles.Float, inv, out d) ? (long)d : 0L; }
                     return Convert.ToInt64(v is double ? Math.Truncate((double)v) : v);
                 case TipoTds.FltN:
-                case TipoTds.MoneyN:
                 case TipoTds.NumericN:
                     if (v is string) { double d; return double.TryParse((string)v, NumberStyles.Float, inv, out d) ? d : 0.0; }
                     return Convert.ToDouble(v);
@@ -220,7 +213,6 @@ namespace SqlServerStandIn
                     return v as byte[] ?? System.Text.Encoding.UTF8.GetBytes(Convert.ToString(v, inv));
                 default:
                     if (v is DateTime) return Datas.Texto((DateTime)v);
-                    if (v is bool) return (bool)v ? "1" : "0";
                     return Convert.ToString(v, inv);
             }
         }

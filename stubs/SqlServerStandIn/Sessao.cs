@@ -299,13 +299,7 @@ namespace SqlServerStandIn
                     case TipoTds.IntN:
                         if (c.Tam == 4) Write((int)(long)v); else Write((long)v);
                         break;
-                    case TipoTds.BitN: Write((byte)((long)v != 0 ? 1 : 0)); break;
                     case TipoTds.FltN: Write((double)v); break;
-                    case TipoTds.MoneyN:
-                        long x = (long)Math.Round((double)v * 10000);
-                        Write((int)(x >> 32));
-                        Write((uint)x);
-                        break;
                     case TipoTds.DateTimeN:
                         DateTime d = (DateTime)v;
                         long t = (long)Math.Round(d.TimeOfDay.Ticks * 300.0 / TimeSpan.TicksPerSecond);

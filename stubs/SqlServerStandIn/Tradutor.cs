@@ -410,8 +410,8 @@ namespace SqlServerStandIn
         }
 
         // ---------------------------------------------------------------- CREATE TABLE
-        static readonly string[] TiposTexto = { "CHAR", "VARCHAR", "NCHAR", "NVARCHAR", "TEXT", "NTEXT", "SYSNAME", "UNIQUEIDENTIFIER", "XML" };
-        static readonly string[] TiposData = { "DATETIME", "SMALLDATETIME", "DATE", "DATETIME2" };
+        static readonly string[] TiposTexto = { "NVARCHAR" };
+        static readonly string[] TiposData = { "DATETIME" };
 
         static void CriaTabela(List<No> inst)
         {
@@ -431,7 +431,7 @@ namespace SqlServerStandIn
 
         static List<No> Coluna(List<No> def)
         {
-            if (def.Count < 2 || def[0].E("CONSTRAINT") || def[0].E("PRIMARY") || def[0].E("UNIQUE") || def[0].E("FOREIGN") || def[0].E("CHECK"))
+            if (def.Count < 2)
                 return def;
             string tipo = def[1].S.Trim('"').ToUpperInvariant();
             List<No> r = new List<No> { def[0] };
@@ -441,7 +441,7 @@ namespace SqlServerStandIn
                 r.AddRange(new[] { "INTEGER", "PRIMARY", "KEY", "AUTOINCREMENT" }.Select(s => new No(Tipo.Palavra, s)));
                 for (; k < def.Count; k++)
                 {
-                    if (def[k].E("IDENTITY") || def[k].E("PRIMARY") || def[k].E("KEY") || def[k].E("CLUSTERED") || def[k].E("NONCLUSTERED")) continue;
+                    if (def[k].E("IDENTITY") || def[k].E("PRIMARY") || def[k].E("KEY")) continue;
                     if (def[k].T == Tipo.Grupo && def[k - 1].E("IDENTITY")) continue;
                     r.Add(def[k]);
                 }
