@@ -14,7 +14,6 @@ namespace SqlServerStandIn
     {
         // SQL_Latin1_General_CP1_CI_AS: LCID 0x0409, case-insensitive, sort id 52 (code page 1252).
         static readonly byte[] Colacao = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
-        static readonly Encoding Ansi = Encoding.GetEncoding(1252);
         static readonly DateTime Base = new DateTime(1900, 1, 1);
         static readonly object Ausente = new object();
 
@@ -320,6 +319,8 @@ namespace SqlServerStandIn
         }
 
         // ------------------------------------------------------------ RPC parameter reader
+        // SqlClient infers the types from the project's values: int INTN, double FLTN, DateTime DATETIMN,
+        // decimal NUMERICN, string (and DBNull) NVARCHAR, byte[] BIGVARBINARY.
         class Leitor
         {
             readonly byte[] b;
@@ -335,37 +336,20 @@ namespace SqlServerStandIn
             public object Valor()
             {
                 byte t = U8();
-                int fixo = Array.IndexOf(new byte[] { 0x1F, 0x30, 0x32, 0x34, 0x38, 0x7F, 0x3B, 0x3E, 0x3C, 0x7A, 0x3D, 0x3A }, t);
-                if (fixo >= 0)
-                    return Converte(t, Bytes(new[] { 0, 1, 1, 2, 4, 8, 4, 8, 8, 4, 8, 4 }[fixo]), 0);
                 switch (t)
                 {
-                    case 0x26: case 0x68: case 0x6D: case 0x6E: case 0x6F: case 0x24:
+                    case 0x26: case 0x6D: case 0x6F:
                         U8();
                         return Converte(t, Bytes(U8()), 0);
-                    case 0x6A: case 0x6C:
+                    case 0x6C:
                         U8(); U8();
                         byte escala = U8();
                         return Converte(t, Bytes(U8()), escala);
-                    case 0x28:
-                        return Converte(t, Bytes(U8()), 0);
-                    case 0x29: case 0x2A: case 0x2B:
-                        byte esc = U8();
-                        return Converte(t, Bytes(U8()), esc);
-                    case 0xA7: case 0xAF: case 0xE7: case 0xEF: case 0xA5: case 0xAD:
+                    case 0xE7: case 0xA5:
                         int max = U16();
-                        if (t != 0xA5 && t != 0xAD) Pos += 5;
+                        if (t == 0xE7) Pos += 5;
                         byte[] v = max == 0xFFFF ? Plp() : Curto();
-                        return v == null ? DBNull.Value : t == 0xE7 || t == 0xEF ? Encoding.Unicode.GetString(v) :
-                            t == 0xA7 || t == 0xAF ? Ansi.GetString(v) : (object)v;
-                    case 0x23: case 0x63: case 0x22:
-                        Pos += 4;
-                        if (t != 0x22) Pos += 5;
-                        int n = BitConverter.ToInt32(b, Pos);
-                        Pos += 4;
-                        if (n < 0) return DBNull.Value;
-                        byte[] l = Bytes(n);
-                        return t == 0x63 ? Encoding.Unicode.GetString(l) : t == 0x23 ? Ansi.GetString(l) : (object)l;
+                        return v == null ? DBNull.Value : t == 0xE7 ? Encoding.Unicode.GetString(v) : (object)v;
                 }
                 throw new NotSupportedException("TDS type 0x" + t.ToString("X2") + " in an RPC parameter");
             }
@@ -389,28 +373,17 @@ namespace SqlServerStandIn
 
             static object Converte(byte t, byte[] v, byte escala)
             {
-                if (v.Length == 0 || t == 0x1F) return DBNull.Value;
+                if (v.Length == 0) return DBNull.Value;
                 switch (t)
                 {
-                    case 0x6D: case 0x3B: case 0x3E:
-                        return v.Length == 4 ? (double)BitConverter.ToSingle(v, 0) : BitConverter.ToDouble(v, 0);
-                    case 0x6E: case 0x3C: case 0x7A:
-                        long dm = v.Length == 4 ? BitConverter.ToInt32(v, 0) : ((long)BitConverter.ToInt32(v, 0) << 32) | BitConverter.ToUInt32(v, 4);
-                        return dm / 10000.0;
-                    case 0x6F: case 0x3D: case 0x3A:
-                        if (v.Length == 4) return Datas.Texto(Base.AddDays(BitConverter.ToUInt16(v, 0)).AddMinutes(BitConverter.ToUInt16(v, 2)));
+                    case 0x6D:
+                        return BitConverter.ToDouble(v, 0);
+                    case 0x6F:
                         return Datas.Texto(Base.AddDays(BitConverter.ToInt32(v, 0)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(v, 4) / 0.3)));
-                    case 0x6A: case 0x6C:
+                    case 0x6C:
                         double x = 0;
                         for (int i = v.Length - 1; i >= 1; i--) x = x * 256 + v[i];
                         return (v[0] == 1 ? 1 : -1) * x / Math.Pow(10, escala);
-                    case 0x24: return new Guid(v).ToString().ToUpperInvariant();
-                    case 0x28: case 0x29: case 0x2A: case 0x2B:
-                        DateTime d = new DateTime(1, 1, 1);
-                        int tt = t == 0x28 ? 0 : v.Length - (t == 0x29 ? 0 : t == 0x2A ? 3 : 5);
-                        if (t != 0x28) { long u = 0; for (int i = tt - 1; i >= 0; i--) u = u * 256 + v[i]; d = d.AddTicks(u * (long)Math.Pow(10, 7 - escala)); }
-                        if (t != 0x29) d = d.AddDays(v[tt] | v[tt + 1] << 8 | v[tt + 2] << 16);
-                        return Datas.Texto(d);
                 }
                 long r = 0;
                 for (int i = v.Length - 1; i >= 0; i--) r = r << 8 | v[i];
