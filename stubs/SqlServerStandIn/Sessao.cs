@@ -107,7 +107,7 @@ namespace SqlServerStandIn
             Escritor w = new Escritor();
             try
             {
-                catalogo = Catalogo.Abre(nome == "" ? "master" : nome, true);
+                catalogo = Catalogo.Abre(nome, true);
             }
             catch (ErroSql e)
             {
