@@ -1,7 +1,7 @@
 // Stands in for Microsoft SQL Server (part of SqlServerStandIn): turns the T-SQL that the project
 // sends into SQLite statements. Batches are split into statements, TOP becomes LIMIT, + and - go
-// through functions that add text, numbers and datetimes as SQL Server does, CAST/CONVERT follow
-// SQL Server's conversions, and CREATE TABLE gets SQLite types and the SQL Server collation.
+// through functions that add text, numbers and datetimes as SQL Server does, CAST AS INT follows
+// SQL Server's conversion, and CREATE TABLE gets SQLite types and the SQL Server collation.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,7 +33,7 @@ namespace SqlServerStandIn
         }
     }
 
-    enum TipoComando { Select, Insert, Update, Delete, Backup, Nada, Outro }
+    enum TipoComando { Select, Insert, Update, Backup, Outro }
 
     class Comando
     {
@@ -58,11 +58,11 @@ namespace SqlServerStandIn
         {
             "SELECT", "FROM", "WHERE", "AND", "OR", "NOT", "ON", "JOIN", "LEFT", "RIGHT", "INNER", "OUTER", "CROSS",
             "WHEN", "THEN", "ELSE", "CASE", "SET", "BY", "AS", "LIKE", "IN", "IS", "BETWEEN", "HAVING", "VALUES",
-            "DISTINCT", "TOP", "UNION", "ALL", "EXISTS", "ESCAPE", "ORDER", "GROUP", "INTO", "INSERT", "UPDATE",
-            "DELETE", "WITH", "ASC", "DESC", "COLLATE", "LIMIT", "RETURN", "EXCEPT", "INTERSECT"
+            "DISTINCT", "TOP", "EXISTS", "ESCAPE", "ORDER", "GROUP", "INTO", "INSERT", "UPDATE",
+            "WITH", "ASC", "DESC", "COLLATE", "LIMIT", "RETURN"
         };
 
-        static readonly string[] Comparacoes = { "=", "<>", "!=", "<", ">", "<=", ">=", "!<", "!>" };
+        static readonly string[] Comparacoes = { "=", "<>", "<", ">", "<=", ">=" };
 
         public static string Junta(List<No> nos)
         {
@@ -127,7 +127,7 @@ namespace SqlServerStandIn
                 else
                 {
                     string dois = sql.Substring(i, Math.Min(2, n - i));
-                    string op = Array.IndexOf(new[] { "<=", ">=", "<>", "!=", "!<", "!>", "||" }, dois) >= 0 ? dois : c.ToString();
+                    string op = Array.IndexOf(new[] { "<=", ">=", "<>" }, dois) >= 0 ? dois : c.ToString();
                     r.Add(new No(Tipo.Op, op));
                     i += op.Length;
                 }
@@ -164,7 +164,7 @@ namespace SqlServerStandIn
                 Comando c = new Comando { Nos = inst, Tipo = TipoDe(inst) };
                 if (c.Tipo == TipoComando.Outro && inst[0].E("CREATE") && inst.Count > 2 && inst[1].E("TABLE"))
                     CriaTabela(inst);
-                else if (c.Tipo != TipoComando.Backup && c.Tipo != TipoComando.Nada)
+                else if (c.Tipo != TipoComando.Backup)
                     Reescreve(inst, catalogo);
                 c.Sql = Junta(inst);
                 c.JuntaParams(inst);
@@ -176,24 +176,20 @@ namespace SqlServerStandIn
         // T-SQL needs no ';' between statements: a statement keyword at the top level starts a new one.
         static List<List<No>> Divide(List<No> nos)
         {
-            string[] inicios = { "SELECT", "INSERT", "UPDATE", "DELETE", "WITH", "CREATE", "DROP", "ALTER", "BACKUP", "SET", "DECLARE", "USE", "GO", "TRUNCATE", "EXEC", "EXECUTE" };
+            string[] inicios = { "SELECT", "INSERT", "UPDATE", "WITH", "CREATE", "BACKUP" };
             List<List<No>> r = new List<List<No>>();
             List<No> atual = new List<No>();
             bool values = false, cte = false;
             for (int i = 0; i < nos.Count; i++)
             {
                 No n = nos[i];
-                if (n.E(";") || n.E("GO")) { Fecha(r, ref atual); continue; }
+                if (n.E(";")) { Fecha(r, ref atual); continue; }
                 bool inicio = n.T == Tipo.Palavra && inicios.Contains(n.S.ToUpperInvariant()) && atual.Count > 0;
                 if (inicio)
                 {
                     string primeiro = (atual[0].S ?? "").ToUpperInvariant();
-                    No ant = atual[atual.Count - 1];
-                    if (ant.E("UNION") || ant.E("ALL") || ant.E("EXCEPT") || ant.E("INTERSECT")) inicio = false;
-                    else if (primeiro == "WITH" && cte && !n.E("WITH") && !n.E("SET")) { inicio = false; cte = false; }
+                    if (primeiro == "WITH" && cte && !n.E("WITH")) { inicio = false; cte = false; }
                     else if (primeiro == "INSERT" && n.E("SELECT") && !values) inicio = false;
-                    else if (primeiro == "UPDATE" && n.E("SET")) inicio = false;
-                    else if (primeiro == "BACKUP" && n.E("WITH")) inicio = false;
                 }
                 if (inicio) Fecha(r, ref atual);
                 if (atual.Count == 0) { values = false; cte = n.E("WITH"); }
@@ -214,13 +210,11 @@ namespace SqlServerStandIn
         {
             No p = inst[0];
             if (p.E("WITH"))
-                p = inst.FirstOrDefault(n => n.E("SELECT") || n.E("INSERT") || n.E("UPDATE") || n.E("DELETE")) ?? p;
+                p = inst.FirstOrDefault(n => n.E("SELECT") || n.E("INSERT") || n.E("UPDATE")) ?? p;
             if (p.E("SELECT")) return TipoComando.Select;
             if (p.E("INSERT")) return TipoComando.Insert;
             if (p.E("UPDATE")) return TipoComando.Update;
-            if (p.E("DELETE")) return TipoComando.Delete;
             if (p.E("BACKUP")) return TipoComando.Backup;
-            if (p.E("SET") || p.E("USE")) return TipoComando.Nada;
             return TipoComando.Outro;
         }
 
@@ -264,34 +258,24 @@ namespace SqlServerStandIn
                 {
                     string v = n.S.ToUpperInvariant();
                     if (v == "@@IDENTITY") L[i] = Chamada("last_insert_rowid");
-                    else if (v == "@@ROWCOUNT") L[i] = Chamada("changes");
                     else throw new ErroSql(137, "Must declare the scalar variable \"" + n.S + "\".");
                     continue;
                 }
                 if (n.T != Tipo.Palavra) continue;
                 string nome = n.S.ToUpperInvariant();
-                if (nome == "CURRENT_TIMESTAMP") { L[i] = Chamada("GETDATE"); continue; }
                 if (i + 1 >= L.Count || L[i + 1].T != Tipo.Grupo || (i > 0 && L[i - 1].E("."))) continue;
                 List<No> args = L[i + 1].Filhos;
                 switch (nome)
                 {
-                    case "SYSDATETIME": n.S = "GETDATE"; break;
                     case "DB_NAME": L[i] = new No(Tipo.Texto, "'" + catalogo.Replace("'", "''") + "'"); L.RemoveAt(i + 1); break;
-                    case "SCOPE_IDENTITY": n.S = "last_insert_rowid"; break;
                     case "ISNULL": n.S = "IFNULL"; break;
                     case "SUBSTRING": n.S = "SUBSTR"; break;
-                    case "LEN": n.S = "LENGTH"; L[i + 1] = new No(Tipo.Grupo, new List<No> { new No(Tipo.Palavra, "RTRIM"), L[i + 1] }); break;
-                    case "DATEADD": case "DATEDIFF": case "DATEPART": case "DATENAME":
+                    case "DATEADD": case "DATEDIFF":
                         if (args.Count > 0 && args[0].T == Tipo.Palavra) args[0] = new No(Tipo.Texto, "'" + args[0].S.ToLowerInvariant() + "'");
                         break;
                     case "CAST":
                         int a = args.FindLastIndex(x => x.E("AS"));
                         if (a > 0) Converte(L, i, args.GetRange(0, a), args.GetRange(a + 1, args.Count - a - 1));
-                        break;
-                    case "CONVERT":
-                        int v = args.FindIndex(x => x.T == Tipo.Virgula);
-                        int w = args.FindIndex(v + 1, x => x.T == Tipo.Virgula);
-                        if (v > 0) Converte(L, i, args.GetRange(v + 1, (w < 0 ? args.Count : w) - v - 1), args.GetRange(0, v));
                         break;
                 }
             }
@@ -302,17 +286,12 @@ namespace SqlServerStandIn
             return new No(Tipo.Seq, new List<No> { new No(Tipo.Palavra, nome), new No(Tipo.Grupo, args.ToList()) });
         }
 
-        // CAST/CONVERT: to integer and datetime through functions that fail as SQL Server does.
+        // CAST(x AS INT), the one CAST the project sends: through a function that fails as SQL Server does.
         static void Converte(List<No> L, int i, List<No> valor, List<No> tipo)
         {
             string t = tipo.Count > 0 ? tipo[0].S.Trim('"').ToUpperInvariant() : "";
-            No v = new No(Tipo.Seq, valor);
-            No r;
-            if (t.Contains("INT") || t == "BIT") r = Chamada("TSQL_INT", v);
-            else if (t.Contains("DATE") || t.Contains("TIME")) r = Chamada("TSQL_DATETIME", v);
-            else if (t.Contains("CHAR") || t.Contains("TEXT")) r = Chamada("CAST", v, new No(Tipo.Palavra, "AS"), new No(Tipo.Palavra, "TEXT"));
-            else r = Chamada("CAST", v, new No(Tipo.Palavra, "AS"), new No(Tipo.Palavra, "REAL"));
-            L[i] = r;
+            if (!t.Contains("INT")) return;
+            L[i] = Chamada("TSQL_INT", new No(Tipo.Seq, valor));
             L.RemoveAt(i + 1);
         }
 
@@ -389,7 +368,7 @@ namespace SqlServerStandIn
         static bool Fronteira(No n)
         {
             return n.T == Tipo.Virgula || (n.T == Tipo.Palavra && Chaves.Contains(n.S)) ||
-                (n.T == Tipo.Op && (Comparacoes.Contains(n.S) || n.S == "||" || n.S == ";"));
+                (n.T == Tipo.Op && (Comparacoes.Contains(n.S) || n.S == ";"));
         }
 
         static int FimPrimario(List<No> L, int k)
@@ -431,8 +410,8 @@ namespace SqlServerStandIn
         }
 
         // ---------------------------------------------------------------- CREATE TABLE
-        static readonly string[] TiposTexto = { "CHAR", "VARCHAR", "NCHAR", "NVARCHAR", "TEXT", "NTEXT", "SYSNAME", "UNIQUEIDENTIFIER", "XML" };
-        static readonly string[] TiposData = { "DATETIME", "SMALLDATETIME", "DATE", "DATETIME2" };
+        static readonly string[] TiposTexto = { "NVARCHAR" };
+        static readonly string[] TiposData = { "DATETIME" };
 
         static void CriaTabela(List<No> inst)
         {
@@ -452,7 +431,7 @@ namespace SqlServerStandIn
 
         static List<No> Coluna(List<No> def)
         {
-            if (def.Count < 2 || def[0].E("CONSTRAINT") || def[0].E("PRIMARY") || def[0].E("UNIQUE") || def[0].E("FOREIGN") || def[0].E("CHECK"))
+            if (def.Count < 2)
                 return def;
             string tipo = def[1].S.Trim('"').ToUpperInvariant();
             List<No> r = new List<No> { def[0] };
@@ -462,7 +441,7 @@ namespace SqlServerStandIn
                 r.AddRange(new[] { "INTEGER", "PRIMARY", "KEY", "AUTOINCREMENT" }.Select(s => new No(Tipo.Palavra, s)));
                 for (; k < def.Count; k++)
                 {
-                    if (def[k].E("IDENTITY") || def[k].E("PRIMARY") || def[k].E("KEY") || def[k].E("CLUSTERED") || def[k].E("NONCLUSTERED")) continue;
+                    if (def[k].E("IDENTITY") || def[k].E("PRIMARY") || def[k].E("KEY")) continue;
                     if (def[k].T == Tipo.Grupo && def[k - 1].E("IDENTITY")) continue;
                     r.Add(def[k]);
                 }
