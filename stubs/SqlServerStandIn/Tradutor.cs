@@ -268,7 +268,6 @@ namespace SqlServerStandIn
                 switch (nome)
                 {
                     case "DB_NAME": L[i] = new No(Tipo.Texto, "'" + catalogo.Replace("'", "''") + "'"); L.RemoveAt(i + 1); break;
-                    case "ISNULL": n.S = "IFNULL"; break;
                     case "SUBSTRING": n.S = "SUBSTR"; break;
                     case "DATEADD": case "DATEDIFF":
                         if (args.Count > 0 && args[0].T == Tipo.Palavra) args[0] = new No(Tipo.Texto, "'" + args[0].S.ToLowerInvariant() + "'");
