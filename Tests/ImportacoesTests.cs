@@ -97,7 +97,7 @@ namespace FenviZa.Tests
             Arquivo("requisicoes.xml", "<Requisicao Idaut=\"7\" Cliente=\"" + cliente + "\"/>");
             Arquivo("andamentos.xml", "<Processo Numero=\"" + Cnj + "\" Alerta=\"Segredo de justiça\">"
                 + "<Andamento><Data>" + Dia.ToString("yyyy-MM-dd") + "</Data><Controle>4</Controle><TipoAndamento>Despacho</TipoAndamento><Historico>Cite-se.</Historico></Andamento>"
-                + "<Andamento><Data>" + Dia.ToString("yyyy-MM-dd") + "</Data><Controle>5</Controle><TipoAndamento>Audiência</TipoAndamento><Historico>Audiência designada para 20/01/2027 às 14:30</Historico></Andamento>"
+                + "<Andamento><Data>" + Dia.ToString("yyyy-MM-dd") + "</Data><Controle>5</Controle><TipoAndamento>Audiência</TipoAndamento><Historico>Audiência designada para 20/01/2027 às 14:00 (pregão até 14:30)</Historico></Andamento>"
                 + "<Andamento><Data>2025-12-01</Data><Controle>3</Controle><TipoAndamento>Despacho</TipoAndamento><Historico>Antes da data pedida</Historico></Andamento></Processo>");
             TcpClient requisitante;
             new ThreadAndamentos(Par(out requisitante), "M", "ALICE", new DateTime(2026, 1, 1));
@@ -109,7 +109,7 @@ namespace FenviZa.Tests
             Assert.Equal(new object[] { 1, 1, Cnj, Dia, -1, 0 }, new[] { ac["IdProcesso"], ac["IdDesdProc"], ac["NrProcesso"], ac["Data"], ac["Origem"], ac["IdServico"] });
             Assert.Equal(new object[] { 1, 2 }, acs.Rows.Cast<DataRow>().Select(r => r["IdTpAcomp"]));
             Assert.Equal("Audiência", Sql("SELECT Descricao FROM TabelasC WHERE Idaut = 2 AND Tipo = 'AC'").Rows[0][0]);
-            AssertAudiencia(Cnj, "14:30");
+            AssertAudiencia(Cnj, "14:00");
             DataRow log = Sql("SELECT Idaut, Executor, TProc_Importados, TProc_Erros, TProc_Alertas, TAnd_Importados, Observacao FROM LogImportacao").Rows.Cast<DataRow>().Single();
             Assert.Equal(new object[] { "ALICE", 1, 0, 1, 2, "" }, new[] { log["Executor"], log["TProc_Importados"], log["TProc_Erros"], log["TProc_Alertas"], log["TAnd_Importados"], log["Observacao"] });
             Assert.Contains("Segredo de justiça", (string)Sql("SELECT Alerta FROM ItemLogImp WHERE IdLogImp = @p0 AND NrProcesso = @p1", log["Idaut"], Cnj).Rows[0][0]);

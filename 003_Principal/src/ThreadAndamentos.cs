@@ -211,9 +211,8 @@ namespace Principal
                     }
 
                     // Confirmation is sent only when the response carries a positive Idaut. A
-                    // missing Idaut element throws here and ends the whole loop through the outer
-                    // catch.
-                    if (!xmlDoc.InnerText.Trim().Equals("") && Convert.ToInt32(xmlDoc.GetElementsByTagName("Idaut").Item(0).InnerText) > 0)
+                    // response without an Idaut element is not confirmed.
+                    if (!xmlDoc.InnerText.Trim().Equals("") && xmlDoc.GetElementsByTagName("Idaut").Count > 0 && Convert.ToInt32(xmlDoc.GetElementsByTagName("Idaut").Item(0).InnerText) > 0)
                     {
                         //Confirmar importação no SISEA
                         objSiseaImp.ConfirmaReqAndamento(xmlDoc.GetElementsByTagName("Idaut").Item(0).InnerText);
@@ -356,7 +355,7 @@ namespace Principal
 							if(dataHoraCompromisso.Year > 1900 && ((Servidor.parametro.GeraAudiencia == 2) || 
 								((Servidor.parametro.GeraAudiencia == 1) && (dataHoraCompromisso.Date >= DateTime.Now.Date))))
 							{
-								InserirCompromisso(dataHoraCompromisso, processo.NrUnificado, processo.Idaut, andamento.Historico);
+								InserirCompromisso(dataHoraCompromisso, andamento.NrProcesso, processo.Idaut, andamento.Historico);
 							}
 						}
 					}
@@ -406,11 +405,13 @@ namespace Principal
 						if(mes < 1 | mes > 12)
 							continue;
 						posAud = andamento.IndexOf("/", posAud + 1);
-						if(posAud == 0)
+						if(posAud == -1)
 							break;
 						ano = BuscaNumero(1, posAud, andamento);
 						// The year is the digits after the second "/". A two-digit year like 24
-						// passes this check. It is then used as year 24 by DateTime.
+						// is taken as 2024.
+						if(ano > -1 && ano < 100)
+							ano += 2000;
 						if(ano > 2050)
 							continue;
 						break;
@@ -418,15 +419,19 @@ namespace Principal
 					while(true)
 					{
 						posAud = andamento.IndexOf(":", posAud + 1);
+						// If no time is accepted, the hearing is at midnight (an all-day entry).
 						if(posAud == -1)
+						{
+							hora = 0;
+							min = 0;
 							break;
+						}
 						hora = BuscaNumero(-1, posAud, andamento);
-						// Hours run 1-24 and minutes 1-59, so times such as 10:00 are rejected. If
-						// no time is accepted, hour and min keep the last parsed value.
-						if(hora < 1 | hora > 24)
+						// Hours run 0-23 and minutes 0-59.
+						if(hora < 0 | hora > 23)
 							continue;
 						min = BuscaNumero(1, posAud, andamento);
-						if(min < 1 | min > 59)
+						if(min < 0 | min > 59)
 							continue;
 						break;
 					}
