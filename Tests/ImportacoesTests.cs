@@ -131,6 +131,7 @@ namespace FenviZa.Tests
             // The Buscador stand-in searches nothing, so no case was processed.
             Assert.Equal("Ocorreu algum problema na sua solicitação de comunicação. ", Resumo(requisitante));
             Assert.Contains("Juntada de documentos", (string)Sql("SELECT Corpo FROM EMails WHERE Para = 'notas@escritorio.example' AND Titulo LIKE '%andamentos novos%'").Rows[0][0]);
+            Espera(() => !Servidor.executandoBuscaAndamentos);
             AguardaEmails();
         }
 

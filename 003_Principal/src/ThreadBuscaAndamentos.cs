@@ -143,7 +143,7 @@ namespace Principal
                         DBTabelasC objDBTabelasC = new DBTabelasC();
                         TabelasC objTabelasC = objDBTabelasC.buscarPorDescricao(andamento.TipoAndamento);
 
-                        if (objTabelasC == null)
+                        if (objTabelasC.Idaut == 0)
                         {
                             //INCLUI
                             objTabelasC = new TabelasC();
@@ -190,7 +190,7 @@ namespace Principal
                             // today onward. A year of 1900 or earlier means nothing was found.
                             if ((dataHoraAud.Year > 1900) && ((Servidor.parametro.GeraAudiencia == 2) || ((Servidor.parametro.GeraAudiencia == 1) && (dataHoraAud.Date >= DateTime.Now.Date))))
                             {
-                                InserirCompromisso(dataHoraAud, objProcesso.NrUnificado, objProcesso.Idaut, andamento.Historico);
+                                InserirCompromisso(dataHoraAud, andamento.NrProcesso, objProcesso.Idaut, andamento.Historico);
                             }
                         }
                     }
@@ -202,7 +202,7 @@ namespace Principal
         }
 
         /// <summary>
-        /// The text goes through an iso-8859-8 byte conversion and is read back as UTF-8. Null or
+        /// Accents are split off (form D) and dropped, so "Audiência" becomes "Audiencia". Null or
         /// empty input returns an empty string.
         /// </summary>
         private static String RemoverAcentos(String texto)
@@ -210,8 +210,7 @@ namespace Principal
             if (String.IsNullOrEmpty(texto))
                 return String.Empty;
 
-            byte[] bytes = System.Text.Encoding.GetEncoding("iso-8859-8").GetBytes(texto);
-            return System.Text.Encoding.UTF8.GetString(bytes);
+            return System.Text.RegularExpressions.Regex.Replace(texto.Normalize(System.Text.NormalizationForm.FormD), @"\p{Mn}", "");
         }
         /// <summary>
         /// Looks for "AUDIENCIA" and then for the first d/m/y and h:m after it. Any failure returns
@@ -247,11 +246,12 @@ namespace Principal
                             if ((mesAud < 1) || (mesAud > 12)) continue;
 
                             iPos = andamento.IndexOf("/", iPos + 1);
-                            // IndexOf returns -1 here, not 0, so a missing year slash searches on
-                            // from index 0.
-                            if (iPos == 0) break;
+                            // A missing year slash ends the search without a date.
+                            if (iPos == -1) break;
 
                             anoAud = BuscaNumero(1, iPos, andamento);
+                            // A two-digit year such as 24 is taken as 2024.
+                            if (anoAud > -1 && anoAud < 100) anoAud += 2000;
                             if (anoAud > 2050) continue;
 
                             break;
@@ -260,14 +260,20 @@ namespace Principal
                         while (true)
                         {
                             iPos = andamento.IndexOf(":", iPos + 1);
-                            if (iPos == -1) break;
+                            // Without an accepted time the hearing is at midnight (all day).
+                            if (iPos == -1)
+                            {
+                                horaAud = 0;
+                                minAud = 0;
+                                break;
+                            }
                             horaAud = BuscaNumero(-1, iPos, andamento);
-                            // An hour of 0 and a minute of 0 are both rejected, so a time such as
-                            // 10:00 is skipped and the time search moves on.
-                            if ((horaAud < 1) || (horaAud > 24)) continue;
+                            // Hours run 0 to 23 and minutes 0 to 59, so 10:00 and 00:30 are
+                            // accepted.
+                            if ((horaAud < 0) || (horaAud > 23)) continue;
 
                             minAud = BuscaNumero(1, iPos, andamento);
-                            if ((minAud < 1) || (minAud > 59)) continue;
+                            if ((minAud < 0) || (minAud > 59)) continue;
 
 
                             break;
