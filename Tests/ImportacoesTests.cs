@@ -209,33 +209,44 @@ namespace FenviZa.Tests
         public void PublicacoesDaSolucionareSaoGravadasEConfirmadas()
         {
             Arquivo("solucionare.xml", "<Solucionare Cliente=\"" + cliente + "\"><codPublicacao>41</codPublicacao><hashPublicaco>a1b2</hashPublicaco><numProcesso>00012345620238260100</numProcesso>"
-                + "<dataPublicacao>2026-12-10</dataPublicacao><dataDisponibilizacao>2026-12-09</dataDisponibilizacao><conteudoPublicacao>Audiência redesignada: 04/04/2027 às 13:10</conteudoPublicacao>"
+                + "<dataPublicacao>2026-12-10</dataPublicacao><dataDisponibilizacao>2026-12-09</dataDisponibilizacao><conteudoPublicacao>Audiência redesignada: 04/04/2027 às 13:00. Local: Fórum Central</conteudoPublicacao>"
+                + "<siglaDiario>DJSP</siglaDiario><numEdicao>3</numEdicao><esferaDiario>E</esferaDiario><estado>SP</estado><nomeDiario>Diário</nomeDiario><nomePesquisado>Ana</nomePesquisado>"
+                + "<oab>123</oab><termoPesquisado>Ana</termoPesquisado><uf>SP</uf><vara>2ª Vara</vara></Solucionare>"
+                // A hearing day with no year, in a text that starts with its case number: no appointment.
+                + "<Solucionare Cliente=\"" + cliente + "\"><codPublicacao>42</codPublicacao><hashPublicaco>c3d4</hashPublicaco><numProcesso>00123456720268260100</numProcesso>"
+                + "<dataPublicacao>2026-12-10</dataPublicacao><dataDisponibilizacao>2026-12-09</dataDisponibilizacao><conteudoPublicacao>0012345-67.2026.8.26.0100 - Audiência de conciliação designada para 10/05, às 14:00</conteudoPublicacao>"
                 + "<siglaDiario>DJSP</siglaDiario><numEdicao>3</numEdicao><esferaDiario>E</esferaDiario><estado>SP</estado><nomeDiario>Diário</nomeDiario><nomePesquisado>Ana</nomePesquisado>"
                 + "<oab>123</oab><termoPesquisado>Ana</termoPesquisado><uf>SP</uf><vara>2ª Vara</vara></Solucionare>");
             Servidor.executandoSolucionare = true;
             new ThreadSolucionare(null, "SYS", DateTime.Now);
             Espera(() => !Servidor.executandoSolucionare, 120);
 
-            DataRow ac = Sql("SELECT IdDesdProc, NrProcesso, Data, Codigo, Origem, Diario, Obsv FROM AcomProc").Rows.Cast<DataRow>().Single();
+            DataTable acs = Sql("SELECT IdDesdProc, NrProcesso, Data, Codigo, Origem, Diario, Obsv FROM AcomProc ORDER BY Idaut");
+            Assert.Equal(2, acs.Rows.Count);
+            DataRow ac = acs.Rows[0];
             Assert.Equal(new object[] { 1, "00012345620238260100", new DateTime(2026, 12, 10), "a1b2", 9, "DJSP | Ed. 3" }, ac.ItemArray.Take(6));
             Assert.Contains("[Vara] 2ª Vara", (string)ac["Obsv"]);
-            AssertAudiencia(Cnj, "13:10");
-            Assert.Equal(1, Confirmados("solucionare.xml"));
+            AssertAudiencia(Cnj, "13:00");
+            Assert.Equal(2, Confirmados("solucionare.xml"));
         }
 
         [Fact]
         public void AndamentosDaSolucionareDoClienteSaoGravadosEConfirmados()
         {
-            Arquivo("solucionare-andamentos.xml", "<Andamento Cliente=\"" + cliente + "\"><Historico>Audiência marcada para 06/05/2027 às 15:45</Historico>"
-                + "<NrProcesso>" + Cnj + "</NrProcesso><Data>2026-12-10</Data><Controle>55</Controle></Andamento>");
+            Arquivo("solucionare-andamentos.xml", "<Andamento Cliente=\"" + cliente + "\"><Historico>Audiência marcada para 06/05/2027 às 15:00, em substituição à das 16:45</Historico>"
+                + "<NrProcesso>" + Cnj + "</NrProcesso><Data>2026-12-10</Data><Controle>55</Controle></Andamento>"
+                // A hearing day with no year, in a text that starts with its case number: no appointment.
+                + "<Andamento Cliente=\"" + cliente + "\"><Historico>0012345-67.2026.8.26.0100 - Audiência de conciliação designada para 10/05, às 14:00</Historico>"
+                + "<NrProcesso>0012345-67.2026.8.26.0100</NrProcesso><Data>2026-12-10</Data><Controle>56</Controle></Andamento>");
             Servidor.executandoSolucionareAndamento = true;
             new ThreadSolucionareAndamento(null, "SYS");
             Espera(() => !Servidor.executandoSolucionareAndamento, 120);
 
-            Assert.Equal(new object[] { 1, 1, Cnj, new DateTime(2026, 12, 10), -1, "Via WebService Alnevo", 0 },
-                Sql("SELECT IdProcesso, IdDesdProc, NrProcesso, Data, Origem, Diario, IdServico FROM AcomProc").Rows.Cast<DataRow>().Single().ItemArray);
-            AssertAudiencia(Cnj, "15:45");
-            Assert.Equal(1, Confirmados("solucionare-andamentos.xml"));
+            DataTable acs = Sql("SELECT IdProcesso, IdDesdProc, NrProcesso, Data, Origem, Diario, IdServico FROM AcomProc ORDER BY Idaut");
+            Assert.Equal(2, acs.Rows.Count);
+            Assert.Equal(new object[] { 1, 1, Cnj, new DateTime(2026, 12, 10), -1, "Via WebService Alnevo", 0 }, acs.Rows[0].ItemArray);
+            AssertAudiencia(Cnj, "15:00");
+            Assert.Equal(2, Confirmados("solucionare-andamentos.xml"));
         }
 
         [Fact]

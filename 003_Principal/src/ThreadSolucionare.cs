@@ -70,6 +70,7 @@ namespace Principal
 
                 foreach (XmlNode node in xNode)
                 {
+                    bool contado = false;
                     try
                     {
                         // When exactly one node comes back, its content may carry a provider error
@@ -155,6 +156,7 @@ namespace Principal
                             if (dBAndamento.incluir(andamento) != 0)
                             {
                                 contadorImportados++;
+                                contado = true;
 
                                 strHtml += "<hr size=1 width='100%' align='center' color='#1E528C'>"
                                         + "<table width='100%' border='0' cellspacing='0' cellpadding='0'>"
@@ -189,9 +191,13 @@ namespace Principal
 
                             }
                             else
+                            {
+                                // Not saved: it is not confirmed, so the provider sends it again.
                                 ControleLog.GravaErro("Erro ao gravar uma publicação. "
                                                       + "CodigoHash: " + andamento.CodigoHash
                                                       + " | Origem: " + andamento.Origem, 3);
+                                continue;
+                            }
                         }
 
                         // Confirmar a entrega do andamento
@@ -210,7 +216,8 @@ namespace Principal
                     }
                     catch (Exception ex)
                     {
-                        contadorImportados--; contadorErro++;
+                        if (contado) contadorImportados--;
+                        contadorErro++;
                         ControleLog.GravaErro("Erro ao gravar andamento da Solucionare. Detalhes: " + ex.ToString(), 3);
                     }
                 }
@@ -242,6 +249,8 @@ namespace Principal
             {
                 texto = "Ocorreu algum erro no processo de importação Solucionare: " + ex.ToString();
                 ControleLog.GravaErro(texto, 3);
+                if (this.clientSocket != null)
+                    RotinasMsn.unicast("41ADMIN@#MENSIMP*" + texto, this.clientSocket);
             }
             finally
             {
@@ -301,10 +310,15 @@ namespace Principal
 
                         intUltimaBarra = andamento.IndexOf("/", intUltimaBarra + 1);
 
-                        if (intUltimaBarra == 0)
+                        // Without a second slash there is no year, and the search ends.
+                        if (intUltimaBarra == -1)
                             break;
 
                         intAno = BuscaNumero(1, intUltimaBarra, andamento);
+
+                        // A two-digit year such as 24 is taken as 2024.
+                        if (intAno > -1 && intAno < 100)
+                            intAno += 2000;
 
                         // Years above 2050 are rejected and the scan continues with the following
                         // slash.
@@ -320,19 +334,24 @@ namespace Principal
                         // a time written before the date is not used.
                         intUltimaBarra = andamento.IndexOf(":", intUltimaBarra + 1);
 
+                        // No accepted time: a rejected candidate is not kept.
                         if (intUltimaBarra == -1)
+                        {
+                            intHora = 0;
+                            intMinuto = 0;
                             break;
+                        }
 
                         intHora = BuscaNumero(-1, intUltimaBarra, andamento);
 
-                        if (intHora < 1 || intHora > 24)
+                        if (intHora < 0 || intHora > 23)
                             continue;
 
                         intMinuto = BuscaNumero(1, intUltimaBarra, andamento);
 
-                        // The minute must be between 1 and 59. In "14:00" the 00 fails this test,
-                        // and the scan moves to the next colon.
-                        if (intMinuto < 1 || intMinuto > 59)
+                        // The hour must be between 0 and 23 and the minute between 0 and 59, so
+                        // "14:00" is accepted.
+                        if (intMinuto < 0 || intMinuto > 59)
                             continue;
 
                         break;

@@ -52,6 +52,7 @@ namespace Principal {
 
                 ControleLog.GravaLog("Andamentos da Solucionare quantidade encontrada para gravação: " + listNodes.Count, 100003);
                 foreach (XmlNode nodeAndam in listNodes) {
+                    bool contado = false;
                     try {
                         //Trecho para captura de erros
                         if (listNodes.Count == 1) {
@@ -98,6 +99,7 @@ namespace Principal {
                         if (dataBase.incluir(andamento) != 0) {
 
                             qtdeImport++;
+                            contado = true;
                             sEmailGenerico = sEmailGenerico + "<hr size=1 width='100%' align='center' color='#1E528C'><table width='100%' border='0' cellspacing='0' cellpadding='0'><tr><td align='left' bgcolor='#EDEDED'><B>Data:</B> " + WebUtility.HtmlEncode(nodeAndam.SelectSingleNode("Data").InnerText.ToString()) + "<BR><B>Processo:</B> " + WebUtility.HtmlEncode(nodeAndam.SelectSingleNode("NrProcesso").InnerText.ToString()) + "<BR><B>Histórico:</B> " + WebUtility.HtmlEncode(nodeAndam.SelectSingleNode("Historico").InnerText.ToString()) + "</table>";
 
                             // gera audiências nos andamentos da Solucionare
@@ -105,20 +107,22 @@ namespace Principal {
                                 DateTime dataHoraCompromisso = DataHoraAudiencia(andamento.Historico);
                                 if (dataHoraCompromisso.Year > 1900 && ((Servidor.parametro.GeraAudiencia == 1 && dataHoraCompromisso.Date >= DateTime.Now.Date) || Servidor.parametro.GeraAudiencia == 2)) InserirCompromisso(dataHoraCompromisso, processo.NrUnificado, processo.Idaut, andamento.Historico);
                             }
-                        } else ControleLog.GravaErro("Erro ao gravar um andamento. Código Andamento: " + andamento.CodPublicacao + " | Origem: " + andamento.Origem, 33);
+                        } else {
+                            ControleLog.GravaErro("Erro ao gravar um andamento. Código Andamento: " + andamento.CodPublicacao + " | Origem: " + andamento.Origem, 33);
+                            continue;
+                        }
 
                         //Confirmando entrega do andamento...
                         try {
-                            // Delivery is confirmed even when the insert returned 0. A failed item
-                            // is then not delivered again.
+                            // Delivery is confirmed only after the insert. An item the insert
+                            // returned 0 for is left unconfirmed, so it is delivered again.
                             ser.BuscaSolucionareAndamentoConfirma(Servidor.parametro.CodCliente, andamento.CodPublicacao);
                         } catch (Exception erroTV2) {
                             ControleLog.GravaErro("Erro ao confirmar a entrega do andamento da Solucionare. CodAndamento: " + andamento.CodPublicacao, 33);
                         }
                     } catch (Exception erroLin) {
-                        // This decrements even when the failure came before qtdeImport++, so the
-                        // reported count can undercount.
-                        qtdeImport--;
+                        // Only an item already counted by qtdeImport++ is taken off again.
+                        if (contado) qtdeImport--;
                         qtdeErro++;
                         ControleLog.GravaErro("Erro ao gravar andamento da Solucionare. Detalhes: " + erroLin.ToString(), 33);
                     }
@@ -131,13 +135,14 @@ namespace Principal {
                     if (qtdeImport == 0) menssage += " Porém NENHUM andamento foi importado a partir dos " + qtdeDown + " processados.";
                     else menssage += " Foram importados " + qtdeImport + " andamentos com sucesso a partir dos " + qtdeDown + " processados.";
                 } else menssage += " Não foram localizados andamentos no período informado.";
-                // The success message is sent only from inside the try. When an outer exception
-                // happens, the user gets no completion message.
+                // The success message is sent from inside the try. After an outer exception the
+                // catch sends the error text instead.
                 if (clientSocket != null) RotinasMsn.unicast("41ADMIN@#MENSIMP*" + menssage, clientSocket);
 
             } catch (Exception ex) {
                 menssage = "Ocorreu algum erro no processo de importação dos Andamentos da Solucionare: " + ex.ToString();
                 ControleLog.GravaErro(menssage, 33);
+                if (clientSocket != null) RotinasMsn.unicast("41ADMIN@#MENSIMP*" + menssage, clientSocket);
             } finally {
                 // Running this in finally makes sure the running flag is cleared, even after an
                 // outer exception.
@@ -161,18 +166,21 @@ namespace Principal {
                         if (nDia < 1 || nDia > 31) continue;
                         nMes = BuscaNumero(1, cont, andamento);
                         if (nMes < 1 || nMes > 12) continue;
-                        if ((cont = andamento.IndexOf("/", ++cont)) == 0) break;
+                        if ((cont = andamento.IndexOf("/", ++cont)) == -1) break;
                         nAno = BuscaNumero(1, cont, andamento);
+                        if (nAno > -1 && nAno < 100) nAno += 2000;
                         if (nAno <= 2050) break;
                     }
 
                     while ((cont = andamento.IndexOf(":", ++cont)) != -1) {
                         nHor = BuscaNumero(-1, cont, andamento);
-                        if (nHor < 1 || nHor > 24) continue;
+                        if (nHor < 0 || nHor > 23) continue;
                         nMin = BuscaNumero(1, cont, andamento);
-                        if (nMin < 1 || nMin > 59) continue;
+                        if (nMin < 0 || nMin > 59) continue;
                         break;
                     }
+                    // No accepted time: midnight, not a rejected leftover.
+                    if (cont == -1) { nHor = 0; nMin = 0; }
                 }
                 return Convert.ToDateTime(new DateTime(nAno, nMes, nDia, nHor, nMin, 0));
             } catch (Exception) { return Convert.ToDateTime(new DateTime(1900, 01, 01)); }
