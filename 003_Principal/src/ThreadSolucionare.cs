@@ -358,7 +358,7 @@ namespace Principal
                     }
                 }
 
-                // If no valid time follows the date, hour and minute stay 0 and the result is
+                // If no valid time follows the date, hour and minute are 0 and the result is
                 // midnight of that date.
                 return Convert.ToDateTime(new DateTime(intAno, intMes, intDia, intHora, intMinuto, 0));
             }
