@@ -65,6 +65,52 @@ namespace FenviZa.Tests
             Assert.Equal(docs, p.DirDocumentos);
         }
 
+        // Two runs of a backup of a client (IdCliente) with DiasBackup 3 and the given destination folder;
+        // the second starts at the end of the rotation, so it takes the first run's name again.
+        List<XElement> DoisBackups(int cliente, string destino)
+        {
+            Sql("UPDATE SiseaSrv SET DiasBackup = 3, TipoBackup = 0");
+            Sql("UPDATE Parametros SET IdCliente = @p0", cliente);
+            Servidor.parametro = Servidor.dbParametro.LerParametros();
+            Servidor.caminhoBackupTxt = destino;
+            Servidor.geraBackupDocsTxt = "N";
+            Servidor.DataHoraAlertaBackup = new DateTime(1900, 1, 1);
+            foreach (int cont in new[] { 0, 3 })
+            {
+                new ThreadBackup(3, cont);
+                Espera(() => !Servidor.executandoBackup);
+            }
+            return Registros("alertas.xml", "AlertaBackup").Where(e => (string)e.Element("codCliente") == cliente.ToString()).ToList();
+        }
+
+        [Fact]
+        public void BackupSemDestinoRenomeiaDeNovoNoMesmoNomeDoRodizio()
+        {
+            List<XElement> alertas = DoisBackups(9103, "");
+
+            // Both runs renamed the backup to banco_1_de_3.bak in C:/Sisea/Backup; the second replaced the first's.
+            Assert.False(File.Exists(Path.Combine("C:", "Sisea", "Backup", banco + "_9103.bak")));
+            Assert.Equal(2, alertas.Count);
+            Assert.All(alertas, e => Assert.StartsWith("Backup do banco de dados do sistema Sisea gerado com sucesso.", (string)e.Element("mensagem")));
+            Assert.All(alertas, e => Assert.Contains(banco + "_1_de_3.bak", (string)e.Element("mensagem")));
+            File.Delete(Path.Combine("C:", "Sisea", "Backup") + "\\" + banco + "_1_de_3.bak");
+        }
+
+        [Fact]
+        public void CopiaQueFalhaDeNovoNoMesmoDiaNaoEhAvisadaComoSucesso()
+        {
+            // The destination folder named in the settings is a file, so the copy fails on both runs.
+            string destino = Path.Combine(PastaNova("destino" + Guid.NewGuid().ToString("N").Substring(0, 8)), "backup");
+            File.WriteAllText(destino, "");
+
+            List<XElement> alertas = DoisBackups(9104, destino);
+
+            // The first failure is told once; the second, the same day, is not told as a success.
+            XElement alerta = Assert.Single(alertas);
+            Assert.StartsWith("Erro: Ocorreu algum erro ao copiar o arquivo de backup do Sisea.", (string)alerta.Element("mensagem"));
+            File.Delete(Path.Combine("C:", "Sisea", "Backup", banco + "_9104.bak"));
+        }
+
         [Fact]
         public void TimerInformaAlnevoWSQuandoDataDoServicoAtrasa()
         {

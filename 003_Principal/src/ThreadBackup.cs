@@ -177,20 +177,22 @@ namespace Principal
                                 }
                             }
 
-                            // The document zip is written to the same folder as the database copy,
+                            // The document zip is written to the same folder as the database copy
+                            // (dirBackup when no destination is set, as in CaminhoLocal),
                             // overwriting DocsSisea.zip on every run.
                             if (Servidor.geraBackupDocsTxt.Equals("S"))
                             {
                                 ControleLog.GravaLog("Gerando backup dos arquivos externos do Sisea.", 1011);
-                                if (!System.IO.Directory.Exists(Servidor.caminhoBackupTxt))
+                                string destinoDocs = Servidor.caminhoBackupTxt.Trim().Equals("") ? dirBackup : Servidor.caminhoBackupTxt;
+                                if (!System.IO.Directory.Exists(destinoDocs))
                                 {
-                                    System.IO.Directory.CreateDirectory(Servidor.caminhoBackupTxt);
+                                    System.IO.Directory.CreateDirectory(destinoDocs);
                                 }
                                 using (ZipFile zip = new ZipFile())
                                 {
                                     zip.AddDirectory(Servidor.parametro.DirDocumentos);
                                     zip.Comment = "Backup Docs Sisea - " + System.DateTime.Now.ToString("G");
-                                    zip.Save(Servidor.caminhoBackupTxt + "\\DocsSisea.zip");
+                                    zip.Save(destinoDocs + "\\DocsSisea.zip");
                                 }
                                 ControleLog.GravaLog("Concluído backup dos arquivos externos do Sisea.", 1012);
                             }
@@ -237,8 +239,10 @@ namespace Principal
                 else
                 {
                     caminhoDestino = dirBackup + @"\" + nomeArqFinal;
-                    // File.Move fails if the target exists. A rotation name reused from an earlier
-                    // cycle therefore ends in the catch below.
+                    // File.Move fails if the target exists, so a file left under the same rotation
+                    // or default name by an earlier run is removed first.
+                    if (File.Exists(caminhoDestino))
+                        File.Delete(caminhoDestino);
                     File.Move(pathAtual, caminhoDestino);
                 }
                 ControleLog.GravaLog("Backup copiado para: " + caminhoDestino, 1001);
@@ -252,15 +256,16 @@ namespace Principal
             {
                 string mensagem = "Backup do banco de dados do sistema Sisea gerado com sucesso.  O mesmo foi gravado no seguinte caminho: \"" + caminhoDestino + "\". Tamanho original: " + tamanhoArqAtual + " MB | <i>SiseaSrv Vs. " + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString() + "</i>";
                 objSiseaWS.Timeout = 120000;
-                // An error is sent at most once per calendar day. On later runs the same day, the
-                // success message goes out, even when erro is set.
+                // An error is sent at most once per calendar day. On later runs the same day an
+                // error sends nothing; the success message goes out only when erro is empty.
                 if (!erro.Trim().Equals("") && Servidor.DataHoraAlertaBackup.Date < DateTime.Now.Date)
                 {
                     objSiseaWS.AlertaBackup(Servidor.parametro.CodCliente.ToString(), erro, agora.ToString(), "Information");
                     Servidor.DataHoraAlertaBackup = DateTime.Now;
                     return true;
                 }
-                objSiseaWS.AlertaBackup(Servidor.parametro.CodCliente.ToString(), mensagem, agora.ToString(), "Information");
+                if (erro.Trim().Equals(""))
+                    objSiseaWS.AlertaBackup(Servidor.parametro.CodCliente.ToString(), mensagem, agora.ToString(), "Information");
                 return false;
             }
             catch (Exception erroWS)
