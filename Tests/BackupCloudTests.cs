@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Xml.Linq;
 using CamadaDados;
@@ -159,6 +161,56 @@ namespace FenviZa.Tests
             new ThreadCloud();
             Espera(() => !Servidor.executandoIntegracaoCloud);
             Assert.Equal(antes + 2, postados());
+        }
+
+        [Fact]
+        public void CloudSegueAposClienteRespondidoSemIntegrationId()
+        {
+            // A cloud service that answers the client named Recusado without an integrationId.
+            int porta = PortaLivre();
+            HttpListener servico = new HttpListener();
+            servico.Prefixes.Add("http://127.0.0.1:" + porta + "/");
+            servico.Start();
+            List<string> postados = new List<string>();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        HttpListenerContext ctx = servico.GetContext();
+                        string corpo = new StreamReader(ctx.Request.InputStream).ReadToEnd();
+                        lock (postados) postados.Add(corpo);
+                        byte[] b = Encoding.UTF8.GetBytes(corpo.Contains("razaoSocial=Recusado") ? "{\"erro\":\"cliente recusado\"}" : "{\"integrationId\":\"" + postados.Count + "\"}");
+                        ctx.Response.OutputStream.Write(b, 0, b.Length);
+                        ctx.Response.Close();
+                    }
+                }
+                catch (Exception) { } // the listener was stopped
+            }) { IsBackground = true }.Start();
+            Sql("INSERT INTO Contatos (Nome) VALUES ('primeiro')");
+            string[] nomes = { "Recusado", "Aceito" };
+            for (int i = 0; i < nomes.Length; i++)
+            {
+                Sql("INSERT INTO Pessoas (Id, Classe, Tipo, Apelido, Status) VALUES (@p0, 'C', 1, @p0, 0)", nomes[i]);
+                Sql("INSERT INTO Contatos (IdPessoa, Nome, CNPJ_CPF) VALUES (@p0, @p1, '123.456.789-00')", i + 1, nomes[i]);
+            }
+            Sql("INSERT INTO Processos (Titulo) VALUES ('Titulo')");
+            Sql("INSERT INTO DesdProc (IdProcesso, NrUnificado, NrProcesso, Autor, PteContr) VALUES (1, @p0, '', 'Autor', 'Reu')", banco);
+            Sql("UPDATE Parametros SET URLCloud = @p0", "http://127.0.0.1:" + porta);
+            Servidor.parametro = Servidor.dbParametro.LerParametros();
+
+            Servidor.executandoIntegracaoCloud = true;
+            new ThreadCloud();
+            Espera(() => !Servidor.executandoIntegracaoCloud);
+            servico.Stop();
+
+            // The other client and the case went; the refused client stays pending for the next run.
+            Assert.Equal(3, postados.Count);
+            Assert.Contains(postados, c => c.Contains("razaoSocial=Aceito"));
+            Assert.Contains(postados, c => c.Contains("numProcesso=" + banco));
+            Assert.Equal("Recusado", Assert.Single(new DBPessoa().BuscaExportacao()).Nome);
+            Assert.Empty(new DBProcesso().processosExportacao());
         }
 
         [Fact]

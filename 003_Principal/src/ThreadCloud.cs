@@ -53,43 +53,50 @@ namespace Principal {
                 String urlAPIPessoa = urlCloud + "/mcfile/CtrlAPI?cmd=INTEGRACLIENTE";
 
                 foreach (Pessoa objPessoa in objPessoas) {
-                    String tipoCliente = "";
-                    // Only a class with "F" and without "C" becomes Fornecedor, so "CF" is sent as
-                    // Cliente.
-                    if (!objPessoa.Classe.ToUpper().Contains("C") && objPessoa.Classe.ToUpper().Contains("F")) tipoCliente = "Fornecedor"; else tipoCliente = "Cliente";
+                    try {
+                        //bloco try catch para o cliente não parar a exportação dos demais clientes e dos processos
+                        String tipoCliente = "";
+                        // Only a class with "F" and without "C" becomes Fornecedor, so "CF" is sent as
+                        // Cliente.
+                        if (!objPessoa.Classe.ToUpper().Contains("C") && objPessoa.Classe.ToUpper().Contains("F")) tipoCliente = "Fornecedor"; else tipoCliente = "Cliente";
 
-                    String tipoPessoa = "";
-                    if (objPessoa.Tipo == 1) tipoPessoa = "Física"; else tipoPessoa = "Jurídica";
+                        String tipoPessoa = "";
+                        if (objPessoa.Tipo == 1) tipoPessoa = "Física"; else tipoPessoa = "Jurídica";
 
-                    String situacao = "";
-                    if (objPessoa.Status == 0) situacao = "Ativo"; else situacao = "Inativo";
+                        String situacao = "";
+                        if (objPessoa.Status == 0) situacao = "Ativo"; else situacao = "Inativo";
 
-                    // Every field value is URL-encoded, but the key is appended as it is. A null
-                    // Nome, Apelido or CNPJ_CPF throws on Trim and ends the whole client loop.
-                    String postData = "chave=" + chave + "&status=A&clienteID=" + WebUtility.UrlEncode(objPessoa.Idaut.ToString()) + "&razaoSocial=" + WebUtility.UrlEncode(objPessoa.Nome.Trim()) +
-                        "&nomeFantasia=" + WebUtility.UrlEncode(objPessoa.Apelido.Trim()) + "&cnpj=" + WebUtility.UrlEncode(objPessoa.CNPJ_CPF.Trim()) + "&tipoCliente=" + WebUtility.UrlEncode(tipoCliente.Trim()) +
-                        "&tipoPessoa=" + WebUtility.UrlEncode(tipoPessoa.Trim()) + "&situacao=" + WebUtility.UrlEncode(situacao.Trim());
+                        // Every field value is URL-encoded, but the key is appended as it is. A null
+                        // Nome, Apelido or CNPJ_CPF throws on Trim and ends this client's export only.
+                        String postData = "chave=" + chave + "&status=A&clienteID=" + WebUtility.UrlEncode(objPessoa.Idaut.ToString()) + "&razaoSocial=" + WebUtility.UrlEncode(objPessoa.Nome.Trim()) +
+                            "&nomeFantasia=" + WebUtility.UrlEncode(objPessoa.Apelido.Trim()) + "&cnpj=" + WebUtility.UrlEncode(objPessoa.CNPJ_CPF.Trim()) + "&tipoCliente=" + WebUtility.UrlEncode(tipoCliente.Trim()) +
+                            "&tipoPessoa=" + WebUtility.UrlEncode(tipoPessoa.Trim()) + "&situacao=" + WebUtility.UrlEncode(situacao.Trim());
 
-                    using (var wb = new WebClient())
-                    {
-                        wb.Encoding = System.Text.Encoding.UTF8;
-                        wb.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded;charset=utf-8";
+                        using (var wb = new WebClient())
+                        {
+                            wb.Encoding = System.Text.Encoding.UTF8;
+                            wb.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded;charset=utf-8";
 
-                        var response = wb.UploadString(urlAPIPessoa, "POST", postData);
+                            var response = wb.UploadString(urlAPIPessoa, "POST", postData);
 
 
-                        // A response without "integrationId" throws here. Inside the client loop
-                        // this aborts all remaining clients and skips the case export.
-                        JToken objJson = JToken.Parse(response);
-                        // An empty id leaves the record unflagged, so it is picked up again on the
-                        // next export.
-                        String idIntegracao = objJson["integrationId"].ToString().Trim();
+                            // A response without "integrationId" throws here. The catch below logs it
+                            // and goes on with the next client; this one stays unflagged.
+                            JToken objJson = JToken.Parse(response);
+                            // An empty id leaves the record unflagged, so it is picked up again on the
+                            // next export.
+                            String idIntegracao = objJson["integrationId"].ToString().Trim();
 
-                        if (!idIntegracao.Equals("")) {
-                            //atualizar flag de exporação
-                            objBD.AtualizaFlagExportacao(objPessoa.Idaut);
+                            if (!idIntegracao.Equals("")) {
+                                //atualizar flag de exporação
+                                objBD.AtualizaFlagExportacao(objPessoa.Idaut);
+                            }
                         }
                     }
+                    catch (Exception ex) {
+                        ControleLog.GravaLog("Erro ao exportar para o McFile. Destalhes: " + ex.ToString(), 1104);
+                    }
+
                 }
 
                 DBProcesso objBDProcesso = new DBProcesso();
@@ -100,7 +107,7 @@ namespace Principal {
 
                 String urlAPIProcesso = urlCloud + "/mcfile/CtrlAPI?cmd=INTEGRAASSUNTO";
 
-                // Unlike the client loop, each case has its own try block, so one failing case
+                // As in the client loop, each case has its own try block, so one failing case
                 // does not stop the rest.
                 foreach (Processo objProcesso in objProcessos) {
                     try {
@@ -133,7 +140,9 @@ namespace Principal {
                             }
                         }
                     }
-                    catch (Exception ex) { }
+                    catch (Exception ex) {
+                        ControleLog.GravaLog("Erro ao exportar para o McFile. Destalhes: " + ex.ToString(), 1104);
+                    }
 
                 }
             }
