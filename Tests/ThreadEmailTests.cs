@@ -196,6 +196,28 @@ namespace FenviZa.Tests
         }
 
         [Fact]
+        public void ErroDoServidorSmtpComServicoForaDoArTerminaOPasse()
+        {
+            StandIns.ServicosWeb();
+            int fechada = PortaLivre();
+            Sql("UPDATE SiseaSrv SET PortSMTP = @p0", fechada);
+            Sql("UPDATE Parametros SET IdCliente = 8102");
+            int id = Fila("F", "dest@fenviza.test");
+            Principal.Properties.Settings.Default["Principal_Alnevo_AlnevoWS"] = "http://127.0.0.1:" + fechada + "/AlnevoWS.asmx";
+            try
+            {
+                // The pass ends (executandoEmail false again) although the error report cannot be sent.
+                Passe(false);
+            }
+            finally
+            {
+                StandIns.ServicosWeb();
+            }
+
+            Assert.StartsWith("2|ERRO: System.Net.Mail.SmtpException", Estado("EMails", id));
+        }
+
+        [Fact]
         public void LembreteVencidoVaiAoUsuarioEEhMarcado()
         {
             int usuario = Usuario("Ana", "ana@fenviza.test");

@@ -126,12 +126,20 @@ namespace Principal
             // account was used last.
             if (contadorEmailsErros > 0)
             {
-                //manda email avisando dos erros no envio de emails.
-                Principal.Alnevo.AlnevoWS ALNEVO = new Principal.Alnevo.AlnevoWS();
-                // A timeout of -1 makes the web service call wait with no time limit.
-                ALNEVO.Timeout = -1;
-                string msgFim = "\n Quantidade de emails com exito: " + contadorEmailsExito + ". \n Quantidade de emails com erro: " + contadorEmailsErros + "(" + contaEmailsErros + "). \n Último erro registrado: " + ultimoErroEmail + " | REMETENTE: " + credenciais.UserName;
-                ALNEVO.AlertasFenviZa(Servidor.parametro.CodCliente.ToString(), "FenviZa Vs. " + Assembly.GetExecutingAssembly().GetName().Version.ToString() + " - Problema no envio de e-mails (geral): " + msgFim, DateTime.Now.ToString(), "M", "ERRO");
+                // A failed report is logged, so the pass still ends and clears executandoEmail.
+                try
+                {
+                    //manda email avisando dos erros no envio de emails.
+                    Principal.Alnevo.AlnevoWS ALNEVO = new Principal.Alnevo.AlnevoWS();
+                    // A timeout of -1 makes the web service call wait with no time limit.
+                    ALNEVO.Timeout = -1;
+                    string msgFim = "\n Quantidade de emails com exito: " + contadorEmailsExito + ". \n Quantidade de emails com erro: " + contadorEmailsErros + "(" + contaEmailsErros + "). \n Último erro registrado: " + ultimoErroEmail + " | REMETENTE: " + credenciais.UserName;
+                    ALNEVO.AlertasFenviZa(Servidor.parametro.CodCliente.ToString(), "FenviZa Vs. " + Assembly.GetExecutingAssembly().GetName().Version.ToString() + " - Problema no envio de e-mails (geral): " + msgFim, DateTime.Now.ToString(), "M", "ERRO");
+                }
+                catch (Exception e)
+                {
+                    ControleLog.GravaErro("Erro ao se comunicar com webservice para noticicações. Detalhes: " + e.ToString(), 45);
+                }
                 // ultimoErroEmail is not cleared here; it is reset at the start of the next pass.
                 contadorEmailsErros = 0;
                 contaEmailsErros = "";
