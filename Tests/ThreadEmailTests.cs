@@ -272,6 +272,9 @@ namespace FenviZa.Tests
         {
             Sql("UPDATE SiseaSrv SET EMailCompr = 1");
             var usuarios = new[] { Tuple.Create("Ana", "Audiência"), Tuple.Create("Beto", "Perícia") };
+            // The first user's address is not valid: only that user goes without the agenda.
+            Sql("INSERT INTO Calendario (IdUsuario, TipoEvento, IdEvento) VALUES (@p0, 'A', @p1)", Usuario("Caio", "caio"),
+                Id("INSERT INTO Atividades (Subject, StartDate, StartTime, Status, Modo) VALUES ('Prazo', @p0, '10:00', 0, 0)", Hoje));
             foreach (var u in usuarios)
             {
                 int atividade = Id("INSERT INTO Atividades (Subject, StartDate, StartTime, Status, Modo) VALUES (@p0, @p1, '09:00', 0, 0)", u.Item2, Hoje);
@@ -332,10 +335,11 @@ namespace FenviZa.Tests
         [Fact]
         public void DebitesPendentesVaoACadaSolicitante()
         {
-            foreach (string nome in new[] { "Rui", "Zeca" })
+            // Lia, first in the list, has no address: the others still get their mail.
+            foreach (string nome in new[] { "Lia", "Rui", "Zeca" })
             {
                 int contato;
-                int pessoa = Pessoa(nome, nome.ToLower() + "@fenviza.test", out contato);
+                int pessoa = Pessoa(nome, nome == "Lia" ? "" : nome.ToLower() + "@fenviza.test", out contato);
                 int pagamento = Id("INSERT INTO MovFinan (Data) VALUES (@p0)", Hoje.AddDays(-10));
                 Sql("INSERT INTO Debites (IdPesSol, IdPagamento, Data, Valor) VALUES (@p0, @p1, @p2, 25)", pessoa, pagamento, Hoje.AddDays(-12));
             }

@@ -373,7 +373,6 @@ namespace Principal
                     // Grouping assumes rows arrive ordered by IdUsuario. Each consecutive run of
                     // one user becomes one e-mail. A change of user flushes the previous run and
                     // starts a new run with the current row.
-                    MailAddress mailadd = new MailAddress(list[0].Email, list[0].Destinatario);
                     int nUsuarioAtual = list[0].IdUsuario;
                     for (int i = 0; i < list.Count; i++)
                     {
@@ -388,7 +387,7 @@ namespace Principal
                         {
                             try
                             {
-                                string nome = mailadd.DisplayName;
+                                string nome = listTemp[0].Destinatario;
                                 string corpo = "<html><head></head><title>E-mail enviado pelo Alnevo</title><body>" +
                                 "<hr size=1 width='100%' align='center' color='#1E528C'>" +
                                 "<center><img src='https://www.alertas.example/imagens/cabecalho.jpg' border='0'></center>" +
@@ -437,11 +436,12 @@ namespace Principal
                                 else
                                     titleEmail = titleEmail + "para o dia " + CamadaDados.Conversores.MontaData(System.DateTime.Now);
                                 List<MailAddress> mails = new List<MailAddress>();
-                                // IndexOf("@") > 0 also rejects addresses that begin with "@".
-                                if (mailadd.Address.IndexOf("@") > 0)
-                                    mails.Add(mailadd);
+                                // IndexOf("@") > 0 also rejects addresses that begin with "@". An
+                                // address MailAddress rejects throws into the per-user catch below.
+                                if (listTemp[0].Email.IndexOf("@") > 0)
+                                    mails.Add(new MailAddress(listTemp[0].Email, listTemp[0].Destinatario));
                                 else
-                                    ControleLog.GravaLog("E-mail inválido para o usuário " + mailadd.DisplayName.Trim() + "(" + mailadd.Address.Trim() + ").", 2015);
+                                    ControleLog.GravaLog("E-mail inválido para o usuário " + listTemp[0].Destinatario.Trim() + "(" + listTemp[0].Email.Trim() + ").", 2015);
                                 if (mails.Count > 0)
                                 {
                                     Email email = new Email();
@@ -471,10 +471,6 @@ namespace Principal
                             {
                                 ControleLog.GravaErro("Erro Thread Email - Relação dos Compromissos por Usuário - Envio Unitário: " + erroTESTE.ToString(), 39);
                             }
-                            // The MailAddress constructor throws FormatException on a malformed
-                            // address. Here that falls outside the per-user try, so it ends
-                            // processing of all remaining users.
-                            mailadd = new MailAddress(teste.Email, teste.Destinatario);
                             if (teste.IdUsuario != nUsuarioAtual)
                                 i--;
                             nUsuarioAtual = teste.IdUsuario;
@@ -976,7 +972,6 @@ namespace Principal
                 List<DebitePendente> listTemp = new List<DebitePendente>();
                 if (listDebPend.Count > 0)
                 {                    
-                    MailAddress mailadd = new MailAddress(listDebPend[0].Email,listDebPend[0].Nome);
                     int nUsuarioAtual = listDebPend[0].IdPessoa;
                     for (int i = 0; i < listDebPend.Count; i++)
                     {
@@ -990,7 +985,7 @@ namespace Principal
                         {
                             try
                             {
-                                string nome = mailadd.DisplayName;
+                                string nome = listTemp[0].Nome;
                                 string corpo = "<html><head></head><title>E-mail enviado pelo Alnevo</title><body>" +
                                 "<hr size=1 width='100%' align='center' color='#1E528C'>" +
                                 "<center><img src='https://www.alertas.example/imagens/cabecalho.jpg' border='0'></center>" +
@@ -1016,8 +1011,9 @@ namespace Principal
                                 }
                                 corpo = corpo + "</table><hr size=1 width='100%' align='center' color='#1E528C'></body></html>";                                
                                 List<MailAddress> mails = new List<MailAddress>();
-                                if (mailadd.Address.IndexOf("@")>0)
-                                    mails.Add(mailadd);
+                                // A person without an address still has the DestFluxoC copies below.
+                                if (listTemp[0].Email.IndexOf("@")>0)
+                                    mails.Add(new MailAddress(listTemp[0].Email, listTemp[0].Nome));
                                 // Every person's mail is also sent to each DestFluxoC address
                                 // containing "@" after its first character.
                                 if (!Servidor.parametro.DestFluxoC.Trim().Equals(""))
@@ -1053,9 +1049,6 @@ namespace Principal
                             {
                                 ControleLog.GravaErro("Erro Thread Email - Debites Pendentes - Envio Unitário: " + erroTESTE.ToString(), 33);
                             }
-                            // A malformed address for the next person throws outside the
-                            // per-person try and ends the remaining groups.
-                            mailadd = new MailAddress(teste.Email, teste.Nome);
                             if (teste.IdPessoa != nUsuarioAtual)
                                 i--;
                             nUsuarioAtual = teste.IdPessoa;
