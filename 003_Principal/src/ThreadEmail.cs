@@ -1830,6 +1830,7 @@ namespace Principal
                 }
                 else
                 {                    
+                    mail.Dispose();
                     EnviadorAmazon ea = new EnviadorAmazon();
                     // The Amazon path returns here, so CC, BCC and attachments built above do not
                     // reach it, and a failure there does not increment contadorEmailsErros.
@@ -1857,6 +1858,7 @@ namespace Principal
             }
             else
             {
+                mail.Dispose();
                 EnviadorAmazon ea = new EnviadorAmazon();
                 string retorno = ea.Enviar(assunto, texto, destinatarios, null);
                 if (retorno.Equals("OK"))
@@ -1915,8 +1917,7 @@ namespace Principal
                     SmtpServer.EnableSsl = Servidor.parametro.EmailAutenticacao > 1 ? true : false;
                     SmtpServer.Credentials = credenciais;
                     mail.DeliveryNotificationOptions = DeliveryNotificationOptions.OnFailure;
-                    // This assignment replaces the one before it, so only Delay is requested.
-                    mail.DeliveryNotificationOptions = DeliveryNotificationOptions.Delay;
+                    mail.DeliveryNotificationOptions |= DeliveryNotificationOptions.Delay;
                     try
                     {
                         SmtpServer.Send(mail);
@@ -1937,6 +1938,11 @@ namespace Principal
                         // The full exception text becomes the status text stored on the queued
                         // row.
                         return "ERRO: "+er.ToString();
+                    }
+                    finally
+                    {
+                        // Releases the attachments, so their files are no longer held open.
+                        mail.Dispose();
                     }
                 }
             }
