@@ -252,7 +252,8 @@ namespace FenviZa.Tests
         [Fact]
         public void ParcelasDoDiaSaemSoNaViradaDoDia()
         {
-            Sql("UPDATE SiseaSrv SET DestFluxoC = 'fin@fenviza.test'");
+            // No alert days set (NULL, as in a new catalog): the day's pass still ends.
+            Sql("UPDATE SiseaSrv SET DestFluxoC = 'fin@fenviza.test', DiasEnvioAtraso = NULL");
             int contato;
             int cliente = Pessoa("Cliente Oito", "", out contato);
             int partido = Id("INSERT INTO Partidos (IdCliente, Status) VALUES (@p0, 0)", cliente);
