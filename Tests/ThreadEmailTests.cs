@@ -298,7 +298,8 @@ namespace FenviZa.Tests
         [Fact]
         public void AndamentosNovosVaoAoDestinoDeImportacao()
         {
-            Sql("UPDATE SiseaSrv SET DestImport = 'imp@fenviza.test'");
+            // A blank line and one without "@" in the list do not stop the mail to the others.
+            Sql("UPDATE SiseaSrv SET DestImport = @p0", "imp@fenviza.test\r\n \r\nsecretaria");
             int processo = Id("INSERT INTO Processos (Titulo, Situacao) VALUES ('Ação de cobrança', 0)");
             int desd = Id("INSERT INTO DesdProc (IdProcesso, NrProcesso) VALUES (@p0, '123')", processo);
             Sql("INSERT INTO LitisCons (IdProcesso, Principal, NrPasta) VALUES (@p0, 1, 'P-1')", processo);

@@ -737,11 +737,11 @@ namespace Principal
                     string[] emailsGlobais = Servidor.parametro.DestImport.Split("\r\n".ToCharArray());
                     for (int i = 0; i < emailsGlobais.Length; i++)
                     {
-                        if (!emailsGlobais[i].Equals(""))
+                        if (!emailsGlobais[i].Trim().Equals("") && emailsGlobais[i].Trim().Contains("@"))
                         {
-                            // Lines of DestImport are not checked for "@". A malformed line throws
-                            // out of this method and into the caller's catch.
-                            MailAddress mailG = new MailAddress(emailsGlobais[i], "");
+                            // Blank lines and lines without "@" are skipped. A line MailAddress
+                            // still rejects throws out of this method and into the caller's catch.
+                            MailAddress mailG = new MailAddress(emailsGlobais[i].Trim(), "");
                             destinos.Add(mailG);
                         }
                     }
@@ -839,9 +839,9 @@ namespace Principal
                     }
                     for (int i = 0; i < cont; i++)
                     {
-                        if (!emailsGlobais[i].Equals(""))
+                        if (!emailsGlobais[i].Trim().Equals("") && emailsGlobais[i].Trim().Contains("@"))
                         {
-                            MailAddress mailG = new MailAddress(emailsGlobais[i], "");
+                            MailAddress mailG = new MailAddress(emailsGlobais[i].Trim(), "");
                             destinos.Add(mailG);
                         }
                     }
@@ -934,9 +934,9 @@ namespace Principal
                 }
                 for (int i = 0; i < cont; i++)
                 {
-                    if (!emailsGlobais[i].Equals(""))
+                    if (!emailsGlobais[i].Trim().Equals("") && emailsGlobais[i].Trim().Contains("@"))
                     {
-                        MailAddress mailG = new MailAddress(emailsGlobais[i], "");
+                        MailAddress mailG = new MailAddress(emailsGlobais[i].Trim(), "");
                         destinos.Add(mailG);
                     }
                 }
@@ -1242,9 +1242,9 @@ namespace Principal
                     string[] emailsGlobais = Servidor.parametro.DestAtraso.Split("\r\n".ToCharArray());
                     for (int i = 0; i < emailsGlobais.Length; i++)
                     {
-                        if (!emailsGlobais[i].Equals(""))
+                        if (!emailsGlobais[i].Trim().Equals("") && emailsGlobais[i].Trim().Contains("@"))
                         {
-                            MailAddress m = new MailAddress(emailsGlobais[i], "");
+                            MailAddress m = new MailAddress(emailsGlobais[i].Trim(), "");
                             mails.Add(m);
                         }
                     }
@@ -1404,9 +1404,9 @@ namespace Principal
                     string[] emailsGlobais = Servidor.parametro.DestFluxoC.Split("\r\n".ToCharArray());
                     for (int i = 0; i < emailsGlobais.Length; i++)
                     {
-                        if (!emailsGlobais[i].Equals(""))
+                        if (!emailsGlobais[i].Trim().Equals("") && emailsGlobais[i].Trim().Contains("@"))
                         {
-                            MailAddress m = new MailAddress(emailsGlobais[i], "");
+                            MailAddress m = new MailAddress(emailsGlobais[i].Trim(), "");
                             mails.Add(m);
                         }
                     }
@@ -1488,9 +1488,9 @@ namespace Principal
                     string[] emailsGlobais = Servidor.parametro.DestFluxoC.Split("\r\n".ToCharArray());
                     for (int i = 0; i < emailsGlobais.Length; i++)
                     {
-                        if (!emailsGlobais[i].Equals(""))
+                        if (!emailsGlobais[i].Trim().Equals("") && emailsGlobais[i].Trim().Contains("@"))
                         {
-                            MailAddress m = new MailAddress(emailsGlobais[i], "");
+                            MailAddress m = new MailAddress(emailsGlobais[i].Trim(), "");
                             mails.Add(m);
                         }
                     }
@@ -1614,9 +1614,9 @@ namespace Principal
                     string[] emailsGlobais = Servidor.parametro.DestAniv.Split("\r\n".ToCharArray());
                     for (int i = 0; i < emailsGlobais.Length; i++)
                     {
-                        if (!emailsGlobais[i].Equals(""))
+                        if (!emailsGlobais[i].Trim().Equals("") && emailsGlobais[i].Trim().Contains("@"))
                         {
-                            MailAddress m = new MailAddress(emailsGlobais[i], "");
+                            MailAddress m = new MailAddress(emailsGlobais[i].Trim(), "");
                             mails.Add(m);
                         }
                     }
