@@ -391,6 +391,8 @@ namespace FenviZa.Tests
             int equipe = Id("INSERT INTO TabelasC (Tipo, Referencia1, Descricao) VALUES ('EP', 1, 'Cível')");
             int contato;
             Sql("INSERT INTO Equipes (IdEquipe, IdPessoa) VALUES (@p0, @p1)", equipe, Pessoa("Ana", "ana@fenviza.test", out contato));
+            // A member whose field holds two addresses is left out; the rest of the team still gets the list.
+            Sql("INSERT INTO Equipes (IdEquipe, IdPessoa) VALUES (@p0, @p1)", equipe, Pessoa("Bia", "bia@fenviza.test;bia@casa.test", out contato));
             int processo = Id("INSERT INTO Processos (Titulo, Situacao, IdEquipe) VALUES ('Inventário', 0, @p0)", equipe);
             int desd = Id("INSERT INTO DesdProc (IdProcesso, NrProcesso, Encerrado) VALUES (@p0, '456', 0)", processo);
             Sql("INSERT INTO LitisCons (IdProcesso, Principal, NrPasta) VALUES (@p0, 1, 'P-2')", processo);

@@ -585,16 +585,23 @@ namespace Principal
                             processosEquipe.Clear();                                
                             foreach (Pessoa pes in listDestinos)
                             {
-                                // There is no per-person try here, so a malformed address throws
-                                // to the outer catch and ends the whole report.
-                                if (!pes.Email.Trim().Equals("") && pes.Email.Trim().Contains("@"))
+                                // The per-person try keeps one malformed address from dropping the
+                                // rest of the team and the other teams.
+                                try
                                 {
-                                    MailAddress mailAdd = new MailAddress(pes.Email, pes.Nome);
-                                    destinatarios.Add(mailAdd);
+                                    if (!pes.Email.Trim().Equals("") && pes.Email.Trim().Contains("@"))
+                                    {
+                                        MailAddress mailAdd = new MailAddress(pes.Email, pes.Nome);
+                                        destinatarios.Add(mailAdd);
+                                    }
+                                    else
+                                        if (!pes.Email.Trim().Equals("") && !pes.Email.Trim().Contains("@"))
+                                        ControleLog.GravaLog("E-mail inválido para o usuário " + pes.Nome.Trim() + "(" + pes.Email.Trim() + ").", 2015);
                                 }
-                                else
-                                    if (!pes.Email.Trim().Equals("") && !pes.Email.Trim().Contains("@"))
-                                    ControleLog.GravaLog("E-mail inválido para o usuário " + pes.Nome.Trim() + "(" + pes.Email.Trim() + ").", 2015);
+                                catch (Exception e)
+                                {
+                                    ControleLog.GravaErro("Erro ao processar o e-mail '" + pes.Email.Trim() + "'. Detalhes: " + e.ToString(), 15);
+                                }
                             }
                             equipe = p.IdEquipe;
                         }                            
