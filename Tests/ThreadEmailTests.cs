@@ -411,7 +411,10 @@ namespace FenviZa.Tests
             int processo = Id("INSERT INTO Processos (Titulo) VALUES ('Despejo')");
             Sql("INSERT INTO LitisCons (IdProcesso, Principal, NrPasta) VALUES (@p0, 1, 'P-3')", processo);
             int contato;
-            Sql("INSERT INTO Emprestimos (IdUsuario, IdTabela, Status, DataEmpr, NrVolume) VALUES (@p0, @p1, 1, @p2, '2')", Pessoa("Tom", "tom@fenviza.test", out contato), processo, Hoje.AddDays(-10));
+            int tom = Pessoa("Tom", "tom@fenviza.test", out contato);
+            // A second contact of Tom holds two addresses in one field: it is left out, the rest still goes.
+            Sql("INSERT INTO Contatos (IdPessoa, Nome, Email, Status) VALUES (@p0, 'Tom', 'tom@casa.test;tom@x.test', 0)", tom);
+            Sql("INSERT INTO Emprestimos (IdUsuario, IdTabela, Status, DataEmpr, NrVolume) VALUES (@p0, @p1, 1, @p2, '2')", tom, processo, Hoje.AddDays(-10));
 
             Dia();
 

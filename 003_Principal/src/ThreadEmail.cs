@@ -1309,15 +1309,23 @@ namespace Principal
                             emprestimosPessoa.Clear();                            
                             foreach (Pessoa pes in listDestinos)
                             {
-                                if (!pes.Email.Trim().Equals("") && pes.Email.Trim().Contains("@"))
+                                // The per-address try keeps one malformed address from dropping the
+                                // other addresses and the other borrowers.
+                                try
                                 {
-                                    MailAddress mailAdd = new MailAddress(pes.Email, pes.Nome);
-                                    destinatarios.Add(mailAdd);
+                                    if (!pes.Email.Trim().Equals("") && pes.Email.Trim().Contains("@"))
+                                    {
+                                        MailAddress mailAdd = new MailAddress(pes.Email, pes.Nome);
+                                        destinatarios.Add(mailAdd);
+                                    }
+                                    else
+                                        if (!pes.Email.Trim().Equals("") && !pes.Email.Trim().Contains("@"))
+                                        ControleLog.GravaLog("E-mail inválido para o usuário " + pes.Nome.Trim() + "(" + pes.Email.Trim() + ").", 2015);
                                 }
-                                else
-                                    if (!pes.Email.Trim().Equals("") && !pes.Email.Trim().Contains("@"))
-                                    ControleLog.GravaLog("E-mail inválido para o usuário " + pes.Nome.Trim() + "(" + pes.Email.Trim() + ").", 2015);
-                                
+                                catch (Exception e)
+                                {
+                                    ControleLog.GravaErro("Erro ao processar o e-mail '" + pes.Email.Trim() + "'. Detalhes: " + e.ToString(), 15);
+                                }
                             }
                             idPessoa = emp.IdPessoa;
                         }
