@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Xml.Linq;
 using CamadaDados;
@@ -65,6 +67,52 @@ namespace FenviZa.Tests
             Assert.Equal(docs, p.DirDocumentos);
         }
 
+        // Two runs of a backup of a client (IdCliente) with DiasBackup 3 and the given destination folder;
+        // the second starts at the end of the rotation, so it takes the first run's name again.
+        List<XElement> DoisBackups(int cliente, string destino)
+        {
+            Sql("UPDATE SiseaSrv SET DiasBackup = 3, TipoBackup = 0");
+            Sql("UPDATE Parametros SET IdCliente = @p0", cliente);
+            Servidor.parametro = Servidor.dbParametro.LerParametros();
+            Servidor.caminhoBackupTxt = destino;
+            Servidor.geraBackupDocsTxt = "N";
+            Servidor.DataHoraAlertaBackup = new DateTime(1900, 1, 1);
+            foreach (int cont in new[] { 0, 3 })
+            {
+                new ThreadBackup(3, cont);
+                Espera(() => !Servidor.executandoBackup);
+            }
+            return Registros("alertas.xml", "AlertaBackup").Where(e => (string)e.Element("codCliente") == cliente.ToString()).ToList();
+        }
+
+        [Fact]
+        public void BackupSemDestinoRenomeiaDeNovoNoMesmoNomeDoRodizio()
+        {
+            List<XElement> alertas = DoisBackups(9103, "");
+
+            // Both runs renamed the backup to banco_1_de_3.bak in C:/Sisea/Backup; the second replaced the first's.
+            Assert.False(File.Exists(Path.Combine("C:", "Sisea", "Backup", banco + "_9103.bak")));
+            Assert.Equal(2, alertas.Count);
+            Assert.All(alertas, e => Assert.StartsWith("Backup do banco de dados do sistema Sisea gerado com sucesso.", (string)e.Element("mensagem")));
+            Assert.All(alertas, e => Assert.Contains(banco + "_1_de_3.bak", (string)e.Element("mensagem")));
+            File.Delete(Path.Combine("C:", "Sisea", "Backup") + "\\" + banco + "_1_de_3.bak");
+        }
+
+        [Fact]
+        public void CopiaQueFalhaDeNovoNoMesmoDiaNaoEhAvisadaComoSucesso()
+        {
+            // The destination folder named in the settings is a file, so the copy fails on both runs.
+            string destino = Path.Combine(PastaNova("destino" + Guid.NewGuid().ToString("N").Substring(0, 8)), "backup");
+            File.WriteAllText(destino, "");
+
+            List<XElement> alertas = DoisBackups(9104, destino);
+
+            // The first failure is told once; the second, the same day, is not told as a success.
+            XElement alerta = Assert.Single(alertas);
+            Assert.StartsWith("Erro: Ocorreu algum erro ao copiar o arquivo de backup do Sisea.", (string)alerta.Element("mensagem"));
+            File.Delete(Path.Combine("C:", "Sisea", "Backup", banco + "_9104.bak"));
+        }
+
         [Fact]
         public void TimerInformaAlnevoWSQuandoDataDoServicoAtrasa()
         {
@@ -113,6 +161,56 @@ namespace FenviZa.Tests
             new ThreadCloud();
             Espera(() => !Servidor.executandoIntegracaoCloud);
             Assert.Equal(antes + 2, postados());
+        }
+
+        [Fact]
+        public void CloudSegueAposClienteRespondidoSemIntegrationId()
+        {
+            // A cloud service that answers the client named Recusado without an integrationId.
+            int porta = PortaLivre();
+            HttpListener servico = new HttpListener();
+            servico.Prefixes.Add("http://127.0.0.1:" + porta + "/");
+            servico.Start();
+            List<string> postados = new List<string>();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        HttpListenerContext ctx = servico.GetContext();
+                        string corpo = new StreamReader(ctx.Request.InputStream).ReadToEnd();
+                        lock (postados) postados.Add(corpo);
+                        byte[] b = Encoding.UTF8.GetBytes(corpo.Contains("razaoSocial=Recusado") ? "{\"erro\":\"cliente recusado\"}" : "{\"integrationId\":\"" + postados.Count + "\"}");
+                        ctx.Response.OutputStream.Write(b, 0, b.Length);
+                        ctx.Response.Close();
+                    }
+                }
+                catch (Exception) { } // the listener was stopped
+            }) { IsBackground = true }.Start();
+            Sql("INSERT INTO Contatos (Nome) VALUES ('primeiro')");
+            string[] nomes = { "Recusado", "Aceito" };
+            for (int i = 0; i < nomes.Length; i++)
+            {
+                Sql("INSERT INTO Pessoas (Id, Classe, Tipo, Apelido, Status) VALUES (@p0, 'C', 1, @p0, 0)", nomes[i]);
+                Sql("INSERT INTO Contatos (IdPessoa, Nome, CNPJ_CPF) VALUES (@p0, @p1, '123.456.789-00')", i + 1, nomes[i]);
+            }
+            Sql("INSERT INTO Processos (Titulo) VALUES ('Titulo')");
+            Sql("INSERT INTO DesdProc (IdProcesso, NrUnificado, NrProcesso, Autor, PteContr) VALUES (1, @p0, '', 'Autor', 'Reu')", banco);
+            Sql("UPDATE Parametros SET URLCloud = @p0", "http://127.0.0.1:" + porta);
+            Servidor.parametro = Servidor.dbParametro.LerParametros();
+
+            Servidor.executandoIntegracaoCloud = true;
+            new ThreadCloud();
+            Espera(() => !Servidor.executandoIntegracaoCloud);
+            servico.Stop();
+
+            // The other client and the case went; the refused client stays pending for the next run.
+            Assert.Equal(3, postados.Count);
+            Assert.Contains(postados, c => c.Contains("razaoSocial=Aceito"));
+            Assert.Contains(postados, c => c.Contains("numProcesso=" + banco));
+            Assert.Equal("Recusado", Assert.Single(new DBPessoa().BuscaExportacao()).Nome);
+            Assert.Empty(new DBProcesso().processosExportacao());
         }
 
         [Fact]

@@ -196,6 +196,28 @@ namespace FenviZa.Tests
         }
 
         [Fact]
+        public void ErroDoServidorSmtpComServicoForaDoArTerminaOPasse()
+        {
+            StandIns.ServicosWeb();
+            int fechada = PortaLivre();
+            Sql("UPDATE SiseaSrv SET PortSMTP = @p0", fechada);
+            Sql("UPDATE Parametros SET IdCliente = 8102");
+            int id = Fila("F", "dest@fenviza.test");
+            Principal.Properties.Settings.Default["Principal_Alnevo_AlnevoWS"] = "http://127.0.0.1:" + fechada + "/AlnevoWS.asmx";
+            try
+            {
+                // The pass ends (executandoEmail false again) although the error report cannot be sent.
+                Passe(false);
+            }
+            finally
+            {
+                StandIns.ServicosWeb();
+            }
+
+            Assert.StartsWith("2|ERRO: System.Net.Mail.SmtpException", Estado("EMails", id));
+        }
+
+        [Fact]
         public void LembreteVencidoVaiAoUsuarioEEhMarcado()
         {
             int usuario = Usuario("Ana", "ana@fenviza.test");
@@ -230,7 +252,8 @@ namespace FenviZa.Tests
         [Fact]
         public void ParcelasDoDiaSaemSoNaViradaDoDia()
         {
-            Sql("UPDATE SiseaSrv SET DestFluxoC = 'fin@fenviza.test'");
+            // No alert days set (NULL, as in a new catalog): the day's pass still ends.
+            Sql("UPDATE SiseaSrv SET DestFluxoC = 'fin@fenviza.test', DiasEnvioAtraso = NULL");
             int contato;
             int cliente = Pessoa("Cliente Oito", "", out contato);
             int partido = Id("INSERT INTO Partidos (IdCliente, Status) VALUES (@p0, 0)", cliente);
@@ -250,6 +273,9 @@ namespace FenviZa.Tests
         {
             Sql("UPDATE SiseaSrv SET EMailCompr = 1");
             var usuarios = new[] { Tuple.Create("Ana", "Audiência"), Tuple.Create("Beto", "Perícia") };
+            // The first user's address is not valid: only that user goes without the agenda.
+            Sql("INSERT INTO Calendario (IdUsuario, TipoEvento, IdEvento) VALUES (@p0, 'A', @p1)", Usuario("Caio", "caio"),
+                Id("INSERT INTO Atividades (Subject, StartDate, StartTime, Status, Modo) VALUES ('Prazo', @p0, '10:00', 0, 0)", Hoje));
             foreach (var u in usuarios)
             {
                 int atividade = Id("INSERT INTO Atividades (Subject, StartDate, StartTime, Status, Modo) VALUES (@p0, @p1, '09:00', 0, 0)", u.Item2, Hoje);
@@ -272,7 +298,8 @@ namespace FenviZa.Tests
         [Fact]
         public void AndamentosNovosVaoAoDestinoDeImportacao()
         {
-            Sql("UPDATE SiseaSrv SET DestImport = 'imp@fenviza.test'");
+            // A blank line and one without "@" in the list do not stop the mail to the others.
+            Sql("UPDATE SiseaSrv SET DestImport = @p0", "imp@fenviza.test\r\n \r\nsecretaria");
             int processo = Id("INSERT INTO Processos (Titulo, Situacao) VALUES ('Ação de cobrança', 0)");
             int desd = Id("INSERT INTO DesdProc (IdProcesso, NrProcesso) VALUES (@p0, '123')", processo);
             Sql("INSERT INTO LitisCons (IdProcesso, Principal, NrPasta) VALUES (@p0, 1, 'P-1')", processo);
@@ -310,10 +337,11 @@ namespace FenviZa.Tests
         [Fact]
         public void DebitesPendentesVaoACadaSolicitante()
         {
-            foreach (string nome in new[] { "Rui", "Zeca" })
+            // Lia, first in the list, has no address: the others still get their mail.
+            foreach (string nome in new[] { "Lia", "Rui", "Zeca" })
             {
                 int contato;
-                int pessoa = Pessoa(nome, nome.ToLower() + "@fenviza.test", out contato);
+                int pessoa = Pessoa(nome, nome == "Lia" ? "" : nome.ToLower() + "@fenviza.test", out contato);
                 int pagamento = Id("INSERT INTO MovFinan (Data) VALUES (@p0)", Hoje.AddDays(-10));
                 Sql("INSERT INTO Debites (IdPesSol, IdPagamento, Data, Valor) VALUES (@p0, @p1, @p2, 25)", pessoa, pagamento, Hoje.AddDays(-12));
             }
@@ -363,6 +391,8 @@ namespace FenviZa.Tests
             int equipe = Id("INSERT INTO TabelasC (Tipo, Referencia1, Descricao) VALUES ('EP', 1, 'Cível')");
             int contato;
             Sql("INSERT INTO Equipes (IdEquipe, IdPessoa) VALUES (@p0, @p1)", equipe, Pessoa("Ana", "ana@fenviza.test", out contato));
+            // A member whose field holds two addresses is left out; the rest of the team still gets the list.
+            Sql("INSERT INTO Equipes (IdEquipe, IdPessoa) VALUES (@p0, @p1)", equipe, Pessoa("Bia", "bia@fenviza.test;bia@casa.test", out contato));
             int processo = Id("INSERT INTO Processos (Titulo, Situacao, IdEquipe) VALUES ('Inventário', 0, @p0)", equipe);
             int desd = Id("INSERT INTO DesdProc (IdProcesso, NrProcesso, Encerrado) VALUES (@p0, '456', 0)", processo);
             Sql("INSERT INTO LitisCons (IdProcesso, Principal, NrPasta) VALUES (@p0, 1, 'P-2')", processo);
@@ -381,7 +411,10 @@ namespace FenviZa.Tests
             int processo = Id("INSERT INTO Processos (Titulo) VALUES ('Despejo')");
             Sql("INSERT INTO LitisCons (IdProcesso, Principal, NrPasta) VALUES (@p0, 1, 'P-3')", processo);
             int contato;
-            Sql("INSERT INTO Emprestimos (IdUsuario, IdTabela, Status, DataEmpr, NrVolume) VALUES (@p0, @p1, 1, @p2, '2')", Pessoa("Tom", "tom@fenviza.test", out contato), processo, Hoje.AddDays(-10));
+            int tom = Pessoa("Tom", "tom@fenviza.test", out contato);
+            // A second contact of Tom holds two addresses in one field: it is left out, the rest still goes.
+            Sql("INSERT INTO Contatos (IdPessoa, Nome, Email, Status) VALUES (@p0, 'Tom', 'tom@casa.test;tom@x.test', 0)", tom);
+            Sql("INSERT INTO Emprestimos (IdUsuario, IdTabela, Status, DataEmpr, NrVolume) VALUES (@p0, @p1, 1, @p2, '2')", tom, processo, Hoje.AddDays(-10));
 
             Dia();
 

@@ -96,10 +96,10 @@ namespace Principal
                     ProcessosComAndamentos();
                 // DiasEnvioAtraso is read as a day-of-week mask with Monday first, one character
                 // per day, where "1" means send. For example, "1000100" sends on Monday and
-                // Friday. Because of short-circuiting, only today's position is read, so the
-                // string must be at least long enough to reach it. On a Sunday a string shorter
-                // than 7 characters makes Substring throw.
-                if ((DateTime.Now.DayOfWeek.ToString().ToUpper().Equals("MONDAY") && Servidor.parametro.DiasEnvioAtraso.Substring(0, 1).Equals("1")) || (DateTime.Now.DayOfWeek.ToString().ToUpper().Equals("TUESDAY") && Servidor.parametro.DiasEnvioAtraso.Substring(1, 1).Equals("1")) || (DateTime.Now.DayOfWeek.ToString().ToUpper().Equals("WEDNESDAY") && Servidor.parametro.DiasEnvioAtraso.Substring(2, 1).Equals("1")) || (DateTime.Now.DayOfWeek.ToString().ToUpper().Equals("THURSDAY") && Servidor.parametro.DiasEnvioAtraso.Substring(3, 1).Equals("1")) || (DateTime.Now.DayOfWeek.ToString().ToUpper().Equals("FRIDAY") && Servidor.parametro.DiasEnvioAtraso.Substring(4, 1).Equals("1")) || (DateTime.Now.DayOfWeek.ToString().ToUpper().Equals("SATURDAY") && Servidor.parametro.DiasEnvioAtraso.Substring(5, 1).Equals("1")) || (DateTime.Now.DayOfWeek.ToString().ToUpper().Equals("SUNDAY") && Servidor.parametro.DiasEnvioAtraso.Substring(6, 1).Equals("1")))
+                // Friday. Because of short-circuiting, only today's position is read. A string
+                // shorter than 7 characters (empty when not set) is padded with blanks, so the
+                // days it does not reach are not sent.
+                if ((DateTime.Now.DayOfWeek.ToString().ToUpper().Equals("MONDAY") && Servidor.parametro.DiasEnvioAtraso.PadRight(7).Substring(0, 1).Equals("1")) || (DateTime.Now.DayOfWeek.ToString().ToUpper().Equals("TUESDAY") && Servidor.parametro.DiasEnvioAtraso.PadRight(7).Substring(1, 1).Equals("1")) || (DateTime.Now.DayOfWeek.ToString().ToUpper().Equals("WEDNESDAY") && Servidor.parametro.DiasEnvioAtraso.PadRight(7).Substring(2, 1).Equals("1")) || (DateTime.Now.DayOfWeek.ToString().ToUpper().Equals("THURSDAY") && Servidor.parametro.DiasEnvioAtraso.PadRight(7).Substring(3, 1).Equals("1")) || (DateTime.Now.DayOfWeek.ToString().ToUpper().Equals("FRIDAY") && Servidor.parametro.DiasEnvioAtraso.PadRight(7).Substring(4, 1).Equals("1")) || (DateTime.Now.DayOfWeek.ToString().ToUpper().Equals("SATURDAY") && Servidor.parametro.DiasEnvioAtraso.PadRight(7).Substring(5, 1).Equals("1")) || (DateTime.Now.DayOfWeek.ToString().ToUpper().Equals("SUNDAY") && Servidor.parametro.DiasEnvioAtraso.PadRight(7).Substring(6, 1).Equals("1")))
                 { 
                     ControleLog.GravaLog("Disparado Envio de Emails de Alertas, nos dias de semana definidos.", 1005);
                     // Overdue invoices and payables both go to DestFluxoC, so both are skipped
@@ -126,12 +126,20 @@ namespace Principal
             // account was used last.
             if (contadorEmailsErros > 0)
             {
-                //manda email avisando dos erros no envio de emails.
-                Principal.Alnevo.AlnevoWS ALNEVO = new Principal.Alnevo.AlnevoWS();
-                // A timeout of -1 makes the web service call wait with no time limit.
-                ALNEVO.Timeout = -1;
-                string msgFim = "\n Quantidade de emails com exito: " + contadorEmailsExito + ". \n Quantidade de emails com erro: " + contadorEmailsErros + "(" + contaEmailsErros + "). \n Último erro registrado: " + ultimoErroEmail + " | REMETENTE: " + credenciais.UserName;
-                ALNEVO.AlertasFenviZa(Servidor.parametro.CodCliente.ToString(), "FenviZa Vs. " + Assembly.GetExecutingAssembly().GetName().Version.ToString() + " - Problema no envio de e-mails (geral): " + msgFim, DateTime.Now.ToString(), "M", "ERRO");
+                // A failed report is logged, so the pass still ends and clears executandoEmail.
+                try
+                {
+                    //manda email avisando dos erros no envio de emails.
+                    Principal.Alnevo.AlnevoWS ALNEVO = new Principal.Alnevo.AlnevoWS();
+                    // A timeout of -1 makes the web service call wait with no time limit.
+                    ALNEVO.Timeout = -1;
+                    string msgFim = "\n Quantidade de emails com exito: " + contadorEmailsExito + ". \n Quantidade de emails com erro: " + contadorEmailsErros + "(" + contaEmailsErros + "). \n Último erro registrado: " + ultimoErroEmail + " | REMETENTE: " + credenciais.UserName;
+                    ALNEVO.AlertasFenviZa(Servidor.parametro.CodCliente.ToString(), "FenviZa Vs. " + Assembly.GetExecutingAssembly().GetName().Version.ToString() + " - Problema no envio de e-mails (geral): " + msgFim, DateTime.Now.ToString(), "M", "ERRO");
+                }
+                catch (Exception e)
+                {
+                    ControleLog.GravaErro("Erro ao se comunicar com webservice para noticicações. Detalhes: " + e.ToString(), 45);
+                }
                 // ultimoErroEmail is not cleared here; it is reset at the start of the next pass.
                 contadorEmailsErros = 0;
                 contaEmailsErros = "";
@@ -365,7 +373,6 @@ namespace Principal
                     // Grouping assumes rows arrive ordered by IdUsuario. Each consecutive run of
                     // one user becomes one e-mail. A change of user flushes the previous run and
                     // starts a new run with the current row.
-                    MailAddress mailadd = new MailAddress(list[0].Email, list[0].Destinatario);
                     int nUsuarioAtual = list[0].IdUsuario;
                     for (int i = 0; i < list.Count; i++)
                     {
@@ -380,7 +387,7 @@ namespace Principal
                         {
                             try
                             {
-                                string nome = mailadd.DisplayName;
+                                string nome = listTemp[0].Destinatario;
                                 string corpo = "<html><head></head><title>E-mail enviado pelo Alnevo</title><body>" +
                                 "<hr size=1 width='100%' align='center' color='#1E528C'>" +
                                 "<center><img src='https://www.alertas.example/imagens/cabecalho.jpg' border='0'></center>" +
@@ -429,11 +436,12 @@ namespace Principal
                                 else
                                     titleEmail = titleEmail + "para o dia " + CamadaDados.Conversores.MontaData(System.DateTime.Now);
                                 List<MailAddress> mails = new List<MailAddress>();
-                                // IndexOf("@") > 0 also rejects addresses that begin with "@".
-                                if (mailadd.Address.IndexOf("@") > 0)
-                                    mails.Add(mailadd);
+                                // IndexOf("@") > 0 also rejects addresses that begin with "@". An
+                                // address MailAddress rejects throws into the per-user catch below.
+                                if (listTemp[0].Email.IndexOf("@") > 0)
+                                    mails.Add(new MailAddress(listTemp[0].Email, listTemp[0].Destinatario));
                                 else
-                                    ControleLog.GravaLog("E-mail inválido para o usuário " + mailadd.DisplayName.Trim() + "(" + mailadd.Address.Trim() + ").", 2015);
+                                    ControleLog.GravaLog("E-mail inválido para o usuário " + listTemp[0].Destinatario.Trim() + "(" + listTemp[0].Email.Trim() + ").", 2015);
                                 if (mails.Count > 0)
                                 {
                                     Email email = new Email();
@@ -463,10 +471,6 @@ namespace Principal
                             {
                                 ControleLog.GravaErro("Erro Thread Email - Relação dos Compromissos por Usuário - Envio Unitário: " + erroTESTE.ToString(), 39);
                             }
-                            // The MailAddress constructor throws FormatException on a malformed
-                            // address. Here that falls outside the per-user try, so it ends
-                            // processing of all remaining users.
-                            mailadd = new MailAddress(teste.Email, teste.Destinatario);
                             if (teste.IdUsuario != nUsuarioAtual)
                                 i--;
                             nUsuarioAtual = teste.IdUsuario;
@@ -581,16 +585,23 @@ namespace Principal
                             processosEquipe.Clear();                                
                             foreach (Pessoa pes in listDestinos)
                             {
-                                // There is no per-person try here, so a malformed address throws
-                                // to the outer catch and ends the whole report.
-                                if (!pes.Email.Trim().Equals("") && pes.Email.Trim().Contains("@"))
+                                // The per-person try keeps one malformed address from dropping the
+                                // rest of the team and the other teams.
+                                try
                                 {
-                                    MailAddress mailAdd = new MailAddress(pes.Email, pes.Nome);
-                                    destinatarios.Add(mailAdd);
+                                    if (!pes.Email.Trim().Equals("") && pes.Email.Trim().Contains("@"))
+                                    {
+                                        MailAddress mailAdd = new MailAddress(pes.Email, pes.Nome);
+                                        destinatarios.Add(mailAdd);
+                                    }
+                                    else
+                                        if (!pes.Email.Trim().Equals("") && !pes.Email.Trim().Contains("@"))
+                                        ControleLog.GravaLog("E-mail inválido para o usuário " + pes.Nome.Trim() + "(" + pes.Email.Trim() + ").", 2015);
                                 }
-                                else
-                                    if (!pes.Email.Trim().Equals("") && !pes.Email.Trim().Contains("@"))
-                                    ControleLog.GravaLog("E-mail inválido para o usuário " + pes.Nome.Trim() + "(" + pes.Email.Trim() + ").", 2015);
+                                catch (Exception e)
+                                {
+                                    ControleLog.GravaErro("Erro ao processar o e-mail '" + pes.Email.Trim() + "'. Detalhes: " + e.ToString(), 15);
+                                }
                             }
                             equipe = p.IdEquipe;
                         }                            
@@ -733,11 +744,11 @@ namespace Principal
                     string[] emailsGlobais = Servidor.parametro.DestImport.Split("\r\n".ToCharArray());
                     for (int i = 0; i < emailsGlobais.Length; i++)
                     {
-                        if (!emailsGlobais[i].Equals(""))
+                        if (!emailsGlobais[i].Trim().Equals("") && emailsGlobais[i].Trim().Contains("@"))
                         {
-                            // Lines of DestImport are not checked for "@". A malformed line throws
-                            // out of this method and into the caller's catch.
-                            MailAddress mailG = new MailAddress(emailsGlobais[i], "");
+                            // Blank lines and lines without "@" are skipped. A line MailAddress
+                            // still rejects throws out of this method and into the caller's catch.
+                            MailAddress mailG = new MailAddress(emailsGlobais[i].Trim(), "");
                             destinos.Add(mailG);
                         }
                     }
@@ -835,9 +846,9 @@ namespace Principal
                     }
                     for (int i = 0; i < cont; i++)
                     {
-                        if (!emailsGlobais[i].Equals(""))
+                        if (!emailsGlobais[i].Trim().Equals("") && emailsGlobais[i].Trim().Contains("@"))
                         {
-                            MailAddress mailG = new MailAddress(emailsGlobais[i], "");
+                            MailAddress mailG = new MailAddress(emailsGlobais[i].Trim(), "");
                             destinos.Add(mailG);
                         }
                     }
@@ -930,9 +941,9 @@ namespace Principal
                 }
                 for (int i = 0; i < cont; i++)
                 {
-                    if (!emailsGlobais[i].Equals(""))
+                    if (!emailsGlobais[i].Trim().Equals("") && emailsGlobais[i].Trim().Contains("@"))
                     {
-                        MailAddress mailG = new MailAddress(emailsGlobais[i], "");
+                        MailAddress mailG = new MailAddress(emailsGlobais[i].Trim(), "");
                         destinos.Add(mailG);
                     }
                 }
@@ -968,7 +979,6 @@ namespace Principal
                 List<DebitePendente> listTemp = new List<DebitePendente>();
                 if (listDebPend.Count > 0)
                 {                    
-                    MailAddress mailadd = new MailAddress(listDebPend[0].Email,listDebPend[0].Nome);
                     int nUsuarioAtual = listDebPend[0].IdPessoa;
                     for (int i = 0; i < listDebPend.Count; i++)
                     {
@@ -982,7 +992,7 @@ namespace Principal
                         {
                             try
                             {
-                                string nome = mailadd.DisplayName;
+                                string nome = listTemp[0].Nome;
                                 string corpo = "<html><head></head><title>E-mail enviado pelo Alnevo</title><body>" +
                                 "<hr size=1 width='100%' align='center' color='#1E528C'>" +
                                 "<center><img src='https://www.alertas.example/imagens/cabecalho.jpg' border='0'></center>" +
@@ -1008,8 +1018,9 @@ namespace Principal
                                 }
                                 corpo = corpo + "</table><hr size=1 width='100%' align='center' color='#1E528C'></body></html>";                                
                                 List<MailAddress> mails = new List<MailAddress>();
-                                if (mailadd.Address.IndexOf("@")>0)
-                                    mails.Add(mailadd);
+                                // A person without an address still has the DestFluxoC copies below.
+                                if (listTemp[0].Email.IndexOf("@")>0)
+                                    mails.Add(new MailAddress(listTemp[0].Email, listTemp[0].Nome));
                                 // Every person's mail is also sent to each DestFluxoC address
                                 // containing "@" after its first character.
                                 if (!Servidor.parametro.DestFluxoC.Trim().Equals(""))
@@ -1045,9 +1056,6 @@ namespace Principal
                             {
                                 ControleLog.GravaErro("Erro Thread Email - Debites Pendentes - Envio Unitário: " + erroTESTE.ToString(), 33);
                             }
-                            // A malformed address for the next person throws outside the
-                            // per-person try and ends the remaining groups.
-                            mailadd = new MailAddress(teste.Email, teste.Nome);
                             if (teste.IdPessoa != nUsuarioAtual)
                                 i--;
                             nUsuarioAtual = teste.IdPessoa;
@@ -1241,9 +1249,9 @@ namespace Principal
                     string[] emailsGlobais = Servidor.parametro.DestAtraso.Split("\r\n".ToCharArray());
                     for (int i = 0; i < emailsGlobais.Length; i++)
                     {
-                        if (!emailsGlobais[i].Equals(""))
+                        if (!emailsGlobais[i].Trim().Equals("") && emailsGlobais[i].Trim().Contains("@"))
                         {
-                            MailAddress m = new MailAddress(emailsGlobais[i], "");
+                            MailAddress m = new MailAddress(emailsGlobais[i].Trim(), "");
                             mails.Add(m);
                         }
                     }
@@ -1301,15 +1309,23 @@ namespace Principal
                             emprestimosPessoa.Clear();                            
                             foreach (Pessoa pes in listDestinos)
                             {
-                                if (!pes.Email.Trim().Equals("") && pes.Email.Trim().Contains("@"))
+                                // The per-address try keeps one malformed address from dropping the
+                                // other addresses and the other borrowers.
+                                try
                                 {
-                                    MailAddress mailAdd = new MailAddress(pes.Email, pes.Nome);
-                                    destinatarios.Add(mailAdd);
+                                    if (!pes.Email.Trim().Equals("") && pes.Email.Trim().Contains("@"))
+                                    {
+                                        MailAddress mailAdd = new MailAddress(pes.Email, pes.Nome);
+                                        destinatarios.Add(mailAdd);
+                                    }
+                                    else
+                                        if (!pes.Email.Trim().Equals("") && !pes.Email.Trim().Contains("@"))
+                                        ControleLog.GravaLog("E-mail inválido para o usuário " + pes.Nome.Trim() + "(" + pes.Email.Trim() + ").", 2015);
                                 }
-                                else
-                                    if (!pes.Email.Trim().Equals("") && !pes.Email.Trim().Contains("@"))
-                                    ControleLog.GravaLog("E-mail inválido para o usuário " + pes.Nome.Trim() + "(" + pes.Email.Trim() + ").", 2015);
-                                
+                                catch (Exception e)
+                                {
+                                    ControleLog.GravaErro("Erro ao processar o e-mail '" + pes.Email.Trim() + "'. Detalhes: " + e.ToString(), 15);
+                                }
                             }
                             idPessoa = emp.IdPessoa;
                         }
@@ -1403,9 +1419,9 @@ namespace Principal
                     string[] emailsGlobais = Servidor.parametro.DestFluxoC.Split("\r\n".ToCharArray());
                     for (int i = 0; i < emailsGlobais.Length; i++)
                     {
-                        if (!emailsGlobais[i].Equals(""))
+                        if (!emailsGlobais[i].Trim().Equals("") && emailsGlobais[i].Trim().Contains("@"))
                         {
-                            MailAddress m = new MailAddress(emailsGlobais[i], "");
+                            MailAddress m = new MailAddress(emailsGlobais[i].Trim(), "");
                             mails.Add(m);
                         }
                     }
@@ -1487,9 +1503,9 @@ namespace Principal
                     string[] emailsGlobais = Servidor.parametro.DestFluxoC.Split("\r\n".ToCharArray());
                     for (int i = 0; i < emailsGlobais.Length; i++)
                     {
-                        if (!emailsGlobais[i].Equals(""))
+                        if (!emailsGlobais[i].Trim().Equals("") && emailsGlobais[i].Trim().Contains("@"))
                         {
-                            MailAddress m = new MailAddress(emailsGlobais[i], "");
+                            MailAddress m = new MailAddress(emailsGlobais[i].Trim(), "");
                             mails.Add(m);
                         }
                     }
@@ -1613,9 +1629,9 @@ namespace Principal
                     string[] emailsGlobais = Servidor.parametro.DestAniv.Split("\r\n".ToCharArray());
                     for (int i = 0; i < emailsGlobais.Length; i++)
                     {
-                        if (!emailsGlobais[i].Equals(""))
+                        if (!emailsGlobais[i].Trim().Equals("") && emailsGlobais[i].Trim().Contains("@"))
                         {
-                            MailAddress m = new MailAddress(emailsGlobais[i], "");
+                            MailAddress m = new MailAddress(emailsGlobais[i].Trim(), "");
                             mails.Add(m);
                         }
                     }
@@ -1829,6 +1845,7 @@ namespace Principal
                 }
                 else
                 {                    
+                    mail.Dispose();
                     EnviadorAmazon ea = new EnviadorAmazon();
                     // The Amazon path returns here, so CC, BCC and attachments built above do not
                     // reach it, and a failure there does not increment contadorEmailsErros.
@@ -1856,6 +1873,7 @@ namespace Principal
             }
             else
             {
+                mail.Dispose();
                 EnviadorAmazon ea = new EnviadorAmazon();
                 string retorno = ea.Enviar(assunto, texto, destinatarios, null);
                 if (retorno.Equals("OK"))
@@ -1914,8 +1932,7 @@ namespace Principal
                     SmtpServer.EnableSsl = Servidor.parametro.EmailAutenticacao > 1 ? true : false;
                     SmtpServer.Credentials = credenciais;
                     mail.DeliveryNotificationOptions = DeliveryNotificationOptions.OnFailure;
-                    // This assignment replaces the one before it, so only Delay is requested.
-                    mail.DeliveryNotificationOptions = DeliveryNotificationOptions.Delay;
+                    mail.DeliveryNotificationOptions |= DeliveryNotificationOptions.Delay;
                     try
                     {
                         SmtpServer.Send(mail);
@@ -1936,6 +1953,11 @@ namespace Principal
                         // The full exception text becomes the status text stored on the queued
                         // row.
                         return "ERRO: "+er.ToString();
+                    }
+                    finally
+                    {
+                        // Releases the attachments, so their files are no longer held open.
+                        mail.Dispose();
                     }
                 }
             }
