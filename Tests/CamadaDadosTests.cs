@@ -33,6 +33,16 @@ namespace FenviZa.Tests
             Assert.Equal(4, p.ContBackup);
         }
 
+        // An import hour stored without its leading zero, alone or with minutes, is read as that hour.
+        [Fact]
+        public void HoraDeImportacaoSemZeroAEsquerdaEhLida()
+        {
+            Sql("UPDATE SiseaSrv SET HoraImport = '9'");
+            Assert.Equal("0900", new DBParametro().LerParametros().HoraImport);
+            Sql("UPDATE SiseaSrv SET HoraImport = '930'");
+            Assert.Equal("0900", new DBParametro().LerParametros().HoraImport);
+        }
+
         [Fact]
         public void AndamentoIncluidoEhAchadoPeloHash()
         {

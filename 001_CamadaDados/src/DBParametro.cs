@@ -49,12 +49,11 @@ namespace CamadaDados
                     objParametro.DiasEnvioAtraso = drwParametro["DiasEnvioAtraso"].ToString();
                     objParametro.DestAniv = drwParametro["DestAniv"].ToString();
                     objParametro.HoraImport = drwParametro["HoraImport"].ToString().Trim();
-                    // An import time shorter than four characters keeps its first two characters
-                    // as the hour with minutes 00, for example "9" becomes "0900" only when
-                    // written as "09"; a single character makes Substring throw, which is
-                    // rethrown.
+                    // An import time shorter than four characters keeps its hour with minutes 00;
+                    // one or three characters lack the hour's leading zero, so "9", "09" and
+                    // "930" all become "0900".
                     if (objParametro.HoraImport.Trim().Length > 0 && objParametro.HoraImport.Trim().Length < 4)
-                        objParametro.HoraImport = objParametro.HoraImport.Substring(0, 2) + "00"; 
+                        objParametro.HoraImport = (objParametro.HoraImport.Length % 2 == 1 ? "0" + objParametro.HoraImport : objParametro.HoraImport).Substring(0, 2) + "00"; 
                     objParametro.DestImport = drwParametro["DestImport"].ToString();
                     objParametro.CcDestImport = Conversores.Inteiro(drwParametro["CcDestImport"].ToString());
                     objParametro.DestFluxoC = drwParametro["DestFluxoC"].ToString();
