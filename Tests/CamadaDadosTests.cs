@@ -134,16 +134,20 @@ namespace FenviZa.Tests
             Assert.Equal(41, p1.UltControle);
         }
 
-        // GETDATE() - 0.5: a case imported an hour ago waits, one imported 13 hours ago is due.
+        // GETDATE() - 0.5: a case imported an hour ago waits, one imported 13 hours ago is due. Its
+        // last control is the highest numeric code, a Solucionare (origem 9) hash left out.
         [Fact]
         public void ProcessosImportadosHaMaisDeMeioDiaSaoBaixados()
         {
             foreach (int horas in new[] { 1, 13 })
                 Sql("INSERT INTO DesdProc (NrProcesso, UltImportacao, RealizaImp) VALUES (@p0, @p1, 1)", "h" + horas, DateTime.Now.AddHours(-horas));
+            foreach (var a in new[] { Tuple.Create("41", -1), Tuple.Create("9f3a", 9) })
+                Sql("INSERT INTO AcomProc (IdDesdProc, Codigo, Origem) VALUES (2, @p0, @p1)", a.Item1, a.Item2);
 
             List<Processo> ps = new DBProcesso().baixarProcessos("");
 
             Assert.Equal(new[] { "h13" }, ps.Select(p => p.NrProcesso));
+            Assert.Equal(41, ps[0].UltControle);
         }
 
         // Text compares ignore case and trailing blanks, as under SQL Server's default collation.

@@ -16,7 +16,7 @@ namespace CamadaDados
             // Only open case entries count: Encerrado 0 or null, and a parent case whose Situacao
             // is 0, 3 or missing; the LEFT joins keep entries with no parent case, section or
             // court.
-            string txtComando = "SELECT D.Idaut, D.IdProcesso, D.NrUnificado, D.NrProcesso, O.CodCNJ, (SELECT MAX(CAST(Codigo AS Int)) FROM AcomProc WHERE IdDesdProc = D.Idaut) AS UltControle, D. PInstancia, D.UltImportacao FROM DesdProc D LEFT OUTER JOIN Processos P ON P.Idaut = D.IdProcesso LEFT OUTER JOIN SecoesOrg S ON S.Idaut = D.IdSecaoOrg LEFT OUTER JOIN Orgaos O ON O.Idaut = S.IdOrgao WHERE (D.Encerrado = 0 OR D.Encerrado IS NULL) AND (P.Situacao = 0 OR P.Situacao = 3 OR P.Situacao IS NULL) ";
+            string txtComando = "SELECT D.Idaut, D.IdProcesso, D.NrUnificado, D.NrProcesso, O.CodCNJ, (SELECT MAX(CAST(Codigo AS Int)) FROM AcomProc WHERE IdDesdProc = D.Idaut AND Origem <> 9 and ISNUMERIC(Codigo) > 0) AS UltControle, D. PInstancia, D.UltImportacao FROM DesdProc D LEFT OUTER JOIN Processos P ON P.Idaut = D.IdProcesso LEFT OUTER JOIN SecoesOrg S ON S.Idaut = D.IdSecaoOrg LEFT OUTER JOIN Orgaos O ON O.Idaut = S.IdOrgao WHERE (D.Encerrado = 0 OR D.Encerrado IS NULL) AND (P.Situacao = 0 OR P.Situacao = 3 OR P.Situacao IS NULL) ";
             // GETDATE() - 0.5 is twelve hours back, so an entry is offered again only when it was
             // never imported or its last import is over twelve hours old.
             txtComando += "AND (D.UltImportacao IS NULL OR D.UltImportacao < GETDATE() - 0.5) ";
@@ -40,8 +40,9 @@ namespace CamadaDados
                     objProcesso.NrUnificado = drwProc["NrUnificado"].ToString();
                     objProcesso.NrProcesso = drwProc["NrProcesso"].ToString();
                     objProcesso.Tribunal = drwProc["CodCNJ"].ToString();
-                    // UltControle is the highest numeric Codigo already stored for the entry; a
-                    // null from an entry with no updates goes through Conversores.Inteiro.
+                    // UltControle is the highest numeric Codigo already stored for the entry,
+                    // origin 9 rows and non-numeric codes left out so the CAST does not fail; a
+                    // null from an entry with no such updates goes through Conversores.Inteiro.
                     objProcesso.UltControle = Conversores.Inteiro(drwProc["UltControle"].ToString());
                     objProcesso.Instancia = Conversores.Inteiro(drwProc["PInstancia"].ToString());
                     objProcesso.UltImportacao = Conversores.Data(drwProc["UltImportacao"].ToString());
