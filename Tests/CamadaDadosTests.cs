@@ -150,6 +150,18 @@ namespace FenviZa.Tests
             Assert.Equal(41, ps[0].UltControle);
         }
 
+        // A paid reimbursement whose requester has no person row is still listed, with person 0.
+        [Fact]
+        public void DebiteSemSolicitanteEhListado()
+        {
+            Sql("INSERT INTO MovFinan (Data) VALUES (@p0)", DateTime.Today.AddDays(-10));
+            Sql("INSERT INTO Debites (IdPagamento, IdPesSol, Data, Valor) VALUES (1, 99, @p0, 12.5)", DateTime.Today.AddDays(-20));
+
+            DebitePendente d = new DBDebitePendente().debitesPendentes(7).Single();
+
+            Assert.Equal(new object[] { 0, 1, 12.5 }, new object[] { d.IdPessoa, d.IdDebite, d.Valor });
+        }
+
         // Text compares ignore case and trailing blanks, as under SQL Server's default collation.
         [Fact]
         public void TipoDeAndamentoEhAchadoSemDistinguirCaixa()

@@ -30,9 +30,8 @@ namespace CamadaDados
             foreach (DataRow linha in datatable.Rows)
             {
                 DebitePendente debitePendente = new DebitePendente();
-                // IdPessoa is converted outside the try, so a row with no person throws and stops
-                // the whole list.
-                debitePendente.IdPessoa = Convert.ToInt32(linha["IdPessoa"].ToString());
+                // A row with no person (the LEFT join gives an empty IdPessoa) gets person 0.
+                debitePendente.IdPessoa = Conversores.Inteiro(linha["IdPessoa"].ToString());
                 try
                 {                    
                     debitePendente.Nome = linha["Nome"].ToString();
