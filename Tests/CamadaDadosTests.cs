@@ -150,6 +150,21 @@ namespace FenviZa.Tests
             Assert.Equal(41, ps[0].UltControle);
         }
 
+        // Updates from midnight yesterday on are listed, older ones not. The first of January next
+        // year has a day and a month below yesterday's, as today has on the first of a month.
+        [Fact]
+        public void AndamentosDesdeOntemSaoListados()
+        {
+            Sql("INSERT INTO Processos (Titulo, Situacao) VALUES ('Cobrança', 0)");
+            Sql("INSERT INTO DesdProc (IdProcesso, NrProcesso) VALUES (1, '123/2026')");
+            foreach (var a in new[] { Tuple.Create("Citação", new DateTime(DateTime.Today.Year + 1, 1, 1)), Tuple.Create("Vista", DateTime.Today.AddDays(-2)) })
+                Sql("INSERT INTO AcomProc (IdDesdProc, Data, Historico, Origem) VALUES (1, @p0, @p1, 1)", a.Item2, a.Item1);
+
+            List<Processo> ps = new DBProcesso().processosComAndamentos();
+
+            Assert.Equal(new[] { "Citação" }, ps.Single().Andamentos.Select(a => a.Historico));
+        }
+
         // A paid reimbursement whose requester has no person row is still listed, with person 0.
         [Fact]
         public void DebiteSemSolicitanteEhListado()

@@ -24,8 +24,8 @@ namespace FenviZa.Tests
     public class ImportacoesTests
     {
         const string Cnj = "0001234-56.2023.8.26.0100";
-        // Day, month and year each at their highest, so that processosComAndamentos' part by part
-        // comparison with yesterday holds on any day of the year.
+        // The last day of this year, on or after yesterday on any day of the year, so that
+        // processosComAndamentos lists the updates dated on it.
         static readonly DateTime Dia = new DateTime(DateTime.Today.Year, 12, 31);
         static int ultimoCliente = 700;
         readonly string pasta;

@@ -193,13 +193,14 @@ namespace CamadaDados
 
         /// <summary>
         /// Lists cases with updates since yesterday: imported updates (Origem not 0) by their own
-        /// date, manual ones (Origem 0) by the audit insert time. Rows are grouped into one case
-        /// per entry, each with its updates.
+        /// date, manual ones (Origem 0) by the audit insert time, each from midnight yesterday on
+        /// (DATEADD(dd, -1, DATEDIFF(dd, 0, GETDATE()))). Rows are grouped into one case per
+        /// entry, each with its updates.
         /// </summary>
         public List<Processo> processosComAndamentos()
         {
             //Selecionar os processos não encerrados, com situação ativa ou aguardando operacional, onde a equipe é autorizada a notificar alteração de equipe(sim/nao) e não encerrados físicamente(físico) e que possuam andamentos registrados no dia
-            string txtComando = "SELECT D.Idaut, C.Nome AS Cliente, P.Titulo, L.NrPasta, D.NrUnificado, D.NrProcesso, AC.NrProcesso AS NrProcessoAcomp, T1.Idaut AS IdEquipe, T1.Descricao AS Equipe, AC.Data, AC.Historico, T.Descricao AS TipoAcomp, AC.Origem FROM AcomProc AC LEFT OUTER JOIN Auditoria A ON A.IdTabela = AC.Idaut AND A.Tabela = 'ACP' AND A.Operacao = 'I' LEFT OUTER JOIN DesdProc D ON D.Idaut = AC.IdDesdProc LEFT OUTER JOIN Processos P ON P.Idaut = D.IdProcesso LEFT OUTER JOIN LitisCons L ON L.IdProcesso = P.Idaut AND L.Principal = 1 LEFT OUTER JOIN Contatos C ON C.IdPessoa = L.IdCliente LEFT OUTER JOIN TabelasC T ON T.Idaut = AC.IdTpAcomp AND T.Tipo = 'AC' LEFT OUTER JOIN TabelasC AS T1 ON T1.Idaut = P.IdEquipe AND T1.Tipo = 'EP' WHERE ((DAY(AC.Data) >= DAY(GETDATE()-1) AND MONTH(AC.Data) >= MONTH(GETDATE()-1) AND YEAR(AC.Data) >= YEAR(GETDATE()-1) AND AC.Origem <> 0) OR (DAY(A.DataHora) >= DAY(GETDATE()-1) AND MONTH(A.DataHora) >= MONTH(GETDATE()-1) AND YEAR(A.DataHora) >= YEAR(GETDATE()-1) AND AC.Origem = 0)) AND (D.NotEEquipe = 1 OR D.NotEEquipe IS NULL) AND P.Idaut > 0 ORDER BY P.IdEquipe DESC, D.Idaut, AC.NrProcesso, AC.Data DESC";
+            string txtComando = "SELECT D.Idaut, C.Nome AS Cliente, P.Titulo, L.NrPasta, D.NrUnificado, D.NrProcesso, AC.NrProcesso AS NrProcessoAcomp, T1.Idaut AS IdEquipe, T1.Descricao AS Equipe, AC.Data, AC.Historico, T.Descricao AS TipoAcomp, AC.Origem FROM AcomProc AC LEFT OUTER JOIN Auditoria A ON A.IdTabela = AC.Idaut AND A.Tabela = 'ACP' AND A.Operacao = 'I' LEFT OUTER JOIN DesdProc D ON D.Idaut = AC.IdDesdProc LEFT OUTER JOIN Processos P ON P.Idaut = D.IdProcesso LEFT OUTER JOIN LitisCons L ON L.IdProcesso = P.Idaut AND L.Principal = 1 LEFT OUTER JOIN Contatos C ON C.IdPessoa = L.IdCliente LEFT OUTER JOIN TabelasC T ON T.Idaut = AC.IdTpAcomp AND T.Tipo = 'AC' LEFT OUTER JOIN TabelasC AS T1 ON T1.Idaut = P.IdEquipe AND T1.Tipo = 'EP' WHERE ((AC.Data >= DATEADD(dd, -1, DATEDIFF(dd, 0, GETDATE())) AND AC.Origem <> 0) OR (A.DataHora >= DATEADD(dd, -1, DATEDIFF(dd, 0, GETDATE())) AND AC.Origem = 0)) AND (D.NotEEquipe = 1 OR D.NotEEquipe IS NULL) AND P.Idaut > 0 ORDER BY P.IdEquipe DESC, D.Idaut, AC.NrProcesso, AC.Data DESC";
 
             DataTable tblProcessos = objConnManager.retornarTabela(txtComando, "Processo");
             List<Processo> lstProcessos = new List<Processo>();
