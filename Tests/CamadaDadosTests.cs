@@ -165,6 +165,19 @@ namespace FenviZa.Tests
             Assert.Equal(new[] { "Citação" }, ps.Single().Andamentos.Select(a => a.Historico));
         }
 
+        // A stalled case with no team is listed (IdEquipe 0), for DestImport.
+        [Fact]
+        public void ProcessoParadoSemEquipeEhListado()
+        {
+            Sql("INSERT INTO Processos (Titulo, Situacao) VALUES ('Cobrança', 0)");
+            Sql("INSERT INTO DesdProc (IdProcesso, NrProcesso, Encerrado) VALUES (1, '123/2026', 0)");
+            Sql("INSERT INTO LitisCons (IdProcesso, Principal, NrPasta) VALUES (1, 1, 'P-7')");
+
+            Processo p = new DBProcesso().processosParados(30).Single();
+
+            Assert.Equal(new object[] { 1, 0, "P-7" }, new object[] { p.Idaut, p.IdEquipe, p.NrPasta });
+        }
+
         // A paid reimbursement whose requester has no person row is still listed, with person 0.
         [Fact]
         public void DebiteSemSolicitanteEhListado()

@@ -151,12 +151,12 @@ namespace CamadaDados
 
         /// <summary>
         /// Lists cases whose entry has had no update in the last numeroDias days, for teams with
-        /// Referencia1 equal to 1.
+        /// Referencia1 equal to 1 and for cases with no team.
         /// </summary>
         public List<Processo> processosParados(int numeroDias)
         {
             //Selecionar os processos não encerrados e com situação ativa ou aguardando operacional onde a equipe marcada para acompanhar os processos parados e os processos sem andamentos há alguns dias, definidos na tela de parametros do Sisea
-            string txtComando = "SELECT P.Idaut, C.Nome AS Cliente, D.NrProcesso, D.NrUnificado, T.Idaut AS IdEquipe, T.Descricao AS Equipe, L.NrPasta, P.Titulo, (SELECT MAX(Data) FROM Acomproc WHERE IdDesdProc = D.Idaut) AS UltAndam FROM DesdProc AS D LEFT OUTER JOIN Processos P ON P.Idaut = D.IdProcesso LEFT OUTER JOIN LitisCons AS L ON L.IdProcesso = P.Idaut AND L.Principal = 1 LEFT OUTER JOIN Contatos AS C ON C.IdPessoa = L.IdCliente LEFT OUTER JOIN TabelasC AS T ON T.Idaut = P.IdEquipe WHERE (P.Idaut IS NOT NULL) AND (D.Encerrado = 0 AND (P.Situacao = 0 OR P.Situacao = 3)) AND (T.Referencia1 = 1 OR T.Idaut IS NULL) AND L.Principal = 1 AND T.Tipo = 'EP' AND (NOT D.Idaut IN (SELECT IdDesdProc from AcomProc WHERE Data >= (GETDATE() - @pNrDias))) ORDER BY T.Idaut, L.NrPasta";
+            string txtComando = "SELECT P.Idaut, C.Nome AS Cliente, D.NrProcesso, D.NrUnificado, T.Idaut AS IdEquipe, T.Descricao AS Equipe, L.NrPasta, P.Titulo, (SELECT MAX(Data) FROM Acomproc WHERE IdDesdProc = D.Idaut) AS UltAndam FROM DesdProc AS D LEFT OUTER JOIN Processos P ON P.Idaut = D.IdProcesso LEFT OUTER JOIN LitisCons AS L ON L.IdProcesso = P.Idaut AND L.Principal = 1 LEFT OUTER JOIN Contatos AS C ON C.IdPessoa = L.IdCliente LEFT OUTER JOIN TabelasC AS T ON T.Idaut = P.IdEquipe WHERE (P.Idaut IS NOT NULL) AND (D.Encerrado = 0 AND (P.Situacao = 0 OR P.Situacao = 3)) AND (T.Referencia1 = 1 OR T.Idaut IS NULL) AND L.Principal = 1 AND (T.Tipo = 'EP' OR T.Idaut IS NULL) AND (NOT D.Idaut IN (SELECT IdDesdProc from AcomProc WHERE Data >= (GETDATE() - @pNrDias))) ORDER BY T.Idaut, L.NrPasta";
 
             List<SqlParameter> lstParametros = new List<SqlParameter>();
             lstParametros.Add(new SqlParameter("@pNrDias", numeroDias));
