@@ -57,10 +57,11 @@ namespace CamadaDados
         public void incluir(List<Cotacao> p_objCotacoes, string p_dataCotacao)
         {
             List<SqlParameter> listaParam = new List<SqlParameter>();
-            string query = "INSERT INTO Cotacoes (Data, ";
-            string virgData = "";
+            string query = "INSERT INTO Cotacoes (Data";
+            string virgData = ", ";
             // Column names come from NrValor and are joined into the SQL text, while the values go
-            // in as parameters. Only currencies with Referencia > 0 get a column.
+            // in as parameters. Only currencies with Referencia > 0 get a column; with none, the
+            // row holds the date alone.
             foreach (Cotacao cot in p_objCotacoes)
             {
                 if (cot.Referencia > 0)
@@ -70,9 +71,9 @@ namespace CamadaDados
                 }
             }
             query += ") ";
-            query += "VALUES (@pData, ";
+            query += "VALUES (@pData";
             listaParam.Add(new SqlParameter("@pData", Conversores.Data(p_dataCotacao)));
-            virgData = "";
+            virgData = ", ";
             // This loop must use the same filter and order as the column loop above, so each value
             // lines up with its column.
             foreach (Cotacao cot in p_objCotacoes)
