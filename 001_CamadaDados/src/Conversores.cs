@@ -101,14 +101,14 @@ namespace CamadaDados
 
         /// <summary>
         /// A 20-digit string is split 7-2-4-1-2-4, so "00012345620238260100" becomes
-        /// "0001234-56.2023.8.26.0100". The length check trims the input but the substrings do not,
-        /// so surrounding spaces can shift the slices.
+        /// "0001234-56.2023.8.26.0100". Surrounding blanks are trimmed first.
         /// </summary>
         public static string NrCNJ(string campo)
         {
             try
             {
-                if (campo.Trim().Length == 20)
+                campo = campo.Trim();
+                if (campo.Length == 20)
                 {
                     return campo.Substring(0, 7) + "-" + campo.Substring(7, 2) + "." + campo.Substring(9, 4) + "." + campo.Substring(13, 1) + "." + campo.Substring(14, 2) + "." + campo.Substring(16, 4);
                 }
