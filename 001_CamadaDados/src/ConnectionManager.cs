@@ -122,8 +122,8 @@ namespace CamadaDados
 
         public int executarComando(string p_strSql, List<SqlParameter> p_objParams)
         {
-            // A return of -1 means either the connection failed or the command threw. The
-            // exception itself is swallowed, so the caller cannot tell which of the two happened.
+            // Returns the number of rows changed. A failed connection or command throws its error
+            // to the caller, after the connection is closed.
             int intRetorno = 0;
             if (!this.contectar())
             {
@@ -144,7 +144,8 @@ namespace CamadaDados
                 }
                 catch
                 {
-                    intRetorno = -1;
+                    this.desconectar();
+                    throw;
                 }
             }
             this.desconectar();

@@ -36,7 +36,8 @@ namespace CamadaDados
             catch (Exception)
             {
                 // Unlike the SqlClient version, a failed open is reported as false instead of
-                // throwing. retornarTabela then returns null and executarComando returns -1.
+                // throwing. retornarTabela then returns null and executarComando returns -1; a
+                // command that fails once connected throws its error in both.
                 return false;
             }
         }
@@ -142,7 +143,8 @@ namespace CamadaDados
                 }
                 catch
                 {
-                    intRetorno = -1;
+                    this.desconectar();
+                    throw;
                 }
             }
             this.desconectar();
