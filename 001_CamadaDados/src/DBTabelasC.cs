@@ -45,8 +45,8 @@ namespace CamadaDados
             string query = "SELECT * FROM TabelasC T WHERE T.Tipo = 'AC' AND T.Descricao = @pDescricao";
             List<SqlParameter> listParam = new List<SqlParameter>();//Parâmetros que serão utilizados
             listParam.Add(new SqlParameter("@pDescricao", descricao));
-            // When nothing is found or an error happens, a default TabelasC is returned and not
-            // null, so callers have to test its fields.
+            // When nothing is found, a default TabelasC (Idaut 0) is returned and not null, so
+            // callers have to test its fields; a failed query throws its error to the caller.
             TabelasC tabelasC = new TabelasC();//Objeto que será retornado
             try
             {
@@ -64,7 +64,7 @@ namespace CamadaDados
                     catch { }
                 }
             }
-            catch { }
+            catch { throw; }
             return tabelasC;//Retorna
         }
     }
