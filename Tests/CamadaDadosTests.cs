@@ -33,6 +33,16 @@ namespace FenviZa.Tests
             Assert.Equal(4, p.ContBackup);
         }
 
+        // An import hour stored without its leading zero, alone or with minutes, is read as that hour.
+        [Fact]
+        public void HoraDeImportacaoSemZeroAEsquerdaEhLida()
+        {
+            Sql("UPDATE SiseaSrv SET HoraImport = '9'");
+            Assert.Equal("0900", new DBParametro().LerParametros().HoraImport);
+            Sql("UPDATE SiseaSrv SET HoraImport = '930'");
+            Assert.Equal("0900", new DBParametro().LerParametros().HoraImport);
+        }
+
         [Fact]
         public void AndamentoIncluidoEhAchadoPeloHash()
         {
@@ -87,6 +97,9 @@ namespace FenviZa.Tests
 
             Assert.True(new DBCotacao().consultaData("5/3/2024"));
             Assert.False(new DBCotacao().consultaData("6/3/2024"));
+            // No currency with a reference: the day is recorded with no values.
+            new DBCotacao().incluir(new List<Cotacao> { new Cotacao { NrValor = 1, Referencia = 0 } }, "7/3/2024");
+            Assert.True(new DBCotacao().consultaData("7/3/2024"));
         }
 
         [Fact]
@@ -124,16 +137,70 @@ namespace FenviZa.Tests
             Assert.Equal(41, p1.UltControle);
         }
 
-        // GETDATE() - 0.5: a case imported an hour ago waits, one imported 13 hours ago is due.
+        // GETDATE() - 0.5: a case imported an hour ago waits, one imported 13 hours ago is due. Its
+        // last control is the highest numeric code, a Solucionare (origem 9) hash left out.
         [Fact]
         public void ProcessosImportadosHaMaisDeMeioDiaSaoBaixados()
         {
             foreach (int horas in new[] { 1, 13 })
                 Sql("INSERT INTO DesdProc (NrProcesso, UltImportacao, RealizaImp) VALUES (@p0, @p1, 1)", "h" + horas, DateTime.Now.AddHours(-horas));
+            foreach (var a in new[] { Tuple.Create("41", -1), Tuple.Create("9f3a", 9) })
+                Sql("INSERT INTO AcomProc (IdDesdProc, Codigo, Origem) VALUES (2, @p0, @p1)", a.Item1, a.Item2);
 
             List<Processo> ps = new DBProcesso().baixarProcessos("");
 
             Assert.Equal(new[] { "h13" }, ps.Select(p => p.NrProcesso));
+            Assert.Equal(41, ps[0].UltControle);
+        }
+
+        // Updates from midnight yesterday on are listed, older ones not. The first of January next
+        // year has a day and a month below yesterday's, as today has on the first of a month.
+        [Fact]
+        public void AndamentosDesdeOntemSaoListados()
+        {
+            Sql("INSERT INTO Processos (Titulo, Situacao) VALUES ('Cobrança', 0)");
+            Sql("INSERT INTO DesdProc (IdProcesso, NrProcesso) VALUES (1, '123/2026')");
+            foreach (var a in new[] { Tuple.Create("Citação", new DateTime(DateTime.Today.Year + 1, 1, 1)), Tuple.Create("Vista", DateTime.Today.AddDays(-2)) })
+                Sql("INSERT INTO AcomProc (IdDesdProc, Data, Historico, Origem) VALUES (1, @p0, @p1, 1)", a.Item2, a.Item1);
+
+            List<Processo> ps = new DBProcesso().processosComAndamentos();
+
+            Assert.Equal(new[] { "Citação" }, ps.Single().Andamentos.Select(a => a.Historico));
+        }
+
+        // A stalled case with no team is listed (IdEquipe 0), for DestImport.
+        [Fact]
+        public void ProcessoParadoSemEquipeEhListado()
+        {
+            Sql("INSERT INTO Processos (Titulo, Situacao) VALUES ('Cobrança', 0)");
+            Sql("INSERT INTO DesdProc (IdProcesso, NrProcesso, Encerrado) VALUES (1, '123/2026', 0)");
+            Sql("INSERT INTO LitisCons (IdProcesso, Principal, NrPasta) VALUES (1, 1, 'P-7')");
+
+            Processo p = new DBProcesso().processosParados(30).Single();
+
+            Assert.Equal(new object[] { 1, 0, "P-7" }, new object[] { p.Idaut, p.IdEquipe, p.NrPasta });
+        }
+
+        // A paid reimbursement whose requester has no person row is still listed, with person 0.
+        [Fact]
+        public void DebiteSemSolicitanteEhListado()
+        {
+            Sql("INSERT INTO MovFinan (Data) VALUES (@p0)", DateTime.Today.AddDays(-10));
+            Sql("INSERT INTO Debites (IdPagamento, IdPesSol, Data, Valor) VALUES (1, 99, @p0, 12.5)", DateTime.Today.AddDays(-20));
+
+            DebitePendente d = new DBDebitePendente().debitesPendentes(7).Single();
+
+            Assert.Equal(new object[] { 0, 1, 12.5 }, new object[] { d.IdPessoa, d.IdDebite, d.Valor });
+        }
+
+        // A command the server rejects raises its error instead of a bare -1.
+        [Fact]
+        public void ComandoRecusadoPeloServidorLevantaOErro()
+        {
+            List<SqlParameter> ps = new List<SqlParameter> { new SqlParameter("@p0", "dez") };
+
+            SqlException e = Assert.Throws<SqlException>(() => new ConnectionManager().executarComando("UPDATE SiseaSrv SET DiasBackup = CAST(@p0 AS Int)", ps));
+            Assert.Contains("dez", e.Message);
         }
 
         // Text compares ignore case and trailing blanks, as under SQL Server's default collation.
@@ -143,6 +210,9 @@ namespace FenviZa.Tests
             int id = new DBTabelasC().incluir(new TabelasC { Tipo = "AC", Descricao = "Despacho " });
 
             Assert.Equal(id, new DBTabelasC().buscarPorDescricao("DESPACHO").Idaut);
+            // With the server down the search fails, rather than finding no type.
+            ConnectionManager.strConnStr = "Data Source=127.0.0.1," + PortaLivre() + ";Initial Catalog=Alnevo;User ID=sa;Password=x;Connect Timeout=2";
+            Assert.ThrowsAny<Exception>(() => new DBTabelasC().buscarPorDescricao("DESPACHO"));
         }
     }
 }

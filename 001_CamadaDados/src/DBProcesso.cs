@@ -16,7 +16,7 @@ namespace CamadaDados
             // Only open case entries count: Encerrado 0 or null, and a parent case whose Situacao
             // is 0, 3 or missing; the LEFT joins keep entries with no parent case, section or
             // court.
-            string txtComando = "SELECT D.Idaut, D.IdProcesso, D.NrUnificado, D.NrProcesso, O.CodCNJ, (SELECT MAX(CAST(Codigo AS Int)) FROM AcomProc WHERE IdDesdProc = D.Idaut) AS UltControle, D. PInstancia, D.UltImportacao FROM DesdProc D LEFT OUTER JOIN Processos P ON P.Idaut = D.IdProcesso LEFT OUTER JOIN SecoesOrg S ON S.Idaut = D.IdSecaoOrg LEFT OUTER JOIN Orgaos O ON O.Idaut = S.IdOrgao WHERE (D.Encerrado = 0 OR D.Encerrado IS NULL) AND (P.Situacao = 0 OR P.Situacao = 3 OR P.Situacao IS NULL) ";
+            string txtComando = "SELECT D.Idaut, D.IdProcesso, D.NrUnificado, D.NrProcesso, O.CodCNJ, (SELECT MAX(CAST(Codigo AS Int)) FROM AcomProc WHERE IdDesdProc = D.Idaut AND Origem <> 9 and ISNUMERIC(Codigo) > 0) AS UltControle, D. PInstancia, D.UltImportacao FROM DesdProc D LEFT OUTER JOIN Processos P ON P.Idaut = D.IdProcesso LEFT OUTER JOIN SecoesOrg S ON S.Idaut = D.IdSecaoOrg LEFT OUTER JOIN Orgaos O ON O.Idaut = S.IdOrgao WHERE (D.Encerrado = 0 OR D.Encerrado IS NULL) AND (P.Situacao = 0 OR P.Situacao = 3 OR P.Situacao IS NULL) ";
             // GETDATE() - 0.5 is twelve hours back, so an entry is offered again only when it was
             // never imported or its last import is over twelve hours old.
             txtComando += "AND (D.UltImportacao IS NULL OR D.UltImportacao < GETDATE() - 0.5) ";
@@ -40,8 +40,9 @@ namespace CamadaDados
                     objProcesso.NrUnificado = drwProc["NrUnificado"].ToString();
                     objProcesso.NrProcesso = drwProc["NrProcesso"].ToString();
                     objProcesso.Tribunal = drwProc["CodCNJ"].ToString();
-                    // UltControle is the highest numeric Codigo already stored for the entry; a
-                    // null from an entry with no updates goes through Conversores.Inteiro.
+                    // UltControle is the highest numeric Codigo already stored for the entry,
+                    // origin 9 rows and non-numeric codes left out so the CAST does not fail; a
+                    // null from an entry with no such updates goes through Conversores.Inteiro.
                     objProcesso.UltControle = Conversores.Inteiro(drwProc["UltControle"].ToString());
                     objProcesso.Instancia = Conversores.Inteiro(drwProc["PInstancia"].ToString());
                     objProcesso.UltImportacao = Conversores.Data(drwProc["UltImportacao"].ToString());
@@ -150,12 +151,12 @@ namespace CamadaDados
 
         /// <summary>
         /// Lists cases whose entry has had no update in the last numeroDias days, for teams with
-        /// Referencia1 equal to 1.
+        /// Referencia1 equal to 1 and for cases with no team.
         /// </summary>
         public List<Processo> processosParados(int numeroDias)
         {
             //Selecionar os processos não encerrados e com situação ativa ou aguardando operacional onde a equipe marcada para acompanhar os processos parados e os processos sem andamentos há alguns dias, definidos na tela de parametros do Sisea
-            string txtComando = "SELECT P.Idaut, C.Nome AS Cliente, D.NrProcesso, D.NrUnificado, T.Idaut AS IdEquipe, T.Descricao AS Equipe, L.NrPasta, P.Titulo, (SELECT MAX(Data) FROM Acomproc WHERE IdDesdProc = D.Idaut) AS UltAndam FROM DesdProc AS D LEFT OUTER JOIN Processos P ON P.Idaut = D.IdProcesso LEFT OUTER JOIN LitisCons AS L ON L.IdProcesso = P.Idaut AND L.Principal = 1 LEFT OUTER JOIN Contatos AS C ON C.IdPessoa = L.IdCliente LEFT OUTER JOIN TabelasC AS T ON T.Idaut = P.IdEquipe WHERE (P.Idaut IS NOT NULL) AND (D.Encerrado = 0 AND (P.Situacao = 0 OR P.Situacao = 3)) AND (T.Referencia1 = 1 OR T.Idaut IS NULL) AND L.Principal = 1 AND T.Tipo = 'EP' AND (NOT D.Idaut IN (SELECT IdDesdProc from AcomProc WHERE Data >= (GETDATE() - @pNrDias))) ORDER BY T.Idaut, L.NrPasta";
+            string txtComando = "SELECT P.Idaut, C.Nome AS Cliente, D.NrProcesso, D.NrUnificado, T.Idaut AS IdEquipe, T.Descricao AS Equipe, L.NrPasta, P.Titulo, (SELECT MAX(Data) FROM Acomproc WHERE IdDesdProc = D.Idaut) AS UltAndam FROM DesdProc AS D LEFT OUTER JOIN Processos P ON P.Idaut = D.IdProcesso LEFT OUTER JOIN LitisCons AS L ON L.IdProcesso = P.Idaut AND L.Principal = 1 LEFT OUTER JOIN Contatos AS C ON C.IdPessoa = L.IdCliente LEFT OUTER JOIN TabelasC AS T ON T.Idaut = P.IdEquipe WHERE (P.Idaut IS NOT NULL) AND (D.Encerrado = 0 AND (P.Situacao = 0 OR P.Situacao = 3)) AND (T.Referencia1 = 1 OR T.Idaut IS NULL) AND L.Principal = 1 AND (T.Tipo = 'EP' OR T.Idaut IS NULL) AND (NOT D.Idaut IN (SELECT IdDesdProc from AcomProc WHERE Data >= (GETDATE() - @pNrDias))) ORDER BY T.Idaut, L.NrPasta";
 
             List<SqlParameter> lstParametros = new List<SqlParameter>();
             lstParametros.Add(new SqlParameter("@pNrDias", numeroDias));
@@ -192,13 +193,14 @@ namespace CamadaDados
 
         /// <summary>
         /// Lists cases with updates since yesterday: imported updates (Origem not 0) by their own
-        /// date, manual ones (Origem 0) by the audit insert time. Rows are grouped into one case
-        /// per entry, each with its updates.
+        /// date, manual ones (Origem 0) by the audit insert time, each from midnight yesterday on
+        /// (DATEADD(dd, -1, DATEDIFF(dd, 0, GETDATE()))). Rows are grouped into one case per
+        /// entry, each with its updates.
         /// </summary>
         public List<Processo> processosComAndamentos()
         {
             //Selecionar os processos não encerrados, com situação ativa ou aguardando operacional, onde a equipe é autorizada a notificar alteração de equipe(sim/nao) e não encerrados físicamente(físico) e que possuam andamentos registrados no dia
-            string txtComando = "SELECT D.Idaut, C.Nome AS Cliente, P.Titulo, L.NrPasta, D.NrUnificado, D.NrProcesso, AC.NrProcesso AS NrProcessoAcomp, T1.Idaut AS IdEquipe, T1.Descricao AS Equipe, AC.Data, AC.Historico, T.Descricao AS TipoAcomp, AC.Origem FROM AcomProc AC LEFT OUTER JOIN Auditoria A ON A.IdTabela = AC.Idaut AND A.Tabela = 'ACP' AND A.Operacao = 'I' LEFT OUTER JOIN DesdProc D ON D.Idaut = AC.IdDesdProc LEFT OUTER JOIN Processos P ON P.Idaut = D.IdProcesso LEFT OUTER JOIN LitisCons L ON L.IdProcesso = P.Idaut AND L.Principal = 1 LEFT OUTER JOIN Contatos C ON C.IdPessoa = L.IdCliente LEFT OUTER JOIN TabelasC T ON T.Idaut = AC.IdTpAcomp AND T.Tipo = 'AC' LEFT OUTER JOIN TabelasC AS T1 ON T1.Idaut = P.IdEquipe AND T1.Tipo = 'EP' WHERE ((DAY(AC.Data) >= DAY(GETDATE()-1) AND MONTH(AC.Data) >= MONTH(GETDATE()-1) AND YEAR(AC.Data) >= YEAR(GETDATE()-1) AND AC.Origem <> 0) OR (DAY(A.DataHora) >= DAY(GETDATE()-1) AND MONTH(A.DataHora) >= MONTH(GETDATE()-1) AND YEAR(A.DataHora) >= YEAR(GETDATE()-1) AND AC.Origem = 0)) AND (D.NotEEquipe = 1 OR D.NotEEquipe IS NULL) AND P.Idaut > 0 ORDER BY P.IdEquipe DESC, D.Idaut, AC.NrProcesso, AC.Data DESC";
+            string txtComando = "SELECT D.Idaut, C.Nome AS Cliente, P.Titulo, L.NrPasta, D.NrUnificado, D.NrProcesso, AC.NrProcesso AS NrProcessoAcomp, T1.Idaut AS IdEquipe, T1.Descricao AS Equipe, AC.Data, AC.Historico, T.Descricao AS TipoAcomp, AC.Origem FROM AcomProc AC LEFT OUTER JOIN Auditoria A ON A.IdTabela = AC.Idaut AND A.Tabela = 'ACP' AND A.Operacao = 'I' LEFT OUTER JOIN DesdProc D ON D.Idaut = AC.IdDesdProc LEFT OUTER JOIN Processos P ON P.Idaut = D.IdProcesso LEFT OUTER JOIN LitisCons L ON L.IdProcesso = P.Idaut AND L.Principal = 1 LEFT OUTER JOIN Contatos C ON C.IdPessoa = L.IdCliente LEFT OUTER JOIN TabelasC T ON T.Idaut = AC.IdTpAcomp AND T.Tipo = 'AC' LEFT OUTER JOIN TabelasC AS T1 ON T1.Idaut = P.IdEquipe AND T1.Tipo = 'EP' WHERE ((AC.Data >= DATEADD(dd, -1, DATEDIFF(dd, 0, GETDATE())) AND AC.Origem <> 0) OR (A.DataHora >= DATEADD(dd, -1, DATEDIFF(dd, 0, GETDATE())) AND AC.Origem = 0)) AND (D.NotEEquipe = 1 OR D.NotEEquipe IS NULL) AND P.Idaut > 0 ORDER BY P.IdEquipe DESC, D.Idaut, AC.NrProcesso, AC.Data DESC";
 
             DataTable tblProcessos = objConnManager.retornarTabela(txtComando, "Processo");
             List<Processo> lstProcessos = new List<Processo>();
