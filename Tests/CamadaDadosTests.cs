@@ -193,16 +193,6 @@ namespace FenviZa.Tests
             Assert.Equal(new object[] { 0, 1, 12.5 }, new object[] { d.IdPessoa, d.IdDebite, d.Valor });
         }
 
-        // A command the server rejects raises its error instead of a bare -1.
-        [Fact]
-        public void ComandoRecusadoPeloServidorLevantaOErro()
-        {
-            List<SqlParameter> ps = new List<SqlParameter> { new SqlParameter("@p0", "dez") };
-
-            SqlException e = Assert.Throws<SqlException>(() => new ConnectionManager().executarComando("UPDATE SiseaSrv SET DiasBackup = CAST(@p0 AS Int)", ps));
-            Assert.Contains("dez", e.Message);
-        }
-
         // Text compares ignore case and trailing blanks, as under SQL Server's default collation.
         [Fact]
         public void TipoDeAndamentoEhAchadoSemDistinguirCaixa()

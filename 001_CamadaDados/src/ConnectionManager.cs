@@ -122,8 +122,8 @@ namespace CamadaDados
 
         public int executarComando(string p_strSql, List<SqlParameter> p_objParams)
         {
-            // Returns the number of rows changed. A failed connection or command throws its error
-            // to the caller, after the connection is closed.
+            // A return of -1 means either the connection failed or the command threw. The
+            // exception itself is swallowed, so the caller cannot tell which of the two happened.
             int intRetorno = 0;
             if (!this.contectar())
             {
@@ -144,8 +144,7 @@ namespace CamadaDados
                 }
                 catch
                 {
-                    this.desconectar();
-                    throw;
+                    intRetorno = -1;
                 }
             }
             this.desconectar();

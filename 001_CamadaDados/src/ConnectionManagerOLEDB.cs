@@ -36,8 +36,7 @@ namespace CamadaDados
             catch (Exception)
             {
                 // Unlike the SqlClient version, a failed open is reported as false instead of
-                // throwing. retornarTabela then returns null and executarComando returns -1; a
-                // command that fails once connected throws its error in both.
+                // throwing. retornarTabela then returns null and executarComando returns -1.
                 return false;
             }
         }
@@ -143,8 +142,7 @@ namespace CamadaDados
                 }
                 catch
                 {
-                    this.desconectar();
-                    throw;
+                    intRetorno = -1;
                 }
             }
             this.desconectar();

@@ -117,8 +117,8 @@ namespace CamadaDados
             objSqlParams.Add(new SqlParameter("@pStatusEnv", StatusEnv));
             objSqlParams.Add(new SqlParameter("@pMensErro", mensErro));
             objSqlParams.Add(new SqlParameter("@pIdaut", idEmail));
-            // True only if at least one row changed. A connection or SQL error is thrown to the
-            // caller.
+            // True only if at least one row changed. A connection or SQL error gives -1 and so
+            // returns false.
             return objConnManager.executarComando(sql, objSqlParams) > 0;
         }
 
