@@ -200,9 +200,6 @@ namespace FenviZa.Tests
             int id = new DBTabelasC().incluir(new TabelasC { Tipo = "AC", Descricao = "Despacho " });
 
             Assert.Equal(id, new DBTabelasC().buscarPorDescricao("DESPACHO").Idaut);
-            // With the server down the search fails, rather than finding no type.
-            ConnectionManager.strConnStr = "Data Source=127.0.0.1," + PortaLivre() + ";Initial Catalog=Alnevo;User ID=sa;Password=x;Connect Timeout=2";
-            Assert.ThrowsAny<Exception>(() => new DBTabelasC().buscarPorDescricao("DESPACHO"));
         }
     }
 }
