@@ -53,6 +53,8 @@ namespace FenviZa.Tests
         {
             if (alice != null) alice.Close();
             Directory.Delete(pasta, true);
+            lock (Servidor.impressoes)
+                Servidor.impressoes.Clear();
         }
 
         // ALICE logged in: a loopback pair whose server end is in Servidor.clientsList; returns that end.
@@ -191,7 +193,7 @@ namespace FenviZa.Tests
             Espera(() => !Servidor.clientsList.ContainsKey("ALICE"), 20);
         }
 
-        static ManagementBaseObject EventoDeImpressao(int job, string documento)
+        static ManagementBaseObject EventoDeImpressao(int job, string documento, string classe = "__InstanceDeletionEvent")
         {
             ManagementBaseObject trabalho = new ManagementBaseObject();
             trabalho["JobId"] = job;
@@ -203,7 +205,7 @@ namespace FenviZa.Tests
             trabalho["Document"] = documento;
             trabalho["JobStatus"] = "Printing";
             ManagementBaseObject evento = new ManagementBaseObject();
-            evento.ClassPath.ClassName = "__InstanceDeletionEvent";
+            evento.ClassPath.ClassName = classe;
             evento["TargetInstance"] = trabalho;
             return evento;
         }
@@ -227,6 +229,37 @@ namespace FenviZa.Tests
             Assert.Equal(new DateTime(2026, 12, 13, 10, 15, 2), logs[0]["DataHoraT"]);
             Assert.Equal(3, logs[0]["PaginasImpr"]);
             Assert.Equal(2, logs[0]["IdUsuario"]);
+        }
+
+        // Twenty jobs change at once while older jobs of another computer are still listed: the threads of
+        // the events share the list of jobs in progress, and each job is listed once.
+        [Fact]
+        public void TrabalhosDeImpressaoDoWmiAlteradosAoMesmoTempo()
+        {
+            lock (Servidor.impressoes)
+                Servidor.impressoes.AddRange(Enumerable.Range(1000, 5000).Select(j => new Impressao { JobId = j, Impressora = "HP LaserJet 400", Computador = @"\\PC-ADV02" }));
+
+            for (int job = 1; job <= 20; job++)
+                new ThreadImpressao(EventoDeImpressao(job, "Peticao.docx", "__InstanceModificationEvent"));
+
+            Espera(() => { lock (Servidor.impressoes) return Servidor.impressoes.Count(i => i.Computador == @"\\PC-ADV01") == 20; }, 20);
+            lock (Servidor.impressoes)
+                Assert.Equal(Enumerable.Range(1, 20), Servidor.impressoes.Where(i => i.Computador == @"\\PC-ADV01").Select(i => i.JobId).OrderBy(j => j));
+        }
+
+        // FenviZa=C with the messenger server down: the job is still logged and leaves the list of jobs in
+        // progress (the thread does not die on the refused connection).
+        [Fact]
+        public void TrabalhoDeImpressaoDoWmiComOServidorDeMensagensForaDoAr()
+        {
+            Sql("UPDATE SiseaSrv SET ServMens = '127.0.0.1', PortMens = @p0", PortaLivre().ToString());
+            Servidor.parametro = Servidor.dbParametro.LerParametros();
+            Servidor.fenviZaTxt = "C";
+
+            new ThreadImpressao(EventoDeImpressao(9, "Peticao.docx"));
+
+            Espera(() => Conta("SELECT COUNT(*) FROM LogPrinter") == 1, 20);
+            Espera(() => { lock (Servidor.impressoes) return !Servidor.impressoes.Any(i => i.JobId == 9); }, 20);
         }
     }
 }

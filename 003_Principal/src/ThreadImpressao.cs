@@ -31,57 +31,61 @@ namespace Principal
             String maquina = ((ManagementBaseObject)evento["TargetInstance"])["HostPrintQueue"].ToString();
             bool achouPrint = false;
 
-            foreach (CamadaMetadados.Impressao objImpressao in Servidor.impressoes)
+            // A lista é compartilhada pelas threads de todos os eventos: busca e inclusão sob a mesma trava
+            lock (Servidor.impressoes)
             {
-                if (objImpressao.Impressora == printerName && objImpressao.JobId == jobId && objImpressao.Computador == maquina)
+                foreach (CamadaMetadados.Impressao objImpressao in Servidor.impressoes)
                 {
-                    impressao = objImpressao;
-                    achouPrint = true;
-                }
-            }
-
-            if (!achouPrint)
-            {
-                impressao.JobId = jobId;
-                impressao.Computador = maquina;
-                impressao.Impressora = printerName;
-
-                try
-                {
-                    String dataImpr = ((ManagementBaseObject)evento["TargetInstance"])["TimeSubmitted"].ToString();
-                    int Ano = Convert.ToInt32(dataImpr.Substring(0, 4));
-                    int Mes = Convert.ToInt32(dataImpr.Substring(4, 2));
-                    int Dia = Convert.ToInt32(dataImpr.Substring(6, 2));
-                    int Hora = Convert.ToInt32(dataImpr.Substring(8, 2));
-                    int Minuto = Convert.ToInt32(dataImpr.Substring(10, 2));
-                    int Segundo = Convert.ToInt32(dataImpr.Substring(12, 2));
-                    impressao.dataHora = new DateTime(Ano, Mes, Dia, Hora, Minuto, Segundo);
-                }
-                catch (Exception ex)
-                {
-                    ControleLog.GravaErro("Impressão - Erro Conversão Data: " + ex.ToString(), 29);
-                    impressao.dataHora = DateTime.Now;
+                    if (objImpressao.Impressora == printerName && objImpressao.JobId == jobId && objImpressao.Computador == maquina)
+                    {
+                        impressao = objImpressao;
+                        achouPrint = true;
+                    }
                 }
 
-                try
+                if (!achouPrint)
                 {
-                    impressao.TotalPaginas = Convert.ToInt32(((ManagementBaseObject)evento["TargetInstance"])["TotalPages"]);
+                    impressao.JobId = jobId;
+                    impressao.Computador = maquina;
+                    impressao.Impressora = printerName;
+
+                    try
+                    {
+                        String dataImpr = ((ManagementBaseObject)evento["TargetInstance"])["TimeSubmitted"].ToString();
+                        int Ano = Convert.ToInt32(dataImpr.Substring(0, 4));
+                        int Mes = Convert.ToInt32(dataImpr.Substring(4, 2));
+                        int Dia = Convert.ToInt32(dataImpr.Substring(6, 2));
+                        int Hora = Convert.ToInt32(dataImpr.Substring(8, 2));
+                        int Minuto = Convert.ToInt32(dataImpr.Substring(10, 2));
+                        int Segundo = Convert.ToInt32(dataImpr.Substring(12, 2));
+                        impressao.dataHora = new DateTime(Ano, Mes, Dia, Hora, Minuto, Segundo);
+                    }
+                    catch (Exception ex)
+                    {
+                        ControleLog.GravaErro("Impressão - Erro Conversão Data: " + ex.ToString(), 29);
+                        impressao.dataHora = DateTime.Now;
+                    }
+
+                    try
+                    {
+                        impressao.TotalPaginas = Convert.ToInt32(((ManagementBaseObject)evento["TargetInstance"])["TotalPages"]);
+                    }
+                    catch (Exception)
+                    {
+                        impressao.TotalPaginas = 1;
+                    }
+
+                    if (((ManagementBaseObject)evento["TargetInstance"])["Owner"] != null)
+                        impressao.Usuario = ((ManagementBaseObject)evento["TargetInstance"])["Owner"].ToString();
+
+                    if (((ManagementBaseObject)evento["TargetInstance"])["Document"] != null)
+                        impressao.Documento = ((ManagementBaseObject)evento["TargetInstance"])["Document"].ToString();
+
+                    if (((ManagementBaseObject)evento["TargetInstance"])["JobStatus"] != null)
+                        impressao.Status = ((ManagementBaseObject)evento["TargetInstance"])["JobStatus"].ToString();
+
+                    Servidor.impressoes.Add(impressao);
                 }
-                catch (Exception)
-                {
-                    impressao.TotalPaginas = 1;
-                }
-
-                if (((ManagementBaseObject)evento["TargetInstance"])["Owner"] != null)
-                    impressao.Usuario = ((ManagementBaseObject)evento["TargetInstance"])["Owner"].ToString();
-
-                if (((ManagementBaseObject)evento["TargetInstance"])["Document"] != null)
-                    impressao.Documento = ((ManagementBaseObject)evento["TargetInstance"])["Document"].ToString();
-
-                if (((ManagementBaseObject)evento["TargetInstance"])["JobStatus"] != null)
-                    impressao.Status = ((ManagementBaseObject)evento["TargetInstance"])["JobStatus"].ToString();
-
-                Servidor.impressoes.Add(impressao);
             }
 
             switch (evento.ClassPath.ClassName)
@@ -169,19 +173,28 @@ namespace Principal
                             {
                                 TcpClient clientSocket = new TcpClient();
 
-                                //Endereço da maquina servidor
-                                IPAddress ServerAddr = IPAddress.Parse(Servidor.parametro.ServMens);
+                                try
+                                {
+                                    //Endereço da maquina servidor
+                                    IPAddress ServerAddr = IPAddress.Parse(Servidor.parametro.ServMens);
 
-                                //Endereço da porta de comunicação com os clientes
-                                clientSocket.Connect(ServerAddr, Convert.ToInt32(Servidor.parametro.PortMens));
+                                    //Endereço da porta de comunicação com os clientes
+                                    clientSocket.Connect(ServerAddr, Convert.ToInt32(Servidor.parametro.PortMens));
 
-                                CamadaMetadados.Conexao objConexao = new CamadaMetadados.Conexao();
-                                objConexao.clientSocket = clientSocket;
+                                    CamadaMetadados.Conexao objConexao = new CamadaMetadados.Conexao();
+                                    objConexao.clientSocket = clientSocket;
 
-                                RotinasMsn.unicast("10" + "SISEASRV", clientSocket);
-                                RotinasMsn.unicast("40" + usuarioLogado.Id + "@#IMPRESSAO*" + retornoLog, clientSocket);
-                                
-                                clientSocket.Close(); 
+                                    RotinasMsn.unicast("10" + "SISEASRV", clientSocket);
+                                    RotinasMsn.unicast("40" + usuarioLogado.Id + "@#IMPRESSAO*" + retornoLog, clientSocket);
+                                }
+                                catch (Exception ex)
+                                {
+                                    ControleLog.GravaErro("Impressão - Erro ao tentar enviar via Messenger a informação de impressão do usuário: " + impressao.Usuario + " | Id: " + usuarioLogado.Id + " Detalhes: " + ex.ToString(), 30);
+                                }
+                                finally
+                                {
+                                    clientSocket.Close(); 
+                                }
                             }
                         }
                         else
@@ -190,7 +203,8 @@ namespace Principal
                         }
                     }
 
-                    Servidor.impressoes.Remove(impressao);
+                    lock (Servidor.impressoes)
+                        Servidor.impressoes.Remove(impressao);
                     
                     break;
             }
