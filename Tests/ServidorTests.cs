@@ -12,18 +12,25 @@ using Xunit;
 namespace FenviZa.Tests
 {
     /// <summary>
-    /// The start and the messenger: FenviZa.exe started as the README starts it (cd /, mono "<folder>\FenviZa.exe"),
-    /// from a folder holding a copy of the exe, its config and an FenviZa.ini written here; clients over TCP.
+    /// The start and the messenger: FenviZa.exe started as the README starts it (mono "<folder>\FenviZa.exe"), here
+    /// from its own folder, which holds a copy of the exe, its config and an FenviZa.ini written here; clients over TCP.
     /// </summary>
     public class ServidorTests : IDisposable
     {
-        readonly Process fenviza;
-        readonly int porta;
+        Process fenviza;
+        int porta;
+        string log;
 
         public ServidorTests()
         {
             StandIns.NovoBanco();
             StandIns.ServicosWeb();
+            Inicia("RotinasImport=N", null);
+        }
+
+        // ini: the last lines of FenviZa.ini; tz: the TZ of FenviZa.exe, or null for the host's.
+        void Inicia(string ini, string tz)
+        {
             string bin = AppDomain.CurrentDomain.BaseDirectory;
             string pasta = StandIns.PastaNova("fenviza" + Guid.NewGuid().ToString("N").Substring(0, 8));
             File.Copy(Path.Combine(bin, "FenviZa.exe"), Path.Combine(pasta, "FenviZa.exe"));
@@ -31,25 +38,32 @@ namespace FenviZa.Tests
                 File.ReadAllText(Path.Combine(bin, "FenviZa.exe.config")).Replace("127.0.0.1:8090", "127.0.0.1:" + StandIns.WebPorta));
             porta = StandIns.PortaLivre();
             File.WriteAllText(Path.Combine(pasta, "FenviZa.ini"), "[DIV]\r\nConexaoStr=" + ConnectionManager.strConnStr +
-                "\r\nServidor=127.0.0.1\r\nPorta=" + porta + "\r\nRotinasImport=N\r\n");
+                "\r\nServidor=127.0.0.1\r\nPorta=" + porta + "\r\n" + ini + "\r\n");
 
             // sh stops FenviZa.exe when its standard input closes: at Dispose, or when the test host dies.
             ProcessStartInfo psi = new ProcessStartInfo("/bin/sh", "-c \"mono \\\"$FENVIZA\\\" & cat >/dev/null; kill $!\"")
             {
                 UseShellExecute = false,
                 RedirectStandardInput = true,
-                WorkingDirectory = "/"
+                WorkingDirectory = pasta
             };
             psi.EnvironmentVariables["FENVIZA"] = pasta + "\\FenviZa.exe";
             psi.EnvironmentVariables["LANG"] = "pt_BR.UTF-8";
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             psi.EnvironmentVariables["MONO_PATH"] = bin;
             psi.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(pasta, "log");
+            if (tz != null)
+                psi.EnvironmentVariables["TZ"] = tz;
             fenviza = Process.Start(psi);
 
-            string log = Path.Combine(pasta, "log", "Application");
+            log = Path.Combine(pasta, "log", "Application");
             StandIns.Espera(() => Directory.Exists(log) && Directory.GetFiles(log, "*.log").Any(f => File.ReadAllText(f).Contains("Servidor Socket FenviZa iniciado")), 30);
             Assert.Contains(Directory.GetFiles(log, "*.log"), f => File.ReadAllText(f).Contains("Arquivo FenviZa.ini processado com sucesso"));
+        }
+
+        bool NoLog(string texto)
+        {
+            return Directory.GetFiles(log, "*.log").Any(f => File.ReadAllText(f).Contains(texto));
         }
 
         public void Dispose()
@@ -157,6 +171,26 @@ namespace FenviZa.Tests
 
             ana.Envia("40BEL@ainda");
             bel.Espera("40ANA@ainda");
+        }
+
+        // Started during hour 23 (a zone made by zic puts the clock 20 to 80 s before midnight), the WebJur
+        // import waits for the next hour, 0, and runs on the first timer tick of that hour.
+        [Fact]
+        public void IniciadoAs23HorasImportaDaWebJurA0Hora()
+        {
+            Dispose();
+            DateTime agora = DateTime.UtcNow;
+            if (agora.Second > 40)
+                agora = agora.AddMinutes(1);
+            int minutos = ((23 * 60 + 59 - (agora.Hour * 60 + agora.Minute)) % 1440 + 1440) % 1440;
+            if (minutos > 720)
+                minutos -= 1440;
+            string zonas = StandIns.PastaNova("zonas");
+            File.WriteAllText(Path.Combine(zonas, "h23.zic"), "Zone Teste/Hora23 " + (minutos < 0 ? "-" : "") + Math.Abs(minutos) / 60 + ":" + (Math.Abs(minutos) % 60).ToString("00") + " - H23\n");
+            Process.Start("zic", "-d \"" + zonas + "\" \"" + Path.Combine(zonas, "h23.zic") + "\"").WaitForExit();
+            Inicia("RotinasImport=S\r\nIntervalo=1000", Path.Combine(zonas, "Teste", "Hora23"));
+
+            StandIns.Espera(() => NoLog("Disparado Busca WebJur."), 120);
         }
     }
 }

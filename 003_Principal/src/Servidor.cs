@@ -135,7 +135,9 @@ namespace Principal
                 {
                     if (localArquivoIni.Substring(i, 1).Equals("\\"))
                     {
-                        localArquivoIni = localArquivoIni.Substring(1, i - 1) + "\\FenviZa.ini";                        
+                        // Só a aspa inicial de um caminho entre aspas é descartada
+                        int inicio = localArquivoIni.StartsWith("\"") ? 1 : 0;
+                        localArquivoIni = localArquivoIni.Substring(inicio, i - inicio) + "\\FenviZa.ini";                        
                         break;
                     }
                 }
@@ -248,13 +250,13 @@ namespace Principal
                 }
 
                 if (DateTime.Now.Hour >= horaConsultaAdvise && DateTime.Now.Hour < 24)
-                    horaConsultaAdvise = DateTime.Now.Hour + 1;
+                    horaConsultaAdvise = (DateTime.Now.Hour + 1) % 24;
 
                 if (DateTime.Now.Hour >= horaConsultaWebJur && DateTime.Now.Hour < 24)
-                    horaConsultaWebJur = DateTime.Now.Hour + 1;
+                    horaConsultaWebJur = (DateTime.Now.Hour + 1) % 24;
 
                 if (DateTime.Now.Hour >= horaConsultaDestaque && DateTime.Now.Hour < 24)
-                    horaConsultaDestaque = DateTime.Now.Hour + 1;
+                    horaConsultaDestaque = (DateTime.Now.Hour + 1) % 24;
 
                 //Cria timer para controlar horário de envio das mensagens
                 System.Timers.Timer timer = new System.Timers.Timer(intervalTimerTxt);
