@@ -312,7 +312,10 @@ namespace Principal
                                         int cnt = RotinasMsn.limpaArray(bbf);
 
                                         if (cnt == 0)
+                                        {
+                                            clientSocket.Close();
                                             continue;
+                                        }
 
                                         string msg = System.Text.Encoding.Default.GetString(bbf, 0, cnt);
 
@@ -354,6 +357,7 @@ namespace Principal
                                                 RotinasMsn.unicast("11" + erro.ToString(), clientSocket);
                                                 ControleLog.GravaErro("Erro no servidor socket (2). Detalhes: " +
                                                    erro.ToString(), 5);
+                                                clientSocket.Close();
                                                 continue;
                                             }
 
@@ -361,14 +365,19 @@ namespace Principal
                                                 RotinasMsn.enviaListaUsuarios();
 
                                             tc = new ThreadConexao(clientSocket, nomeUsuario, clientsList);
+                                            clientSocket = null; // a conexão agora é da ThreadConexao
 
                                         }
+                                        else
+                                            clientSocket.Close();
                                     }
                                 }
                                 catch (System.Exception erro)
                                 {
                                     ControleLog.GravaErro("Erro no servidor socket (1): "
                                                                  + erro.ToString(), 6);
+                                    if (clientSocket != null)
+                                        clientSocket.Close();
                                 }
                             }
                         }

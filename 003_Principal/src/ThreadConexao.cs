@@ -239,6 +239,10 @@ namespace Principal
             {
                 ControleLog.GravaErro("Erro na Thread de Conexão (4): " + ex.ToString(), 23);
             }
+            finally
+            {
+                clientSocket.Close();
+            }
         }
     }
 }
