@@ -64,40 +64,41 @@ namespace Principal
 
                 File.Move(bilhetesTxt, arquivoBackup);
 
-                StreamReader arq = new StreamReader(arquivoBackup);
-
-                while (!arq.EndOfStream)
+                using (StreamReader arq = new StreamReader(arquivoBackup))
                 {
-                    String linha = arq.ReadLine();
-
-                    if (linha.Equals(""))
-                        continue;
-
-                    CamadaMetadados.Bilhete objBilhete = new CamadaMetadados.Bilhete();
-
-                    try
+                    while (!arq.EndOfStream)
                     {
-                        objBilhete.Ramal = linha.Substring(14, 8).Trim();
+                        String linha = arq.ReadLine();
 
-                        if (objBilhete.Ramal.Contains("<"))
+                        if (linha.Equals(""))
                             continue;
 
-                        objBilhete.Numero = linha.Substring(25, 16).Trim();
-                        objBilhete.DataHora = Convert.ToDateTime(linha.Substring(0, 14), Servidor.culturaInfo);
-                        objBilhete.Duracao = Convert.ToInt32(linha.Substring(42, 5).Trim());
-                        objBilhete.Tipo = Convert.ToInt32(linha.Substring(64, 1));
-                        objBilhete.Valor = Convert.ToDouble(linha.Substring(94, 15).Trim(), Servidor.culturaInfo);
-                    }
-                    catch (Exception ex)
-                    {
-                        ControleLog.GravaErro("Numero: " + objBilhete.Numero + " | Data: " + linha.Substring(0, Math.Min(14, linha.Length)) + " | Detalhes: " + ex.ToString(), 24);
-                        continue;
-                    }
+                        CamadaMetadados.Bilhete objBilhete = new CamadaMetadados.Bilhete();
 
-                    if (objBilhete.Duracao == 0)
-                        continue;
+                        try
+                        {
+                            objBilhete.Ramal = linha.Substring(14, 8).Trim();
 
-                    processaBilhete(objBilhete);
+                            if (objBilhete.Ramal.Contains("<"))
+                                continue;
+
+                            objBilhete.Numero = linha.Substring(25, 16).Trim();
+                            objBilhete.DataHora = Convert.ToDateTime(linha.Substring(0, 14), Servidor.culturaInfo);
+                            objBilhete.Duracao = Convert.ToInt32(linha.Substring(42, 5).Trim());
+                            objBilhete.Tipo = Convert.ToInt32(linha.Substring(64, 1));
+                            objBilhete.Valor = Convert.ToDouble(linha.Substring(94, 15).Trim(), Servidor.culturaInfo);
+                        }
+                        catch (Exception ex)
+                        {
+                            ControleLog.GravaErro("Numero: " + objBilhete.Numero + " | Data: " + linha.Substring(0, Math.Min(14, linha.Length)) + " | Detalhes: " + ex.ToString(), 24);
+                            continue;
+                        }
+
+                        if (objBilhete.Duracao == 0)
+                            continue;
+
+                        processaBilhete(objBilhete);
+                    }
                 }
             }
             catch (Exception ex)
@@ -205,24 +206,29 @@ namespace Principal
                         {
                             TcpClient clientSocket = new TcpClient();
 
-                            //Endereço da maquina servidor
-                            IPAddress ServerAddr = IPAddress.Parse(Servidor.parametro.ServMens);
-
-                            //Endereço da porta de comunicação com os clientes
-                            clientSocket.Connect(ServerAddr, Convert.ToInt32(Servidor.parametro.PortMens));
-
-                            CamadaMetadados.Conexao objConexao = new CamadaMetadados.Conexao();
-                            objConexao.clientSocket = clientSocket;
-
-                            RotinasMsn.unicast("10" + "SISEASRV", clientSocket);
-
-                            foreach (CamadaMetadados.Usuario destinatario in lstUsuarios)
+                            try
                             {
-                                idUsuario = destinatario.Id.ToString();
-                                RotinasMsn.unicast("40" + idUsuario + "@#TELEFONE*" + idBilhete, clientSocket);
+                                //Endereço da maquina servidor
+                                IPAddress ServerAddr = IPAddress.Parse(Servidor.parametro.ServMens);
+
+                                //Endereço da porta de comunicação com os clientes
+                                clientSocket.Connect(ServerAddr, Convert.ToInt32(Servidor.parametro.PortMens));
+
+                                CamadaMetadados.Conexao objConexao = new CamadaMetadados.Conexao();
+                                objConexao.clientSocket = clientSocket;
+
+                                RotinasMsn.unicast("10" + "SISEASRV", clientSocket);
+
+                                foreach (CamadaMetadados.Usuario destinatario in lstUsuarios)
+                                {
+                                    idUsuario = destinatario.Id.ToString();
+                                    RotinasMsn.unicast("40" + idUsuario + "@#TELEFONE*" + idBilhete, clientSocket);
+                                }
                             }
-                            
-                            clientSocket.Close(); 
+                            finally
+                            {
+                                clientSocket.Close(); 
+                            }
                         }
     
                     }
