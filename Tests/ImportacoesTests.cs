@@ -134,12 +134,15 @@ namespace FenviZa.Tests
             AguardaEmails();
         }
 
+        // A recipient with no "@" in DestImport is only logged, and a hearing year of two digits is 20xx.
         [Fact]
         public void NotasDaWebJurPedidasPeloMensageiroSaoGravadasEMarcadas()
         {
+            Sql("UPDATE SiseaSrv SET DestImport = @p0", "notas@escritorio.example\r\nsecretaria");
+            Servidor.parametro = Servidor.dbParametro.LerParametros();
             Arquivo("clientes.xml", "<Cliente Codigo=\"" + cliente + "\"><UsuarioWebJur>wj</UsuarioWebJur><SenhaWebJur>s1</SenhaWebJur></Cliente>");
             Arquivo("webjur.xml", "<P Usuario=\"wj\" Senha=\"s1\"><codPublicacao>11</codPublicacao><anoPublicacao>2026</anoPublicacao><numeroProcesso>00012345620238260100</numeroProcesso>"
-                + "<dataPublicacao>10/12/2026</dataPublicacao><nomeVinculo>Dra. Ana</nomeVinculo><processoPublicacao>Audiência designada para 20/01/2027 às 09:15</processoPublicacao><despachoPublicacao>Intimem-se.</despachoPublicacao></P>"
+                + "<dataPublicacao>10/12/2026</dataPublicacao><nomeVinculo>Dra. Ana</nomeVinculo><processoPublicacao>Audiência designada para 20/01/27 às 09:15</processoPublicacao><despachoPublicacao>Intimem-se.</despachoPublicacao></P>"
                 + "<P Usuario=\"wj\" Senha=\"s1\"><codPublicacao>12</codPublicacao><anoPublicacao>2026</anoPublicacao><numeroProcesso>583.00.2009.123456</numeroProcesso>"
                 + "<dataPublicacao>11/12/2026</dataPublicacao><nomeVinculo>Dra. Ana</nomeVinculo><processoPublicacao>Vista ao autor.</processoPublicacao><despachoPublicacao>Publique-se.</despachoPublicacao></P>");
             TcpClient requisitante;
@@ -154,6 +157,16 @@ namespace FenviZa.Tests
             AssertAudiencia(Cnj, "09:15");
             AssertNotas("Vista ao autor.");
             Assert.Equal(2, Confirmados("webjur.xml"));
+        }
+
+        [Fact]
+        public void LoginRecusadoPelaWebJurEhInformado()
+        {
+            Arquivo("clientes.xml", "");
+            TcpClient requisitante;
+            new ThreadWebJur(Par(out requisitante), "ALICE", new DateTime(2026, 12, 1));
+
+            Assert.StartsWith("Cliente " + cliente + " sem UsuarioWebJur cadastrado.", Resumo(requisitante));
         }
 
         [Fact]

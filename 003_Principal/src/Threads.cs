@@ -89,6 +89,7 @@ namespace Principal
 
                     foreach (publicacao andWebJur in teste)
                     {
+                        bool contado = false;
                         try
                         {
                             Andamento andam = new Andamento();
@@ -203,6 +204,7 @@ namespace Principal
                                     listPubExp = listPubExp + "|" + andWebJur.codPublicacao + "," + andWebJur.anoPublicacao;
 
                                 Export = Export + 1;
+                                contado = true;
 
                                 // Nova funcionalidade: Inclusão no calendário da data do compromisso
                                 if (Servidor.parametro.GeraAudiencia > 0)
@@ -220,28 +222,25 @@ namespace Principal
                         }
                         catch (Exception) 
                         {
-                            // Export is decremented even when the failure happened before or
-                            // during the insert that would have incremented it, so Export can end
-                            // below the real count and even go negative when many publications
-                            // fail.
-                            Export = Export - 1;
+                            // Export is decremented only for a publication already counted in it.
+                            if (contado)
+                                Export = Export - 1;
                         }
                     }
 
                     // Email
                     List<MailAddress> addTo = new List<MailAddress>();
                     // Splitting on both '\r' and '\n' leaves an empty entry between each CRLF
-                    // pair, which is why empty entries are skipped below.
+                    // pair, which is why blank entries are skipped below.
                     string[] emails = Servidor.parametro.DestImport.Split("\r\n".ToCharArray());
 
                     for (int i = 0; i < emails.Length; i++)
                     {
-                        if (!emails[i].Equals(""))
+                        // Blank entries and entries without "@" are skipped, as in the queueing
+                        // loop below, which logs the latter.
+                        if ((!emails[i].Trim().Equals("")) && (emails[i].Trim().Contains("@")))
                         {
-                            // MailAddress throws on a malformed address; that exception leaves the
-                            // per-publication loop already finished but aborts the e-mail and
-                            // export-marking steps through the outer catch.
-                            MailAddress to = new MailAddress(emails[i], "");
+                            MailAddress to = new MailAddress(emails[i].Trim(), "");
                             addTo.Add(to);
                         }
                     }
@@ -430,13 +429,15 @@ namespace Principal
 
                         data = andamento.IndexOf("/", data + 1);
 
-                        // IndexOf never returns 0 here because the search starts after data, so a
-                        // missing second "/" gives -1 and BuscaNumero then reads from the start of
-                        // the text.
-                        if (data == 0)
+                        // A missing second "/" (-1) stops the search: no year is read.
+                        if (data == -1)
                             break;
 
                         ano = BuscaNumero(1, data, andamento);
+
+                        // A two-digit year (e.g. 27) is taken as 2000 + that year.
+                        if (ano > -1 && ano < 100)
+                            ano += 2000;
 
                         // A year of -1 (not found) also passes this test and breaks; new DateTime
                         // then throws and the method returns 1900-01-01.
@@ -446,32 +447,35 @@ namespace Principal
                             continue;
                     }
                     // The time search starts from the last position found by the date loop, so
-                    // only a ":" after the date is considered. Hours must be 1-24 and minutes
-                    // 1-59, so 00 minutes or hour 0 are skipped.
+                    // only a ":" after the date is considered. Hours must be 0-23 and minutes
+                    // 0-59; with no accepted time hora and minuto go back to 0.
                     while (true)
                     {
                         data = andamento.IndexOf(":", data + 1);
 
                         if (data == -1)
+                        {
+                            hora = 0;
+                            minuto = 0;
                             break;
+                        }
 
                         hora = BuscaNumero(-1, data, andamento);
 
-                        if ((hora < 1) || (hora > 24))
-                            continue; //Nro Entre 1 e 24 descarta
+                        if ((hora < 0) || (hora > 23))
+                            continue; //Nro Entre 0 e 23 descarta
 
                         minuto = BuscaNumero(1, data, andamento);
 
-                        if ((minuto < 1) || (minuto > 59))
-                            continue; //Nro entre 1 e 59 descarta
+                        if ((minuto < 0) || (minuto > 59))
+                            continue; //Nro entre 0 e 59 descarta
 
                         break;
                     }
                 }
 
-                // If no time was found hora and minuto stay 0, giving midnight, which
-                // InserirCompromisso treats as all day. Hour 24 makes the constructor throw and
-                // yields the 1900 value.
+                // If no time was accepted hora and minuto are 0, giving midnight, which
+                // InserirCompromisso treats as all day.
                 return Convert.ToDateTime(new DateTime(ano, mes, dia, hora, minuto, 0));
             }
             catch (Exception) { return Convert.ToDateTime(new DateTime(1900, 1, 1, 0, 0, 0)); }
