@@ -560,17 +560,18 @@ namespace Principal
     // Thread Imp Modo 
     public class ThreadImpressaoModo
     {
-        private static string modo;
+        private string modo;
         StreamReader stream = null;
         private String arquivoProc = "";
-        private static DateTime dataRef;
+        private DateTime dataRef;
+        public Thread oThread;
 
         public ThreadImpressaoModo(string _modo, DateTime _dataRef)
         {
             modo = _modo;
             dataRef = _dataRef;
 
-            Thread oThread = new Thread(new ThreadStart(LerBilhetes));
+            oThread = new Thread(new ThreadStart(LerBilhetes));
             oThread.Start();
         }
 
@@ -669,10 +670,9 @@ namespace Principal
                                         logP.Id = indLinha;
                                         logP.Maquina = impCampos[6];
                                         logP.Usuario = impCampos[1];
-                                        // usu is dereferenced here before the null check below, so
-                                        // a missing user throws and the line is logged by the
-                                        // second-level catch instead of the "user not found"
-                                        // warning.
+                                        // buscarId returns an empty Usuario (Idaut 0), never null, for
+                                        // a user not found; the line is then stored with IdUsuario 0
+                                        // and the "user not found" warning below is logged.
                                         logP.IdUsuario = usu.Idaut;
                                         logP.NrVias = Convert.ToInt32(impCampos[3]);
                                         logP.PaginasImpr = Convert.ToInt32(impCampos[2]);
@@ -742,19 +742,24 @@ namespace Principal
                                                 {
                                                     // Caso contrário, efetua uma conexão com o srv de mensagens e envia um channel request com o valor do id do LOGIMPRESSÃO TRANSFERIDO
                                                     TcpClient tcpClient = new TcpClient();
-                                                    IPAddress serverAddr = IPAddress.Parse(Servidor.parametro.ServMens);
-                                                    tcpClient.Connect(serverAddr, Convert.ToInt32(Servidor.parametro.PortMens));
+                                                    try
+                                                    {
+                                                        IPAddress serverAddr = IPAddress.Parse(Servidor.parametro.ServMens);
+                                                        tcpClient.Connect(serverAddr, Convert.ToInt32(Servidor.parametro.PortMens));
 
-                                                    Conexao reqConn = new Conexao();
-                                                    reqConn.clientSocket = tcpClient;
+                                                        Conexao reqConn = new Conexao();
+                                                        reqConn.clientSocket = tcpClient;
 
-                                                    // Logs into the message server, sends the print
-                                                    // notification for the user, then closes; the
-                                                    // connection is opened per printed line.
-                                                    RotinasMsn.unicast("10FENVIZA", tcpClient);// Efetuo o login
-                                                    RotinasMsn.unicast("40" + usu.Id + "@#IMPRESSAO*" + IdLogPrinter, tcpClient);
-
-                                                    tcpClient.Close();
+                                                        // Logs into the message server, sends the print
+                                                        // notification for the user, then closes; the
+                                                        // connection is opened per printed line.
+                                                        RotinasMsn.unicast("10FENVIZA", tcpClient);// Efetuo o login
+                                                        RotinasMsn.unicast("40" + usu.Id + "@#IMPRESSAO*" + IdLogPrinter, tcpClient);
+                                                    }
+                                                    finally
+                                                    {
+                                                        tcpClient.Close();
+                                                    }
                                                 }
                                             }
                                             else
@@ -839,8 +844,8 @@ namespace Principal
             {
                 //Caso for o modo de monitoramento como origem, efetua o processo de leitura
                 ThreadImpressaoModo threadImp = new ThreadImpressaoModo("1", dataRef);
-                // The file read runs on its own thread, so the success message is sent before that
-                // read has finished.
+                // The file read runs on its own thread; the success message waits for it to end.
+                threadImp.oThread.Join();
                 executado = true;
             }
             else
