@@ -389,6 +389,7 @@ namespace Principal
                             serverSocket.Stop();
                             ControleLog.GravaLog("Servidor Alnevo Finalizado por erro.",
                                8);
+                            Thread.Sleep(5 * 60 * 1000); // Dorme 5 minutos antes de tentar iniciar de novo
                         }
                     }
                 }
