@@ -831,14 +831,23 @@ namespace Principal
             {
                 //Caso for o modo de coletor de eventos como origem, efetua a leitura do log de eventos do sistema
                 StringBuilder sb = new StringBuilder();
-                EventLog evLog = new EventLog("System");
-                
-                foreach (EventLogEntry entry in evLog.Entries)
-                {
-                    sb.AppendLine(entry.Message);
-                }
 
-                executado = true;
+                try
+                {
+                    EventLog evLog = new EventLog("System");
+                
+                    foreach (EventLogEntry entry in evLog.Entries)
+                    {
+                        sb.AppendLine(entry.Message);
+                    }
+
+                    executado = true;
+                }
+                catch (Exception ex)
+                {
+                    // Sem o log de eventos do sistema a thread não cai: o solicitante é avisado
+                    msgRetorno = "Não foi possível o processamento, pois o log de eventos do sistema não pôde ser lido: " + ex.Message;
+                }
             }
             else if (Servidor.impressaoModoMonImp.Equals("1")) // Drive de monitoramento
             {
