@@ -135,7 +135,9 @@ namespace Principal
                 {
                     if (localArquivoIni.Substring(i, 1).Equals("\\"))
                     {
-                        localArquivoIni = localArquivoIni.Substring(1, i - 1) + "\\FenviZa.ini";                        
+                        // Só a aspa inicial de um caminho entre aspas é descartada
+                        int inicio = localArquivoIni.StartsWith("\"") ? 1 : 0;
+                        localArquivoIni = localArquivoIni.Substring(inicio, i - inicio) + "\\FenviZa.ini";                        
                         break;
                     }
                 }
@@ -248,13 +250,13 @@ namespace Principal
                 }
 
                 if (DateTime.Now.Hour >= horaConsultaAdvise && DateTime.Now.Hour < 24)
-                    horaConsultaAdvise = DateTime.Now.Hour + 1;
+                    horaConsultaAdvise = (DateTime.Now.Hour + 1) % 24;
 
                 if (DateTime.Now.Hour >= horaConsultaWebJur && DateTime.Now.Hour < 24)
-                    horaConsultaWebJur = DateTime.Now.Hour + 1;
+                    horaConsultaWebJur = (DateTime.Now.Hour + 1) % 24;
 
                 if (DateTime.Now.Hour >= horaConsultaDestaque && DateTime.Now.Hour < 24)
-                    horaConsultaDestaque = DateTime.Now.Hour + 1;
+                    horaConsultaDestaque = (DateTime.Now.Hour + 1) % 24;
 
                 //Cria timer para controlar horário de envio das mensagens
                 System.Timers.Timer timer = new System.Timers.Timer(intervalTimerTxt);
@@ -310,7 +312,10 @@ namespace Principal
                                         int cnt = RotinasMsn.limpaArray(bbf);
 
                                         if (cnt == 0)
+                                        {
+                                            clientSocket.Close();
                                             continue;
+                                        }
 
                                         string msg = System.Text.Encoding.Default.GetString(bbf, 0, cnt);
 
@@ -352,6 +357,7 @@ namespace Principal
                                                 RotinasMsn.unicast("11" + erro.ToString(), clientSocket);
                                                 ControleLog.GravaErro("Erro no servidor socket (2). Detalhes: " +
                                                    erro.ToString(), 5);
+                                                clientSocket.Close();
                                                 continue;
                                             }
 
@@ -359,14 +365,19 @@ namespace Principal
                                                 RotinasMsn.enviaListaUsuarios();
 
                                             tc = new ThreadConexao(clientSocket, nomeUsuario, clientsList);
+                                            clientSocket = null; // a conexão agora é da ThreadConexao
 
                                         }
+                                        else
+                                            clientSocket.Close();
                                     }
                                 }
                                 catch (System.Exception erro)
                                 {
                                     ControleLog.GravaErro("Erro no servidor socket (1): "
                                                                  + erro.ToString(), 6);
+                                    if (clientSocket != null)
+                                        clientSocket.Close();
                                 }
                             }
                         }
@@ -378,6 +389,7 @@ namespace Principal
                             serverSocket.Stop();
                             ControleLog.GravaLog("Servidor Alnevo Finalizado por erro.",
                                8);
+                            Thread.Sleep(5 * 60 * 1000); // Dorme 5 minutos antes de tentar iniciar de novo
                         }
                     }
                 }
