@@ -188,20 +188,56 @@ namespace FenviZa.Tests
         [Fact]
         public void NotasDaDestaqueSaoGravadasEConfirmadas()
         {
+            // A blank recipient entry is skipped.
+            Sql("UPDATE SiseaSrv SET DestImport = @p0", "notas@escritorio.example\r\n ");
+            Servidor.parametro = Servidor.dbParametro.LerParametros();
             Arquivo("clientes.xml", "<Cliente Codigo=\"" + cliente + "\"><UsuarioDestaque>de</UsuarioDestaque><SenhaDestaque>s3</SenhaDestaque></Cliente>");
             Arquivo("destaque.xml", "<P Usuario=\"de\" Senha=\"s3\"><Codigo>31</Codigo><Data>2026-12-10T00:00:00</Data><Processo>00012345620238260100</Processo>"
-                + "<Texto>Audiência una: 03/03/2027, 16:20.</Texto><Obs>DJE p. 4</Obs><Nome>Dra. Ana</Nome><Diario>DJSP</Diario><Pagina>4</Pagina></P>");
+                + "<Texto>Audiência una: 03/03/2027, 16:00. Sala: 4</Texto><Obs>DJE p. 4</Obs><Nome>Dra. Ana</Nome><Diario>DJSP</Diario><Pagina>4</Pagina></P>"
+                + "<P Usuario=\"de\" Senha=\"s3\"><Codigo>32</Codigo><Data>2026-12-11T00:00:00</Data><Processo>583.00.2009.123456</Processo>"
+                + "<Texto>Vista ao autor.</Texto><Nome>Dra. Ana</Nome><Diario>DJSP</Diario><Pagina>5</Pagina></P>");
             Servidor.executandoDestaque = true;
             new ThreadDestaque(null, "SYS", DateTime.Now);
             Espera(() => !Servidor.executandoDestaque, 120);
 
-            Assert.Equal(new object[] { 1, 1, Cnj, new DateTime(2026, 12, 10), 0, "DJE p. 4", 2, 0 },
-                Sql("SELECT IdProcesso, IdDesdProc, NrProcesso, Data, IdTpAcomp, Obsv, Origem, IdServico FROM AcomProc").Rows.Cast<DataRow>().Single().ItemArray);
+            DataTable acs = Sql("SELECT IdProcesso, IdDesdProc, NrProcesso, Data, IdTpAcomp, Obsv, Origem, IdServico FROM AcomProc ORDER BY Idaut");
+            Assert.Equal(new object[] { 1, 1, Cnj, new DateTime(2026, 12, 10), 0, "DJE p. 4", 2, 0 }, acs.Rows[0].ItemArray);
+            // A notice with no observation is stored and sent too.
+            Assert.Equal(new object[] { 0, 0, "583.00.2009.123456", new DateTime(2026, 12, 11), 0, "", 2, -1 }, acs.Rows[1].ItemArray);
             // The notice has no movement type: none is made up.
             Assert.Equal(0, Sql("SELECT Idaut FROM TabelasC").Rows.Count);
-            AssertAudiencia(Cnj, "16:20");
+            AssertAudiencia(Cnj, "16:00");
             AssertNotas("DJE p. 4");
-            Assert.Equal(1, Confirmados("destaque.xml"));
+            AssertNotas("Vista ao autor.");
+            Assert.Equal(2, Confirmados("destaque.xml"));
+        }
+
+        [Fact]
+        public void NotaDaDestaqueNaoGravadaNaoEhConfirmada()
+        {
+            Arquivo("clientes.xml", "<Cliente Codigo=\"" + cliente + "\"><UsuarioDestaque>de</UsuarioDestaque><SenhaDestaque>s3</SenhaDestaque></Cliente>");
+            Arquivo("destaque.xml", "<P Usuario=\"de\" Senha=\"s3\"><Codigo>31</Codigo><Data>2026-12-10T00:00:00</Data><Processo>00012345620238260100</Processo>"
+                + "<Texto>Cite-se.</Texto><Obs>DJE p. 4</Obs></P>"
+                + "<P Usuario=\"de\" Senha=\"s3\"><Codigo>32</Codigo><Data>2026-12-10T00:00:00</Data><Processo>00012345620238260100</Processo><Obs>DJE p. 5</Obs></P>");
+            Servidor.executandoDestaque = true;
+            new ThreadDestaque(null, "SYS", DateTime.Now);
+            Espera(() => !Servidor.executandoDestaque, 120);
+
+            // The notice with no text is not stored, so the provider is not told that the download
+            // is done: both notices come again on the next run.
+            Assert.Equal(1, Sql("SELECT Idaut FROM AcomProc").Rows.Count);
+            Assert.Equal(0, Confirmados("destaque.xml"));
+        }
+
+        [Fact]
+        public void LoginRecusadoPelaDestaqueEhInformado()
+        {
+            Arquivo("clientes.xml", "");
+            TcpClient requisitante;
+            new ThreadDestaque(Par(out requisitante), "ALICE", DateTime.Now);
+
+            Assert.StartsWith("Cliente " + cliente + " sem UsuarioDestaque cadastrado.", Resumo(requisitante));
+            Assert.Equal(0, Sql("SELECT Idaut FROM AcomProc").Rows.Count);
         }
 
         [Fact]

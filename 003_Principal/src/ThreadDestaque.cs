@@ -75,6 +75,7 @@ namespace Principal {
                     string codigos = "";
 
                     foreach (PublicacaoInfo info in publiInfo) {
+                        bool contado = false;
                         try {
                             Andamento andamento = new Andamento();
                             Processo processo = new Processo();
@@ -112,12 +113,11 @@ namespace Principal {
                                 }
                             }
                             andamento.IdTpAcomp = idCategoria;
-                            // Substring(2) drops two characters, meant for a leading "\r\n" pair.
-                            // A text that is exactly "\n" throws here and lands in the per-item
-                            // catch.
-                            if (info.Texto.StartsWith("\n")) andamento.Historico = info.Texto.Substring(2, (info.Texto.Length - 2));
+                            // A leading line feed (a "\r\n" pair reads as one "\n" from the XML) is
+                            // dropped.
+                            if (info.Texto.StartsWith("\n")) andamento.Historico = info.Texto.Substring(1, (info.Texto.Length - 1));
                             else andamento.Historico = info.Texto;
-                            andamento.Observacoes = info.Obs;
+                            andamento.Observacoes = info.Obs ?? "";
                             try {
                                 // This tries to recover a 25-character unified number from the
                                 // text after "CNJ" and before the next ")". Any failure, such as
@@ -149,6 +149,7 @@ namespace Principal {
                                 if (codigos.Trim().Equals("")) codigos = (info.Codigo + "," + info.Data.Year);
                                 else codigos = (codigos + "|" + info.Codigo + "," + info.Data.Year);
                                 qtdeImport++;
+                                contado = true;
 
                                 // gera audiências nos andamentos do Destaque
                                 if (Servidor.parametro.GeraAudiencia > 0) {
@@ -159,9 +160,8 @@ namespace Principal {
                                 }
                             }
                         } catch (Exception erroLin) {
-                            // This decrements even when the failure happened before qtdeImport was
-                            // incremented, so the final count can undercount or go negative.
-                            qtdeImport--;
+                            // Only a notice already counted as imported is taken off the count.
+                            if (contado) qtdeImport--;
                         }
                     }
 
@@ -170,10 +170,10 @@ namespace Principal {
                     // checks below skip those.
                     string[] remetentes = Servidor.parametro.DestImport.Split("\r\n".ToCharArray());
                     for (int cont = 0; cont < remetentes.Length; cont++) {
-                        if (!remetentes[cont].Equals("")) {
-                            // A malformed address throws FormatException. That escapes to the
-                            // outer catch and stops the e-mails and the commit for the whole run.
-                            MailAddress maSD = new MailAddress(remetentes[cont], "");
+                        // Blank entries and those without "@" are skipped, as in the loop that queues
+                        // the e-mails below.
+                        if ((!remetentes[cont].Trim().Equals("")) && remetentes[cont].Trim().Contains("@")) {
+                            MailAddress maSD = new MailAddress(remetentes[cont].Trim(), "");
                             list.Add(maSD);
                         }
                     }
@@ -181,9 +181,9 @@ namespace Principal {
                     String sEmailGenerico = "<html><head></head><title>E-mail enviado pelo Alnevo</title><body><hr size=1 width='100%' align='center' color='#1E528C'><center><img src='https://www.alnevo.example/Alnevo_site/AlnevoImagens/Cabecalho_CentralAlertas.jpg' border='0'></center><BR><center><font size='5'>Notas de Expediente</font></center><br>";
 
                     // Every downloaded notice goes into the e-mail, including ones that failed to
-                    // import. info.Obs being null throws here.
+                    // import. A notice with no observation (null) gets an empty one.
                     foreach (PublicacaoInfo info in publiInfo) {
-                        sEmailGenerico = sEmailGenerico + "<hr size=1 width='100%' align='center' color='#1E528C'><table width='100%' border='0' cellspacing='0' cellpadding='0'><tr><td align='left' bgcolor='#EDEDED'>Advogado(a)/Vinculo: " + WebUtility.HtmlEncode(Convert.ToString(info.Nome)) + " | <BR>Diário: " + WebUtility.HtmlEncode(Convert.ToString(info.Diario)) + " | Páginas: " + WebUtility.HtmlEncode(Convert.ToString(info.Pagina)) + " | Data: " + info.Data + "<BR>Processo: " + WebUtility.HtmlEncode(Convert.ToString(info.Processo)) + "<BR><BR></td></tr><tr><td align='left'>" + WebUtility.HtmlEncode(Convert.ToString(info.Texto)) + "</td></tr></td></tr><tr><td align='left'>" + WebUtility.HtmlEncode(info.Obs.TrimStart().Replace("\n\n", "")) + "</td></tr></table>";
+                        sEmailGenerico = sEmailGenerico + "<hr size=1 width='100%' align='center' color='#1E528C'><table width='100%' border='0' cellspacing='0' cellpadding='0'><tr><td align='left' bgcolor='#EDEDED'>Advogado(a)/Vinculo: " + WebUtility.HtmlEncode(Convert.ToString(info.Nome)) + " | <BR>Diário: " + WebUtility.HtmlEncode(Convert.ToString(info.Diario)) + " | Páginas: " + WebUtility.HtmlEncode(Convert.ToString(info.Pagina)) + " | Data: " + info.Data + "<BR>Processo: " + WebUtility.HtmlEncode(Convert.ToString(info.Processo)) + "<BR><BR></td></tr><tr><td align='left'>" + WebUtility.HtmlEncode(Convert.ToString(info.Texto)) + "</td></tr></td></tr><tr><td align='left'>" + WebUtility.HtmlEncode((info.Obs ?? "").TrimStart().Replace("\n\n", "")) + "</td></tr></table>";
                     }
 
                     if (publiInfo.Length == 0) {
@@ -214,10 +214,10 @@ namespace Principal {
                         }
                     }
 
-                    // The download is marked done at the provider only if at least one notice was
-                    // stored. When nothing was stored, the same notices can be fetched again on a
-                    // later run.
-                    if (!codigos.Trim().Equals("")) {
+                    // The download is marked done at the provider only if every notice was stored:
+                    // CommitDownload confirms all the notices handed out, so when one failed none is
+                    // confirmed and the same notices are fetched again on a later run.
+                    if (!codigos.Trim().Equals("") && qtdeImport == publiInfo.Length) {
                         try {
                             tdMod.CommitDownload(login, senha);
                         } catch (Exception commitExched) { menssage = "Ocorreu algum erro na marcação das notas como exportadas (Destaque): " + commitExched.ToString(); }
@@ -227,9 +227,9 @@ namespace Principal {
                 menssage = "Ocorreu algum erro no processo de importação Destaque: " + ex.ToString();
             }
 
-            // This overwrites any error text set above, so the user always gets the summary built
-            // from the counters.
-            menssage = "A sua solicitação de busca das notas do fornecedor Destaque, realizada em " + inicioImportacao + " foi concluída.";
+            // An error text set above is kept; otherwise the user gets the summary built from the
+            // counters.
+            if (menssage.StartsWith("Ocorreu algum problema")) menssage = "A sua solicitação de busca das notas do fornecedor Destaque, realizada em " + inicioImportacao + " foi concluída.";
             if (qtdeDown > 0) {
                 if (qtdeImport == 0) menssage += " Porém NENHUM andamento foi importado a partir dos " + qtdeDown + " processados.";
                 else menssage += " Foram importados " + qtdeImport + " andamentos com sucesso a partir dos " + qtdeDown + " processados.";
@@ -266,27 +266,26 @@ namespace Principal {
                         if (nDia < 1 || nDia > 31) continue;
                         nMes = BuscaNumero(1, cont, andamento);
                         if (nMes < 1 || nMes > 12) continue;
-                        // IndexOf returns -1, not 0, when nothing is found. In that case
-                        // BuscaNumero starts from position 0.
-                        if ((cont = andamento.IndexOf("/", ++cont)) == 0) break;
+                        // No second slash (IndexOf gives -1) ends the search.
+                        if ((cont = andamento.IndexOf("/", ++cont)) == -1) break;
                         nAno = BuscaNumero(1, cont, andamento);
+                        if (nAno > -1 && nAno < 100) nAno += 2000;
                         // Years up to 2050 are accepted, and a larger number keeps the search
-                        // going. A two-digit year such as "5/3/24" gives year 24.
+                        // going. A two-digit year such as "5/3/24" gives year 2024.
                         if (nAno <= 2050) break;
                     }
 
                     while ((cont = andamento.IndexOf(":", ++cont)) != -1) {
                         nHor = BuscaNumero(-1, cont, andamento);
-                        // Hour 24 passes this check, but the DateTime constructor then throws, and
-                        // 1900 is returned.
-                        if (nHor < 1 || nHor > 24) continue;
+                        if (nHor < 0 || nHor > 23) continue;
                         nMin = BuscaNumero(1, cont, andamento);
-                        if (nMin < 1 || nMin > 59) continue;
+                        if (nMin < 0 || nMin > 59) continue;
                         break;
                     }
+                    // If no time was accepted, hour and minute go back to 0, which gives midnight.
+                    // InserirCompromisso treats midnight as an all-day event.
+                    if (cont == -1) { nHor = 0; nMin = 0; }
                 }
-                // If no time matched, hour and minute stay 0, which gives midnight.
-                // InserirCompromisso treats midnight as an all-day event.
                 return Convert.ToDateTime(new DateTime(nAno, nMes, nDia, nHor, nMin, 0));
             } catch (Exception) { return Convert.ToDateTime(new DateTime(1900, 01, 01)); }
         }
