@@ -159,16 +159,19 @@ namespace FenviZa.Tests
         [Fact]
         public void NotasDaAdvisePedidasPeloMensageiroSaoGravadasEMarcadas()
         {
+            // A recipient entry without "@" is only logged; the others still get the notes.
+            Sql("UPDATE SiseaSrv SET DestImport = @p0", "notas@escritorio.example\r\nRecepção");
+            Servidor.parametro = Servidor.dbParametro.LerParametros();
             Arquivo("clientes.xml", "<Cliente Codigo=\"" + cliente + "\"><UsuarioAdvise>ad</UsuarioAdvise><SenhaAdvise>s2</SenhaAdvise><CodGrupoAdvise>3</CodGrupoAdvise></Cliente>");
             Arquivo("advise.xml", "<P Usuario=\"ad\" Senha=\"s2\"><codPublicacao>21</codPublicacao><anoPublicacao>2026</anoPublicacao><numeroProcesso>" + Cnj + "</numeroProcesso>"
-                + "<dataPublicacao>10/12/2026</dataPublicacao><nomeVinculo>Dr. Rui</nomeVinculo><processoPublicacao>Audiência de conciliação em 05/02/2027 às 10:40</processoPublicacao><despachoPublicacao>Cumpra-se.</despachoPublicacao></P>");
+                + "<dataPublicacao>10/12/2026</dataPublicacao><nomeVinculo>Dr. Rui</nomeVinculo><processoPublicacao>Audiência de conciliação em 05/02/2027 às 10:00. Local: sala 3</processoPublicacao><despachoPublicacao>Cumpra-se.</despachoPublicacao></P>");
             TcpClient requisitante;
             new ThreadAdvise(Par(out requisitante), "ALICE", new DateTime(2026, 12, 1));
 
             Assert.EndsWith("Foram importados 1 andamentos com sucesso a partir dos 1 processados.", Resumo(requisitante));
             Assert.Equal(new object[] { 1, 1, Cnj, new DateTime(2026, 12, 10), 1, "Cumpra-se.", 1, 0 },
                 Sql("SELECT IdProcesso, IdDesdProc, NrProcesso, Data, IdTpAcomp, Obsv, Origem, IdServico FROM AcomProc").Rows.Cast<DataRow>().Single().ItemArray);
-            AssertAudiencia(Cnj, "10:40");
+            AssertAudiencia(Cnj, "10:00");
             AssertNotas("Cumpra-se.");
             Assert.Equal(1, Confirmados("advise.xml"));
         }

@@ -313,6 +313,7 @@ namespace Principal
 
                     foreach (Principal.AdviseWS.publicacao p in publicacoes)
                     {
+                        bool contado = false;
                         try
                         {
                             Andamento andamento = new Andamento();
@@ -392,6 +393,7 @@ namespace Principal
                                     codImportados += "|" + p.codPublicacao + "," + p.anoPublicacao;
 
                                 TotalAndAdicionados++;
+                                contado = true;
 
                                 // Se a flag for maior que zero tenta gravar a audiência no calendário.
                                 if (Servidor.parametro.GeraAudiencia > 0)
@@ -404,7 +406,8 @@ namespace Principal
                         }
                         catch (Exception)
                         {
-                            TotalAndAdicionados--;
+                            if (contado)
+                                TotalAndAdicionados--;
                         }
                     }
                     #region ENVIA E-MAIL DE NOTIFIACAO
@@ -415,9 +418,9 @@ namespace Principal
                     String[] dest = Servidor.parametro.DestImport.Split("\r\n".ToCharArray());
                     for (int c = 0; c < dest.Length; c++)
                     {
-                        if (!dest[c].Equals(""))
+                        if (!(dest[c].Trim().Equals("")) && dest[c].Trim().Contains("@"))
                         {
-                            MailAddress email = new MailAddress(dest[c], "");
+                            MailAddress email = new MailAddress(dest[c].Trim(), "");
                             destinatarios.Add(email);
                         }
                     }
@@ -554,6 +557,8 @@ namespace Principal
                             break;
 
                         ano = BuscaNumero(1, aux, andamento);
+                        if (ano > -1 && ano < 100)
+                            ano += 2000;
                         if (ano > 2050)
                             continue;
                         else
@@ -564,14 +569,19 @@ namespace Principal
                     {
                         aux = andamento.IndexOf(":", aux + 1);
                         if (aux == -1)
+                        {
+                            // Nenhum horário aceito: meia-noite (compromisso de dia todo).
+                            hora = 0;
+                            minuto = 0;
                             break;
+                        }
 
                         hora = BuscaNumero(-1, aux, andamento);
-                        if (hora < 1 || hora > 24)
+                        if (hora < 0 || hora > 23)
                             continue;
 
                         minuto = BuscaNumero(1, aux, andamento);
-                        if (minuto < 1 || minuto > 59)
+                        if (minuto < 0 || minuto > 59)
                             continue;
                         else
                             break;
