@@ -125,6 +125,13 @@ namespace FenviZa.Tests
             Espera(() => !Servidor.executandoAlertas);
 
             Assert.Equal(antes + 1, Registros("alertas.xml", "RotinasDiaria").Count);
+
+            // With the service down the run still ends.
+            Principal.Properties.Settings.Default["Principal_Sisea_SiseaWS"] = "http://127.0.0.1:" + PortaLivre() + "/SiseaWS.asmx";
+            Servidor.executandoAlertas = true;
+            new ThreadRotinasDiaria();
+            Espera(() => !Servidor.executandoAlertas);
+            StandIns.ServicosWeb();
         }
     }
 }

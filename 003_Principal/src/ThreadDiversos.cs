@@ -161,7 +161,14 @@ namespace Principal
                 ControleLog.GravaLog("Disparado Envio de Alertas Interno TORNEVIO/Sisea de virada de mês. Dia " + DateTime.Now + ".", 1004);
             // EXECUTA ROTINAS
 
-            objSiseaWS.RotinasDiaria();
+            try
+            {
+                objSiseaWS.RotinasDiaria();
+            }
+            catch (Exception ex)
+            {
+                ControleLog.GravaLog("Erro ao executar as rotinas diárias do SiseaWS. Detalhes: " + ex.ToString(), 1004);
+            }
 
             //Realiza cópia do backup de produção para a máquina local
             try
