@@ -196,7 +196,7 @@ namespace Principal
             {
                 using (WebClient client = new WebClient())
                 {
-                    client.Credentials = new NetworkCredential("USUARIO_FTP", "SENHA_FTP");
+                    client.Credentials = new NetworkCredential(Properties.Settings.Default.UsuarioFTP, Properties.Settings.Default.SenhaFTP);
                     client.DownloadFile(arquivoFTP, arquivoLocal);
                 }
             }

@@ -102,5 +102,23 @@ namespace Principal.Properties {
                 return ((string)(this["Principal_AdviseWS_integracaoPublicacao"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("USUARIO_FTP")]
+        public string UsuarioFTP {
+            get {
+                return ((string)(this["UsuarioFTP"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("SENHA_FTP")]
+        public string SenhaFTP {
+            get {
+                return ((string)(this["SenhaFTP"]));
+            }
+        }
     }
 }
