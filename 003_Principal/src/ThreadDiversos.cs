@@ -137,6 +137,9 @@ namespace Principal
                 mensagem = "Erro: " + ex.ToString();
             }
 
+            if (!mensagem.Equals(""))
+                ControleLog.GravaErro("Erro na busca dos índices financeiros do dia " + dataCotacao + ". Detalhes: " + mensagem, 50);
+
             Servidor.executandoBuscaIndFinanceiro = false;
         }
     }
