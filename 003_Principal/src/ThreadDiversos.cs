@@ -137,6 +137,9 @@ namespace Principal
                 mensagem = "Erro: " + ex.ToString();
             }
 
+            if (!mensagem.Equals(""))
+                ControleLog.GravaErro("Erro na busca dos índices financeiros do dia " + dataCotacao + ". Detalhes: " + mensagem, 50);
+
             Servidor.executandoBuscaIndFinanceiro = false;
         }
     }
@@ -161,7 +164,14 @@ namespace Principal
                 ControleLog.GravaLog("Disparado Envio de Alertas Interno TORNEVIO/Sisea de virada de mês. Dia " + DateTime.Now + ".", 1004);
             // EXECUTA ROTINAS
 
-            objSiseaWS.RotinasDiaria();
+            try
+            {
+                objSiseaWS.RotinasDiaria();
+            }
+            catch (Exception ex)
+            {
+                ControleLog.GravaLog("Erro ao executar as rotinas diárias do SiseaWS. Detalhes: " + ex.ToString(), 1004);
+            }
 
             //Realiza cópia do backup de produção para a máquina local
             try
@@ -189,7 +199,7 @@ namespace Principal
             {
                 using (WebClient client = new WebClient())
                 {
-                    client.Credentials = new NetworkCredential("USUARIO_FTP", "SENHA_FTP");
+                    client.Credentials = new NetworkCredential(Properties.Settings.Default.UsuarioFTP, Properties.Settings.Default.SenhaFTP);
                     client.DownloadFile(arquivoFTP, arquivoLocal);
                 }
             }
@@ -313,6 +323,7 @@ namespace Principal
 
                     foreach (Principal.AdviseWS.publicacao p in publicacoes)
                     {
+                        bool contado = false;
                         try
                         {
                             Andamento andamento = new Andamento();
@@ -392,6 +403,7 @@ namespace Principal
                                     codImportados += "|" + p.codPublicacao + "," + p.anoPublicacao;
 
                                 TotalAndAdicionados++;
+                                contado = true;
 
                                 // Se a flag for maior que zero tenta gravar a audiência no calendário.
                                 if (Servidor.parametro.GeraAudiencia > 0)
@@ -404,7 +416,8 @@ namespace Principal
                         }
                         catch (Exception)
                         {
-                            TotalAndAdicionados--;
+                            if (contado)
+                                TotalAndAdicionados--;
                         }
                     }
                     #region ENVIA E-MAIL DE NOTIFIACAO
@@ -415,9 +428,9 @@ namespace Principal
                     String[] dest = Servidor.parametro.DestImport.Split("\r\n".ToCharArray());
                     for (int c = 0; c < dest.Length; c++)
                     {
-                        if (!dest[c].Equals(""))
+                        if (!(dest[c].Trim().Equals("")) && dest[c].Trim().Contains("@"))
                         {
-                            MailAddress email = new MailAddress(dest[c], "");
+                            MailAddress email = new MailAddress(dest[c].Trim(), "");
                             destinatarios.Add(email);
                         }
                     }
@@ -554,6 +567,8 @@ namespace Principal
                             break;
 
                         ano = BuscaNumero(1, aux, andamento);
+                        if (ano > -1 && ano < 100)
+                            ano += 2000;
                         if (ano > 2050)
                             continue;
                         else
@@ -564,14 +579,19 @@ namespace Principal
                     {
                         aux = andamento.IndexOf(":", aux + 1);
                         if (aux == -1)
+                        {
+                            // Nenhum horário aceito: meia-noite (compromisso de dia todo).
+                            hora = 0;
+                            minuto = 0;
                             break;
+                        }
 
                         hora = BuscaNumero(-1, aux, andamento);
-                        if (hora < 1 || hora > 24)
+                        if (hora < 0 || hora > 23)
                             continue;
 
                         minuto = BuscaNumero(1, aux, andamento);
-                        if (minuto < 1 || minuto > 59)
+                        if (minuto < 0 || minuto > 59)
                             continue;
                         else
                             break;
