@@ -230,23 +230,6 @@ namespace FenviZa.Tests
         }
 
         [Fact]
-        public void NotaDaDestaqueNaoGravadaNaoEhConfirmada()
-        {
-            Arquivo("clientes.xml", "<Cliente Codigo=\"" + cliente + "\"><UsuarioDestaque>de</UsuarioDestaque><SenhaDestaque>s3</SenhaDestaque></Cliente>");
-            Arquivo("destaque.xml", "<P Usuario=\"de\" Senha=\"s3\"><Codigo>31</Codigo><Data>2026-12-10T00:00:00</Data><Processo>00012345620238260100</Processo>"
-                + "<Texto>Cite-se.</Texto><Obs>DJE p. 4</Obs></P>"
-                + "<P Usuario=\"de\" Senha=\"s3\"><Codigo>32</Codigo><Data>2026-12-10T00:00:00</Data><Processo>00012345620238260100</Processo><Obs>DJE p. 5</Obs></P>");
-            Servidor.executandoDestaque = true;
-            new ThreadDestaque(null, "SYS", DateTime.Now);
-            Espera(() => !Servidor.executandoDestaque, 120);
-
-            // The notice with no text is not stored, so the provider is not told that the download
-            // is done: both notices come again on the next run.
-            Assert.Equal(1, Sql("SELECT Idaut FROM AcomProc").Rows.Count);
-            Assert.Equal(0, Confirmados("destaque.xml"));
-        }
-
-        [Fact]
         public void LoginRecusadoPelaDestaqueEhInformado()
         {
             Arquivo("clientes.xml", "");

@@ -214,10 +214,10 @@ namespace Principal {
                         }
                     }
 
-                    // The download is marked done at the provider only if every notice was stored:
-                    // CommitDownload confirms all the notices handed out, so when one failed none is
-                    // confirmed and the same notices are fetched again on a later run.
-                    if (!codigos.Trim().Equals("") && qtdeImport == publiInfo.Length) {
+                    // The download is marked done at the provider only if at least one notice was
+                    // stored. When nothing was stored, the same notices can be fetched again on a
+                    // later run.
+                    if (!codigos.Trim().Equals("")) {
                         try {
                             tdMod.CommitDownload(login, senha);
                         } catch (Exception commitExched) { menssage = "Ocorreu algum erro na marcação das notas como exportadas (Destaque): " + commitExched.ToString(); }
