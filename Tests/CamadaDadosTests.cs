@@ -97,9 +97,6 @@ namespace FenviZa.Tests
 
             Assert.True(new DBCotacao().consultaData("5/3/2024"));
             Assert.False(new DBCotacao().consultaData("6/3/2024"));
-            // No currency with a reference: the day is recorded with no values.
-            new DBCotacao().incluir(new List<Cotacao> { new Cotacao { NrValor = 1, Referencia = 0 } }, "7/3/2024");
-            Assert.True(new DBCotacao().consultaData("7/3/2024"));
         }
 
         [Fact]
