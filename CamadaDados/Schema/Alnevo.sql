@@ -1,4 +1,4 @@
--- Tables and columns that the data layer (001_CamadaDados) and ThreadBackup read or write, in their
+-- Tables and columns that the data layer (CamadaDados) and ThreadBackup read or write, in their
 -- plainest form. T-SQL for SQL Server; the SQL Server stand-in (stubs/SqlServerStandIn) makes each
 -- new catalog from this script. Flags read as "1"/"0" are INT (never BIT); dates are DATETIME.
 
