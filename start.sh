@@ -3,7 +3,7 @@
 # under /tmp/fenviza, then FenviZa.exe as the README's "Start" says. Ctrl+C stops all three.
 set -u
 raiz=$(cd "$(dirname "$0")" && pwd)
-bin=$raiz/003_Principal/bin/Debug
+bin=$raiz/Principal/bin/Debug
 d=/tmp/fenviza
 mkdir -p $d/sql $d/web $d/log $d/backup $d/impressao $d/bilhetes
 export LANG=pt_BR.UTF-8 MONO_IOMAP=all
