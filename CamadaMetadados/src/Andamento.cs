@@ -32,9 +32,7 @@ namespace CamadaMetadados
             IdProcesso = 0;
             IdDesdProc = 0;
             NrProcesso = String.Empty;
-            // Convert.ToDateTime of a DateTime returns the same value, so this is simply
-            // 1900-01-01 at midnight.
-            Data = Convert.ToDateTime(new DateTime(1900, 1, 1));
+            Data = new DateTime(1900, 1, 1);
             TipoAndamento = String.Empty;
             IdTpAcomp = 0;
             Interno = 0;

@@ -30,7 +30,7 @@ namespace CamadaMetadados
             Erro = String.Empty;
             Idaut = 0;
             Tipo = 0;
-            DataHora = Convert.ToDateTime(new DateTime(1900, 1, 1));
+            DataHora = new DateTime(1900, 1, 1);
             Ramal = String.Empty;
             Notas = String.Empty;
             Numero = String.Empty;

@@ -73,9 +73,9 @@ namespace CamadaMetadados
         {
             Idaut = 0;
             IdAtividade = 0;
-            ProximoAviso = Convert.ToDateTime(new DateTime(1900, 1, 1));
-            DataHora = Convert.ToDateTime(new DateTime(1900, 1, 1));
-            CreatedOn = Convert.ToDateTime(new DateTime(1900, 1, 1));
+            ProximoAviso = new DateTime(1900, 1, 1);
+            DataHora = new DateTime(1900, 1, 1);
+            CreatedOn = new DateTime(1900, 1, 1);
             CreatedBy = 0;
             NomeAtribuido = String.Empty;
             Assunto = String.Empty;
@@ -113,7 +113,7 @@ namespace CamadaMetadados
             // Time of day kept as "HH:mm" text. It starts at midnight while ReminderDate starts at
             // the 1900 date.
             ReminderTime = "00:00";
-            ReminderDate = Convert.ToDateTime(new DateTime(1900, 1, 1));
+            ReminderDate = new DateTime(1900, 1, 1);
             Status = 0;
             IdDesdProc = 0;
             IdPessoa = 0;
@@ -121,9 +121,9 @@ namespace CamadaMetadados
             IdTipoCompr = 0;
             EntryId = 0;
             FlagTransf = 0;
-            StartDate = Convert.ToDateTime(new DateTime(1900, 1, 1));
+            StartDate = new DateTime(1900, 1, 1);
             ShowTimeAs = String.Empty;
-            EndDate = Convert.ToDateTime(new DateTime(1900, 1, 1));
+            EndDate = new DateTime(1900, 1, 1);
             Location = String.Empty;
             AlarmLeadIndex = 0;
             AllDay = String.Empty;

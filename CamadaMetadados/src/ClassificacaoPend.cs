@@ -33,7 +33,7 @@ namespace CamadaMetadados
             IdUsuario = 0;
             Nome = String.Empty;
             Email = String.Empty;
-            DataHora = Convert.ToDateTime(new DateTime(1900, 1, 1));
+            DataHora = new DateTime(1900, 1, 1);
             Impressora = String.Empty;
             Documento = String.Empty;
             Paginas = 0;

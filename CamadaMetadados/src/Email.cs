@@ -55,11 +55,11 @@ namespace CamadaMetadados
             CCopia = String.Empty;
             CCO = String.Empty;
             Prioridade = 2;
-            DataHora = Convert.ToDateTime(new DateTime(1900, 1, 1));
+            DataHora = new DateTime(1900, 1, 1);
             Formato = String.Empty;
             Corpo = String.Empty;
             StatusEnv = 0;
-            DataHoraEnv = Convert.ToDateTime(new DateTime(1900, 1, 1));
+            DataHoraEnv = new DateTime(1900, 1, 1);
             MensErro = String.Empty;
             NomeAnexo = String.Empty;
             Anexo = null;

@@ -25,8 +25,8 @@ namespace CamadaMetadados
             Idaut = 0;
             IdPessoa = 0;
             NomePessoa = String.Empty;
-            DataEmpr = Convert.ToDateTime(new DateTime(1900, 1, 1));
-            DataDev = Convert.ToDateTime(new DateTime(1900, 1, 1));
+            DataEmpr = new DateTime(1900, 1, 1);
+            DataDev = new DateTime(1900, 1, 1);
             NrPasta = String.Empty;
             Titulo = String.Empty;
             NrVolume = String.Empty;

@@ -21,7 +21,7 @@ namespace CamadaMetadados
         {
             Erro = String.Empty;
             Idaut = 0;
-            Data = Convert.ToDateTime(new DateTime(1900, 1, 1));
+            Data = new DateTime(1900, 1, 1);
             Referencia = 0;
             NrValor = 0;
             Valor = 0;
@@ -54,7 +54,7 @@ namespace CamadaMetadados
             Nome = String.Empty;
             TipoDespesa = String.Empty;
             Historico = String.Empty;
-            Vencimento = Convert.ToDateTime(new DateTime(1900, 1, 1));
+            Vencimento = new DateTime(1900, 1, 1);
             NrParcela = 0;
             Moeda = String.Empty;
             Valor = 0;
@@ -91,7 +91,7 @@ namespace CamadaMetadados
             Idaut = 0;
             Id = String.Empty;
             Nome = String.Empty;
-            Vencimento = Convert.ToDateTime(new DateTime(1900, 1, 1));
+            Vencimento = new DateTime(1900, 1, 1);
             NrParcela = 0;
             TotalParcela = 0;
             UsaCheque = 0;
@@ -137,10 +137,10 @@ namespace CamadaMetadados
             TipoFatura = String.Empty;
             NrFatura = String.Empty;
             NrNFSe = String.Empty;
-            Emissao = Convert.ToDateTime(new DateTime(1900, 1, 1));
+            Emissao = new DateTime(1900, 1, 1);
             Valor = 0;
-            Vencimento = Convert.ToDateTime(new DateTime(1900, 1, 1));
-            PrevPag = Convert.ToDateTime(new DateTime(1900, 1, 1));
+            Vencimento = new DateTime(1900, 1, 1);
+            PrevPag = new DateTime(1900, 1, 1);
             Status = String.Empty;
             Quitado = String.Empty;
             MoedaFat = String.Empty;
@@ -179,8 +179,8 @@ namespace CamadaMetadados
             Email = String.Empty;
             IdDebite = 0;
             NrPasta = String.Empty;
-            DataSol = Convert.ToDateTime(new DateTime(1900, 1, 1));
-            DataPag = Convert.ToDateTime(new DateTime(1900, 1, 1));
+            DataSol = new DateTime(1900, 1, 1);
+            DataPag = new DateTime(1900, 1, 1);
             Moeda = String.Empty;
             Valor = 0;
         }

@@ -28,7 +28,7 @@ namespace CamadaMetadados
             // Values longer than 254 characters come back cut short, because the buffer also has
             // to hold the terminator.
             StringBuilder temp = new StringBuilder(255);
-            int i = GetPrivateProfileString(section, key, "", temp, 255, this.filePath);
+            GetPrivateProfileString(section, key, "", temp, 255, this.filePath);
             // A key that is missing and a key whose value is empty both return retDefault, so
             // callers cannot tell the two apart.
             if (temp.Length == 0)

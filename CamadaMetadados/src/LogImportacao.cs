@@ -23,7 +23,7 @@ namespace CamadaMetadados
         {
             Executor = String.Empty;
             Fonte_Dados = String.Empty;
-            Data = Convert.ToDateTime(new DateTime(1900,1,1));
+            Data = new DateTime(1900, 1, 1);
             Duracao = 0;
             TProc_Erros = 0;
             TProc_Importados = 0;

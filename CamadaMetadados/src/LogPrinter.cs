@@ -34,7 +34,7 @@ namespace CamadaMetadados
             Usuario = String.Empty;
             Maquina = String.Empty;
             Documento = String.Empty;
-            DataHoraT = Convert.ToDateTime(new DateTime(1900, 1, 1));
+            DataHoraT = new DateTime(1900, 1, 1);
             NrVias = 0;
             IdUsuario = 0;
             IdProcesso = 0;

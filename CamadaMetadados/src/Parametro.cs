@@ -107,8 +107,8 @@ namespace CamadaMetadados
             DataUEAniv = DateTime.Now.AddDays(-1);
             TipoBackup = 0;
             // The 1900 date means no backup has been recorded yet.
-            UltBackup = Convert.ToDateTime(new DateTime(1900, 1, 1));
-            UltBackupWS = Convert.ToDateTime(new DateTime(1900, 1, 1));
+            UltBackup = new DateTime(1900, 1, 1);
+            UltBackupWS = new DateTime(1900, 1, 1);
             EMailCompr = 0;
             DirDocumentos = String.Empty;
             GeraAudiencia = 0;

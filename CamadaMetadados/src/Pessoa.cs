@@ -51,7 +51,7 @@ namespace CamadaMetadados
         public Pessoa()
         {
             Idaut = 0;
-            DataCadastro = Convert.ToDateTime(new DateTime(1900, 1, 1));
+            DataCadastro = new DateTime(1900, 1, 1);
             Classe = string.Empty;
             Tipo = 0;
             Id = string.Empty;
@@ -61,16 +61,16 @@ namespace CamadaMetadados
             CNPJ_CPF = string.Empty;
             Telefone = string.Empty;
             Inadimplencia = 0;
-            UltimoServ = Convert.ToDateTime(new DateTime(1900, 1, 1));
-            UltimaImp = Convert.ToDateTime(new DateTime(1900, 1, 1));
-            UltimaAtv = Convert.ToDateTime(new DateTime(1900, 1, 1));
+            UltimoServ = new DateTime(1900, 1, 1);
+            UltimaImp = new DateTime(1900, 1, 1);
+            UltimaAtv = new DateTime(1900, 1, 1);
             Email = string.Empty;
             EmailP = string.Empty;
             Celular = string.Empty;
             DiaNasc = string.Empty;
             MesNasc = string.Empty;
-            UltimoEmpr = Convert.ToDateTime(new DateTime(1900, 1, 1));
-            DataDev = Convert.ToDateTime(new DateTime(1900, 1, 1));
+            UltimoEmpr = new DateTime(1900, 1, 1);
+            DataDev = new DateTime(1900, 1, 1);
             NrPasta = string.Empty;
             Titulo = string.Empty;
             NrVolume = string.Empty;

@@ -59,7 +59,7 @@ namespace CamadaMetadados
             this.Idaut = 0;
             // 1 January 1900 serves as the "not yet registered" date; code that checks for a
             // missing sign-up date must compare against it, not null.
-            this.DataCadastro = Convert.ToDateTime(new DateTime(1900, 1, 1));
+            this.DataCadastro = new DateTime(1900, 1, 1);
             this.Id = string.Empty;
             this.Nome = string.Empty;
             this.Email = string.Empty;
