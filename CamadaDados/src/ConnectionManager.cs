@@ -20,7 +20,7 @@ namespace CamadaDados
         /// </summary>
         public static string strConnStr;
 
-        public bool contectar()
+        public bool conectar()
         {
             try
             {
@@ -57,7 +57,7 @@ namespace CamadaDados
 
         public DataTable retornarTabela(string p_strSql, List<SqlParameter> p_obParams, string p_strNmTabelaRetorno)
         {
-            if (!this.contectar())
+            if (!this.conectar())
             {
                 return null;
             }
@@ -95,7 +95,7 @@ namespace CamadaDados
         }
         public DataTable retornarTabela(string p_strSql, string p_strNmTabelaRetorno)
         {
-            if (!this.contectar())
+            if (!this.conectar())
             {
                 return null;
             }
@@ -125,7 +125,7 @@ namespace CamadaDados
             // A return of -1 means either the connection failed or the command threw. The
             // exception itself is swallowed, so the caller cannot tell which of the two happened.
             int intRetorno = 0;
-            if (!this.contectar())
+            if (!this.conectar())
             {
                 intRetorno = -1;
             }

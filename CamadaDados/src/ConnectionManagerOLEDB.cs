@@ -13,24 +13,24 @@ namespace CamadaDados
     /// </summary>
     class ConnectionManagerOLEDB
     {
-        public OleDbConnection strConnection;
+        public OleDbConnection objConn;
         public string strFileConn;
         public ConnectionManagerOLEDB()
         {
             // The path is built from the assembly location, not the working directory, so the .udl
             // file has to be deployed beside the DLL.
             strFileConn = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\DBSISEA.udl";
-            strConnection = new OleDbConnection("File Name = " + strFileConn);
+            objConn = new OleDbConnection("File Name = " + strFileConn);
         }
 
-        public bool contectar()
+        public bool conectar()
         {
             // A new connection object is created on every connect, because desconectar disposes
             // the previous one.
-            strConnection = new OleDbConnection("File Name = " + strFileConn);
+            objConn = new OleDbConnection("File Name = " + strFileConn);
             try
             {
-                strConnection.Open();
+                objConn.Open();
                 return true;
             }
             catch (Exception)
@@ -45,10 +45,10 @@ namespace CamadaDados
         {
             try
             {
-                if (strConnection.State != ConnectionState.Closed)
+                if (objConn.State != ConnectionState.Closed)
                 {
-                    strConnection.Close();
-                    strConnection.Dispose();
+                    objConn.Close();
+                    objConn.Dispose();
                 }
                 return true;
             }
@@ -60,7 +60,7 @@ namespace CamadaDados
 
         public DataTable retornarTabela(string p_strSql, List<OleDbParameter> p_obParams, string p_strNmTabelaRetorno)
         {
-            if (!this.contectar())
+            if (!this.conectar())
             {
                 return null;
             }
@@ -71,7 +71,7 @@ namespace CamadaDados
 
                 // OleDb binds parameters by position, not by name. The list order must therefore
                 // match the order of the ? placeholders in p_strSql.
-                objAdapter = new OleDbDataAdapter(p_strSql, strConnection);
+                objAdapter = new OleDbDataAdapter(p_strSql, objConn);
                 if (p_obParams != null)
                 {
                     foreach (OleDbParameter objParam in p_obParams)
@@ -96,13 +96,13 @@ namespace CamadaDados
         }
         public DataTable retornarTabela(string p_strSql, string p_strNmTabelaRetorno)
         {
-            if (!this.contectar())
+            if (!this.conectar())
             {
                 return null;
             }
             else
             {
-                OleDbDataAdapter objAdapter = new OleDbDataAdapter(p_strSql, strConnection);
+                OleDbDataAdapter objAdapter = new OleDbDataAdapter(p_strSql, objConn);
                 DataSet objDs = new DataSet();
 
                 try
@@ -123,13 +123,13 @@ namespace CamadaDados
         public int executarComando(string p_strSql, List<OleDbParameter> p_objParams)
         {
             int intRetorno = 0;
-            if (!this.contectar())
+            if (!this.conectar())
             {
                 intRetorno = -1;
             }
             else
             {
-                OleDbCommand objSqlComm = new OleDbCommand(p_strSql, strConnection);
+                OleDbCommand objSqlComm = new OleDbCommand(p_strSql, objConn);
                 // p_objParams must not be null. Positional binding applies here as well.
                 foreach (OleDbParameter objParam in p_objParams)
                 {

@@ -10,7 +10,7 @@ namespace CamadaDados.Interfaces
     public interface IConnect
     {
         // Conecta ao banco de dados
-        bool contectar();
+        bool conectar();
 
         // Desconecta do banco de dados
         bool desconectar();
