@@ -13,7 +13,7 @@ namespace CamadaDados
             try
             {
                 int min = Convert.ToInt16(campo);
-                int hor = (int)(min / 60);
+                int hor = min / 60;
                 int minu = min - (hor * 60);
                 return hor + ":" + minu.ToString().PadLeft(2, '0');
             }
@@ -24,7 +24,7 @@ namespace CamadaDados
         /// Day and month are not zero-padded, so 5 March 2024 becomes "5/3/2024".
         /// </summary>
         public static string MontaData(DateTime campo)
-        { try { return campo.Day + "/" + campo.Month + "/" + campo.Year; } catch { return ""; } ; }
+        { try { return campo.Day + "/" + campo.Month + "/" + campo.Year; } catch { return ""; } }
 
         /// <summary>
         /// Any unparseable value, including an empty string from a DBNull column, maps to 1 January
@@ -33,7 +33,7 @@ namespace CamadaDados
         public static DateTime Data(string campo)
         {
             try { return Convert.ToDateTime(campo); }
-            catch { return Convert.ToDateTime(new DateTime(1900, 1, 1)); };
+            catch { return new DateTime(1900, 1, 1); }
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace CamadaDados
                 int ano = Convert.ToInt16(campo.Substring(6, 4));
                 return new DateTime(ano, mes, dia);
             }
-            catch { return Convert.ToDateTime(new DateTime(1900, 1, 1)); }
+            catch { return new DateTime(1900, 1, 1); }
         }
 
         public static int Inteiro(string campo)
@@ -90,8 +90,8 @@ namespace CamadaDados
         {
             try
             {
-                int minuto = (int)(segundos / 60);
-                int hora = (int)(minuto / 60);
+                int minuto = segundos / 60;
+                int hora = minuto / 60;
                 segundos = segundos - (minuto * 60);
                 minuto = minuto - (hora * 60);
                 return string.Format("{0:00}:{1:00}:{2:00}", hora, minuto, segundos); 

@@ -18,7 +18,7 @@ namespace CamadaDados
             string sql = "SELECT Idaut, IdUsuario, TpTab, Tipo, Titulo, DeNome, DeEmail, RespPara, Para, CCopia, CCO, Prioridade, DataHora, Formato, Corpo, StatusEnv, DataHoraEnv, MensErro, NomeAnexo, Anexo " +
                          "FROM EMails WHERE StatusEnv = 0";
 
-            DataTable objDataTable = objConnManager.retornarTabela(sql, (List<SqlParameter>)null, "Email");
+            DataTable objDataTable = objConnManager.retornarTabela(sql, null, "Email");
 
             List<Email> listaEmails = new List<Email>();
             foreach (DataRow row in objDataTable.Rows)

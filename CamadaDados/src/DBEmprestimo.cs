@@ -14,7 +14,7 @@ namespace CamadaDados
         {
             // On Monday and Tuesday two days are added, so a weekend does not count toward the
             // overdue window.
-            if (DateTime.Now.DayOfWeek.ToString() == "Monday" || DateTime.Now.DayOfWeek.ToString().Equals("Tuesday"))
+            if (DateTime.Now.DayOfWeek == DayOfWeek.Monday || DateTime.Now.DayOfWeek == DayOfWeek.Tuesday)
             {
                 numeroDias = numeroDias + 2;
             }

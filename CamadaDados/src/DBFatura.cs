@@ -17,7 +17,7 @@ namespace CamadaDados
         {
             // On Monday and Tuesday the cutoff moves two more days back, so the extra days cover a
             // weekend in between; with numeroDias = 3 on a Monday the query uses 5.
-            if (DateTime.Now.DayOfWeek.ToString() == "Monday" || DateTime.Now.DayOfWeek.ToString().Equals("Tuesday"))
+            if (DateTime.Now.DayOfWeek == DayOfWeek.Monday || DateTime.Now.DayOfWeek == DayOfWeek.Tuesday)
             {
                 numeroDias = numeroDias + 2;
             }
@@ -74,7 +74,7 @@ namespace CamadaDados
 
             // Same Monday and Tuesday widening as BuscaFatPendentes, so the totals match the
             // listed invoices.
-            if (DateTime.Now.DayOfWeek.ToString() == "Monday" || DateTime.Now.DayOfWeek.ToString().Equals("Tuesday"))
+            if (DateTime.Now.DayOfWeek == DayOfWeek.Monday || DateTime.Now.DayOfWeek == DayOfWeek.Tuesday)
             {
                 numeroDias = numeroDias + 2;
             }
