@@ -44,7 +44,6 @@ namespace CamadaDados
                     objBilhete.IdProcesso = Conversores.Inteiro(objDR["IdProcesso"].ToString());
                     objBilhete.Justificativa = objDR["Justificativa"].ToString();
                     objBilhete.FlagTransf = Conversores.Inteiro(objDR["FlagTransf"].ToString());
-                    objBilhete.IdProcesso = Conversores.Inteiro(objDR["IdProcesso"].ToString());
                 }
                 catch (Exception e)
                 {
@@ -119,7 +118,6 @@ namespace CamadaDados
                     objBilhete.IdProcesso = Conversores.Inteiro(drwDados["IdProcesso"].ToString());
                     objBilhete.Justificativa = drwDados["Justificativa"].ToString();
                     objBilhete.FlagTransf = Conversores.Inteiro(drwDados["FlagTransf"].ToString());
-                    objBilhete.IdProcesso = Conversores.Inteiro(drwDados["IdProcesso"].ToString());
                 }
                 else
                     objBilhete.Idaut = 0;
@@ -158,7 +156,7 @@ namespace CamadaDados
 
             try
             {
-                DataTable dtbDados = objConnManager.retornarTabela(strComm, lstParametros, "Bilhete");
+                objConnManager.retornarTabela(strComm, lstParametros, "Bilhete");
             }
             catch (Exception)
             {

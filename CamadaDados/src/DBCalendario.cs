@@ -64,8 +64,7 @@ namespace CamadaDados
                 "LEFT OUTER JOIN Usuarios UU ON UU.Idaut = A.CreatedBy " +
                 "WHERE(C.Lembrete > 1) AND C.ProximoAviso <= GETDATE() AND(C.EnvioEmail IS NULL OR C.EnvioEmail = '1900-01-01') " +
                              "AND(U.InibeAlertas IS NULL OR U.InibeAlertas = 0) AND(CO.Email <> '' OR CO.EmailP <> '') ";
-            // This filter is appended before ORDER BY, so any new condition must also go before
-            // line 205.
+            // This filter is appended before ORDER BY, so any new condition must also go before it.
             if (alertaCompr.Trim().Equals("1"))
             {
                 strComm = strComm + "AND C.Atribuido = 1 ";
@@ -212,7 +211,7 @@ namespace CamadaDados
                     }
                     // DataHora holds only the date here. The time is kept separately as the raw
                     // StartTime text in Hora.
-                    objCompromisso.DataHora = Conversores.Data(objDR["DataA"].ToString()); ;
+                    objCompromisso.DataHora = Conversores.Data(objDR["DataA"].ToString());
                     objCompromisso.Hora = objDR["HoraA"].ToString();
                     
                     objCompromisso.Cliente = objDR["Cliente"].ToString();
@@ -291,7 +290,7 @@ namespace CamadaDados
                         objCompromisso.Assunto = objDR["AssuntoT"].ToString();
                         objCompromisso.Notas = objDR["NotesT"].ToString();
                     }
-                    objCompromisso.DataHora = Conversores.Data(objDR["DataA"].ToString()); ;
+                    objCompromisso.DataHora = Conversores.Data(objDR["DataA"].ToString());
                     objCompromisso.Hora = objDR["HoraA"].ToString();
 
                     objCompromisso.Cliente = objDR["Cliente"].ToString();

@@ -58,7 +58,6 @@ namespace CamadaDados
         {
             List<SqlParameter> listaParam = new List<SqlParameter>();
             string query = "INSERT INTO Cotacoes (Data";
-            string virgData = ", ";
             // Column names come from NrValor and are joined into the SQL text, while the values go
             // in as parameters. Only currencies with Referencia > 0 get a column; with none, the
             // row holds the date alone.
@@ -66,22 +65,19 @@ namespace CamadaDados
             {
                 if (cot.Referencia > 0)
                 {
-                    query += virgData + "Valor" + cot.NrValor;
-                    virgData = ", ";
+                    query += ", Valor" + cot.NrValor;
                 }
             }
             query += ") ";
             query += "VALUES (@pData";
             listaParam.Add(new SqlParameter("@pData", Conversores.Data(p_dataCotacao)));
-            virgData = ", ";
             // This loop must use the same filter and order as the column loop above, so each value
             // lines up with its column.
             foreach (Cotacao cot in p_objCotacoes)
             {
                 if (cot.Referencia > 0)
                 {
-                    query += virgData + " @pValor" + cot.NrValor;
-                    virgData = ", ";
+                    query += ",  @pValor" + cot.NrValor;
                     listaParam.Add(new SqlParameter("@pValor" + cot.NrValor, cot.Valor));
                 }
             }            
@@ -89,7 +85,7 @@ namespace CamadaDados
 
             try
             {
-                DataTable tabelaConsulta = objConnManager.retornarTabela(query, listaParam, "Cotacoes");
+                objConnManager.retornarTabela(query, listaParam, "Cotacoes");
             }
             catch (Exception)
             {
@@ -126,7 +122,7 @@ namespace CamadaDados
                 listaParam.Add(new SqlParameter("@pData", Conversores.Data(p_dataCotacao)));
                 try
                 {
-                    DataTable tabelaConsulta = objConnManager.retornarTabela(query, listaParam, "Cotacoes");
+                    objConnManager.retornarTabela(query, listaParam, "Cotacoes");
                 }
                 catch (Exception)
                 {

@@ -27,7 +27,7 @@ namespace CamadaDados
             try
             {
                 //Executa a Query
-                DataTable tabelaConsulta = objConnManager.retornarTabela(query, listParam, "ItemLogImp");
+                objConnManager.retornarTabela(query, listParam, "ItemLogImp");
             }
             catch
             {

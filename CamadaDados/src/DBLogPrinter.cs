@@ -39,8 +39,7 @@ namespace CamadaDados
                 DataTable datatable = objConnManager.retornarTabela(query, listParam, "LogPrinter");
                 //Retorna o Id do LogPrinter que foi incluso
                 DataRow linha = datatable.Rows[0];
-                int retorno = Convert.ToInt32(linha[0].ToString());
-                return retorno;
+                return Convert.ToInt32(linha[0].ToString());
             }catch (Exception)
             {
                 throw;
@@ -69,8 +68,7 @@ namespace CamadaDados
                     // MAX on no rows gives NULL, which turns into "" here and is reported as 0.
                     if (!linha[0].ToString().Equals(""))
                     {
-                        int retorno = Convert.ToInt32(linha[0].ToString());
-                        return retorno;
+                        return Convert.ToInt32(linha[0].ToString());
                     }
                     else
                         return 0;

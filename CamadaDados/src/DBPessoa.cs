@@ -17,13 +17,11 @@ namespace CamadaDados
         /// <summary>
         /// Returns active people (Status = 0) with time control on and a class containing A or E,
         /// whose latest 'I' audit entry on table 'SER' is older than numeroDias days.
-        /// DayOfWeek.ToString() yields the enum name, so the weekday check does not depend on
-        /// culture.
         /// </summary>
         public List<Pessoa> BuscaAtrasos(int numeroDias)
         {
-            // Se hj segunda ou tera, j prepara o filtro para 3 dias de atraso
-            if (DateTime.Now.DayOfWeek.ToString().Equals("Monday") || DateTime.Now.DayOfWeek.ToString().Equals("Tuesday"))
+            // Se hj segunda ou terça, já prepara o filtro para 3 dias de atraso
+            if (DateTime.Now.DayOfWeek == DayOfWeek.Monday || DateTime.Now.DayOfWeek == DayOfWeek.Tuesday)
                 numeroDias += 2;
 
             List<Pessoa> lsPessoas = new List<Pessoa>();
@@ -103,13 +101,11 @@ namespace CamadaDados
 
             DataTable tabela = this.objConnManager.retornarTabela(strQuery, lsParameters, "Pessoa");
             List<Pessoa> lsPessoas = new List<Pessoa>();
-            DataRow dr;
             
-            foreach (DataRow dr1 in tabela.Rows)
+            foreach (DataRow dr in tabela.Rows)
             {
                 Pessoa objPessoa = new Pessoa();
-                dr = dr1;
-                objPessoa.Idaut = Convert.ToInt32(dr1["IdPessoa"].ToString());
+                objPessoa.Idaut = Convert.ToInt32(dr["IdPessoa"].ToString());
                 try
                 {
                     objPessoa.Nome = (dr["Nome"]).ToString();
@@ -141,13 +137,11 @@ namespace CamadaDados
 
             DataTable tabela = this.objConnManager.retornarTabela(strQuery, lsParameters, "Pessoa");
             List<Pessoa> lsPessoas = new List<Pessoa>();
-            DataRow dr;
 
-            foreach (DataRow dr1 in tabela.Rows)
+            foreach (DataRow dr in tabela.Rows)
             {
                 Pessoa objPessoa = new Pessoa();
-                dr = dr1;
-                objPessoa.Idaut = Convert.ToInt32(dr1["IdPessoa"].ToString());
+                objPessoa.Idaut = Convert.ToInt32(dr["IdPessoa"].ToString());
                 try
                 {
                     objPessoa.Nome = (dr["Nome"]).ToString();
@@ -191,13 +185,11 @@ namespace CamadaDados
             
             DataTable tabela = this.objConnManager.retornarTabela(strQuery, lsParameters, "Pessoa");
             List<Pessoa> lsPessoas = new List<Pessoa>();
-            DataRow dr;
             
-            foreach (DataRow dr1 in tabela.Rows)
+            foreach (DataRow dr in tabela.Rows)
             {
                 Pessoa objPessoa = new Pessoa();
-                dr = dr1;
-                objPessoa.Idaut = Convert.ToInt32(dr1["Idaut"].ToString());
+                objPessoa.Idaut = Convert.ToInt32(dr["Idaut"].ToString());
                 try
                 {
                     objPessoa.Classe = (dr["Classe"]).ToString();
@@ -241,13 +233,11 @@ namespace CamadaDados
 
             DataTable tabela = objConnManager.retornarTabela(strQuery, lsParameters, "Pessoa");
             List<Pessoa> lsPessoas = new List<Pessoa>();
-            DataRow dr;
             
-            foreach(DataRow dr1 in tabela.Rows)
+            foreach(DataRow dr in tabela.Rows)
             {
                 Pessoa objPessoa = new Pessoa();
-                dr = dr1;
-                objPessoa.Idaut = Convert.ToInt32(dr1["Idaut"].ToString());
+                objPessoa.Idaut = Convert.ToInt32(dr["Idaut"].ToString());
                 try
                 {
                     objPessoa.Classe = dr["Classe"].ToString();
@@ -342,7 +332,7 @@ namespace CamadaDados
 
             try
             {
-                DataTable tabela = this.objConnManager.retornarTabela(strQuery, lsParameters, "Pessoa");
+                this.objConnManager.retornarTabela(strQuery, lsParameters, "Pessoa");
                 return true;
             }
             catch (Exception)

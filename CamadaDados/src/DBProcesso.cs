@@ -66,8 +66,6 @@ namespace CamadaDados
                 // At least one number must be non-blank; both blank skips the lookup entirely.
                 if (!p_processo.NrUnificado.Trim().Equals("") || !p_processo.NrProcesso.Trim().Equals(""))
                 {
-                    string txtNumeroProcesso = p_processo.Tribunal;
-
                     string txtComando = "SELECT D.Idaut, D.IdProcesso, P.Situacao, D.Encerrado, ";
                     // For origin 9 the control is the Codigo of the newest update row, taken as
                     // text; for other origins it is the highest numeric Codigo, ignoring origin 9
@@ -106,7 +104,7 @@ namespace CamadaDados
                             p_processo.UltControle = Conversores.Inteiro(drwProcesso["UltControle"].ToString());
                             // A parent Situacao of 1 or 2 marks the case closed regardless of the
                             // entry's own Encerrado flag; otherwise Encerrado equal to 1 decides.
-                            p_processo.Encerrado = (drwProcesso["Situacao"].ToString().Equals("1") || drwProcesso["Situacao"].ToString().Equals("2")) ? true : drwProcesso["Encerrado"].ToString().Equals("1") ? true : false;
+                            p_processo.Encerrado = drwProcesso["Situacao"].ToString().Equals("1") || drwProcesso["Situacao"].ToString().Equals("2") || drwProcesso["Encerrado"].ToString().Equals("1");
                         }
                         catch (Exception ex)
                         {
@@ -140,7 +138,7 @@ namespace CamadaDados
             {
                 // The UPDATE goes through the table-returning call; the returned table is not
                 // used.
-                DataTable tblProcesso = objConnManager.retornarTabela(txtComando, lstParametros, "DesdProc");
+                objConnManager.retornarTabela(txtComando, lstParametros, "DesdProc");
                 return true;
             }
             catch (Exception ex)
@@ -305,7 +303,7 @@ namespace CamadaDados
 
             try
             {
-                DataTable tblProcesso = objConnManager.retornarTabela(txtComando, lstParametros, "DesdProc");
+                objConnManager.retornarTabela(txtComando, lstParametros, "DesdProc");
                 return true;
             }
             catch (Exception ex)

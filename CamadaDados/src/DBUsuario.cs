@@ -94,7 +94,7 @@ namespace CamadaDados
 
             try
             {
-                DataTable tbUsuario = this.objConnManager.retornarTabela(strQuery, lsParameters, "Usuario");
+                this.objConnManager.retornarTabela(strQuery, lsParameters, "Usuario");
             }
             catch (Exception)
             {
