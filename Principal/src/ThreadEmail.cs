@@ -56,10 +56,10 @@ namespace Principal
             // yesterday and today, because contData is advanced before each call.
             if (Servidor.parametro.DataUEAniv.Date.AddDays(365) < DateTime.Now)
             {
-                DateTime ontem = DateTime.Now.Date;
+                DateTime hoje = DateTime.Now.Date;
                 DBParametro dbParametro = new DBParametro();
-                dbParametro.atualizarDataUEAniv(ontem);
-                Servidor.parametro.DataUEAniv = ontem;
+                dbParametro.atualizarDataUEAniv(hoje);
+                Servidor.parametro.DataUEAniv = hoje;
             }
             else
             {
@@ -628,7 +628,7 @@ namespace Principal
                     "<hr size=1 width='100%' align='center' color='#1E528C'>" +
                     "<center><img src='https://www.alertas.example/imagens/cabecalho.jpg' border='0'></center>" +
                     "<BR><center><font size='5'>Andamentos Novos</font></center><br>";
-                string epquipeAtu = processosEquipe[0].Equipe;
+                string equipeAtu = processosEquipe[0].Equipe;
                 foreach(Processo p in processosEquipe)
                 {                    
                     string processoCNJ = "";
@@ -727,7 +727,7 @@ namespace Principal
                         email.TpTab = "N";
                         email.IdTabela = 0;
                         email.Tipo = "S";
-                        email.Titulo = "Alnevo - Processos com andamentos novos (" + epquipeAtu + ")";
+                        email.Titulo = "Alnevo - Processos com andamentos novos (" + equipeAtu + ")";
                         email.Para = m.Address;
                         email.DataHora = DateTime.Now; 
                         email.Formato = "H";
@@ -756,7 +756,7 @@ namespace Principal
                     if (destinatarios.Count == 0)
                         tituloEmail = "Alnevo - Processos com andamentos novos (sem equipe definida e/ou processo não cadastrado)";
                     else
-                        tituloEmail = "Alnevo - Processos com andamentos novos (" + epquipeAtu + ")";
+                        tituloEmail = "Alnevo - Processos com andamentos novos (" + equipeAtu + ")";
                     foreach (MailAddress m in destinos)
                     {
                         Email email = new Email();
@@ -790,7 +790,7 @@ namespace Principal
                     "  <td width='30%' align='center'>Último Andamento</td>" +
                     "</tr>";
                 // Same team-name rule as above: the list holds at least one case when flushed.
-                string epquipeAtu = processosEquipe[0].Equipe;
+                string equipeAtu = processosEquipe[0].Equipe;
                 foreach (Processo p in processosEquipe)
                 {
                     string processoCNJ = "";
@@ -819,7 +819,7 @@ namespace Principal
                         email.TpTab = "N";
                         email.IdTabela = 0;
                         email.Tipo = "S";
-                        email.Titulo = "Alnevo - Processos parados (" + epquipeAtu + ")";
+                        email.Titulo = "Alnevo - Processos parados (" + equipeAtu + ")";
                         email.Para = m.Address;
                         email.DataHora = DateTime.Now;
                         email.Formato = "H";
@@ -856,7 +856,7 @@ namespace Principal
                     if (destinatarios.Count == 0)
                         tituloEmail = "Alnevo - Processos parados (sem equipe definida e/ou processo não cadastrado)";
                     else
-                        tituloEmail = "Alnevo - Processos parados (" + epquipeAtu + ")";
+                        tituloEmail = "Alnevo - Processos parados (" + equipeAtu + ")";
                     foreach (MailAddress m in destinos)
                     {
                         Email email = new Email();
@@ -1653,12 +1653,12 @@ namespace Principal
                         dbEmail.IncluirEmail(email);
                     }
                 }
-                DateTime ontem = DateTime.Now.Date;
+                DateTime hoje = DateTime.Now.Date;
                 DBParametro dbParametro = new DBParametro();
                 // The stored date is always today, not contData. The catch-up loop still works
                 // because it counts with its own local copy.
-                dbParametro.atualizarDataUEAniv(ontem);
-                Servidor.parametro.DataUEAniv = ontem;
+                dbParametro.atualizarDataUEAniv(hoje);
+                Servidor.parametro.DataUEAniv = hoje;
             }
             catch (Exception erro)
             {
