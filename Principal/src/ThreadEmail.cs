@@ -376,14 +376,14 @@ namespace Principal
                     int nUsuarioAtual = list[0].IdUsuario;
                     for (int i = 0; i < list.Count; i++)
                     {
-                        Calendario teste = list[i];
+                        Calendario compromisso = list[i];
                         //toda a lista de calendarios do usuario atual é adicionada e, quando os usuarios são diferentes, esses calendarios são removidos.
-                        if (teste.IdUsuario == nUsuarioAtual)
-                            listTemp.Add(teste);
+                        if (compromisso.IdUsuario == nUsuarioAtual)
+                            listTemp.Add(compromisso);
                         // A group is flushed either when the user changes or at the last row. On a
                         // change, the current row is not added at the check above; it is read again
                         // after the flush, as the first row of the next group.
-                        if ((teste.IdUsuario != nUsuarioAtual) || (i == list.Count - 1))
+                        if ((compromisso.IdUsuario != nUsuarioAtual) || (i == list.Count - 1))
                         {
                             try
                             {
@@ -467,13 +467,13 @@ namespace Principal
                                     dbEmail.IncluirEmail(email);
                                 }
                             }
-                            catch (Exception erroTESTE)
+                            catch (Exception erroEnvio)
                             {
-                                ControleLog.GravaErro("Erro Thread Email - Relação dos Compromissos por Usuário - Envio Unitário: " + erroTESTE.ToString(), 39);
+                                ControleLog.GravaErro("Erro Thread Email - Relação dos Compromissos por Usuário - Envio Unitário: " + erroEnvio.ToString(), 39);
                             }
-                            if (teste.IdUsuario != nUsuarioAtual)
+                            if (compromisso.IdUsuario != nUsuarioAtual)
                                 i--;
-                            nUsuarioAtual = teste.IdUsuario;
+                            nUsuarioAtual = compromisso.IdUsuario;
                             listTemp.Clear();
                         }
                     }
@@ -979,16 +979,16 @@ namespace Principal
                 List<DebitePendente> listTemp = new List<DebitePendente>();
                 if (listDebPend.Count > 0)
                 {                    
-                    int nUsuarioAtual = listDebPend[0].IdPessoa;
+                    int nPessoaAtual = listDebPend[0].IdPessoa;
                     for (int i = 0; i < listDebPend.Count; i++)
                     {
                         // Grouping assumes rows ordered by IdPessoa; the flush and regroup follow
                         // the same pattern as the appointment agenda.
-                        DebitePendente teste = listDebPend[i];
+                        DebitePendente debite = listDebPend[i];
                         //toda a lista de debites da pessoa atual é adicionada e, quando as pessoas são diferentes, esses debites são removidos.
-                        if (teste.IdPessoa == nUsuarioAtual)
-                            listTemp.Add(teste);
-                        if ((teste.IdPessoa != nUsuarioAtual) || (i == listDebPend.Count-1))
+                        if (debite.IdPessoa == nPessoaAtual)
+                            listTemp.Add(debite);
+                        if ((debite.IdPessoa != nPessoaAtual) || (i == listDebPend.Count-1))
                         {
                             try
                             {
@@ -1052,13 +1052,13 @@ namespace Principal
                                     dbEmail.IncluirEmail(email);
                                 }
                             }
-                            catch (Exception erroTESTE)
+                            catch (Exception erroEnvio)
                             {
-                                ControleLog.GravaErro("Erro Thread Email - Debites Pendentes - Envio Unitário: " + erroTESTE.ToString(), 33);
+                                ControleLog.GravaErro("Erro Thread Email - Debites Pendentes - Envio Unitário: " + erroEnvio.ToString(), 33);
                             }
-                            if (teste.IdPessoa != nUsuarioAtual)
+                            if (debite.IdPessoa != nPessoaAtual)
                                 i--;
-                            nUsuarioAtual = teste.IdPessoa;
+                            nPessoaAtual = debite.IdPessoa;
                             listTemp.Clear();
                         }
                     }
