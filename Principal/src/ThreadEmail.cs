@@ -209,7 +209,6 @@ namespace Principal
                        "</tr>" +
                        "</table>" +
                        "<br><hr size=1 width='100%' align='center' color='#1E528C'></body></html>";
-                    List<MailAddress> mails = new List<MailAddress>();
                     // Splitting on both '\r' and '\n' as separate characters leaves an empty entry
                     // between them. For example, "a@x\r\nb@y" gives "a@x", "", "b@y", and the
                     // empty entry is skipped below.
@@ -489,7 +488,6 @@ namespace Principal
         {
             DBCalendario dbCalendario = new DBCalendario();
             List<Calendario> list = dbCalendario.CompPossivelAudiencia("Possível audência processo:%");
-            List<Calendario> listTemp = new List<Calendario>();
             if (list.Count > 0)
             {
             }
@@ -947,8 +945,7 @@ namespace Principal
                         destinos.Add(mailG);
                     }
                 }
-                string tituloEmail = "";
-                tituloEmail = "Alnevo - Empréstimos em Atraso";
+                string tituloEmail = "Alnevo - Empréstimos em Atraso";
 
                 foreach (MailAddress m in destinos)
                 {
@@ -1691,8 +1688,7 @@ namespace Principal
                     {
                         //é campanha de marketing, que possui 1 email tela emails e, muitos na tab DestEmailM.
                         //busca os emails do DestEmailM
-                        List<DestEmailM> destinos = new List<DestEmailM>();
-                        destinos = dbEmail.BuscaDestEmailM(email.Idaut);
+                        List<DestEmailM> destinos = dbEmail.BuscaDestEmailM(email.Idaut);
                         foreach(DestEmailM dest in destinos){
                             try{
                                 List<MailAddress> p_destinatarios = new List<MailAddress>();
@@ -1798,8 +1794,7 @@ namespace Principal
         private string enviar(bool BodyHtml, string assunto, List<MailAddress> p_destinatarios, List<MailAddress> CCopias, List<MailAddress> CCOs, string texto, int idUsuario, string tipoEnvio, int idEmail, byte[] anexo, string nomeAnexo)
         {
             MailAddress de;
-            List<MailAddress> destinatarios = new List<MailAddress>();
-            destinatarios = p_destinatarios;
+            List<MailAddress> destinatarios = p_destinatarios;
 
             MailMessage mail = new MailMessage();
             SmtpClientEx SmtpServer;
@@ -1830,9 +1825,8 @@ namespace Principal
             // Amazon SES without a copy.
             if ((tipoEnvio.ToUpper().Equals("P") || tipoEnvio.ToUpper().Equals("T")) && idUsuario > 0)
             {
-                Usuario usuario = new Usuario();
                 DBUsuario dbUsuario = new DBUsuario();
-                usuario = dbUsuario.buscarPorIdUsuario(idUsuario);
+                Usuario usuario = dbUsuario.buscarPorIdUsuario(idUsuario);
                 List<MailAddress> copia1 = new List<MailAddress>();
                 // The sending user is passed as a copy only on the Amazon path.
                 copia1.Add(new MailAddress(usuario.Email, usuario.Nome));
