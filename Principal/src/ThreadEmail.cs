@@ -56,10 +56,10 @@ namespace Principal
             // yesterday and today, because contData is advanced before each call.
             if (Servidor.parametro.DataUEAniv.Date.AddDays(365) < DateTime.Now)
             {
-                DateTime ontem = DateTime.Now.Date;
+                DateTime hoje = DateTime.Now.Date;
                 DBParametro dbParametro = new DBParametro();
-                dbParametro.atualizarDataUEAniv(ontem);
-                Servidor.parametro.DataUEAniv = ontem;
+                dbParametro.atualizarDataUEAniv(hoje);
+                Servidor.parametro.DataUEAniv = hoje;
             }
             else
             {
@@ -209,7 +209,6 @@ namespace Principal
                        "</tr>" +
                        "</table>" +
                        "<br><hr size=1 width='100%' align='center' color='#1E528C'></body></html>";
-                    List<MailAddress> mails = new List<MailAddress>();
                     // Splitting on both '\r' and '\n' as separate characters leaves an empty entry
                     // between them. For example, "a@x\r\nb@y" gives "a@x", "", "b@y", and the
                     // empty entry is skipped below.
@@ -376,14 +375,14 @@ namespace Principal
                     int nUsuarioAtual = list[0].IdUsuario;
                     for (int i = 0; i < list.Count; i++)
                     {
-                        Calendario teste = list[i];
+                        Calendario compromisso = list[i];
                         //toda a lista de calendarios do usuario atual é adicionada e, quando os usuarios são diferentes, esses calendarios são removidos.
-                        if (teste.IdUsuario == nUsuarioAtual)
-                            listTemp.Add(teste);
+                        if (compromisso.IdUsuario == nUsuarioAtual)
+                            listTemp.Add(compromisso);
                         // A group is flushed either when the user changes or at the last row. On a
                         // change, the current row is not added at the check above; it is read again
                         // after the flush, as the first row of the next group.
-                        if ((teste.IdUsuario != nUsuarioAtual) || (i == list.Count - 1))
+                        if ((compromisso.IdUsuario != nUsuarioAtual) || (i == list.Count - 1))
                         {
                             try
                             {
@@ -467,13 +466,13 @@ namespace Principal
                                     dbEmail.IncluirEmail(email);
                                 }
                             }
-                            catch (Exception erroTESTE)
+                            catch (Exception erroEnvio)
                             {
-                                ControleLog.GravaErro("Erro Thread Email - Relação dos Compromissos por Usuário - Envio Unitário: " + erroTESTE.ToString(), 39);
+                                ControleLog.GravaErro("Erro Thread Email - Relação dos Compromissos por Usuário - Envio Unitário: " + erroEnvio.ToString(), 39);
                             }
-                            if (teste.IdUsuario != nUsuarioAtual)
+                            if (compromisso.IdUsuario != nUsuarioAtual)
                                 i--;
-                            nUsuarioAtual = teste.IdUsuario;
+                            nUsuarioAtual = compromisso.IdUsuario;
                             listTemp.Clear();
                         }
                     }
@@ -489,7 +488,6 @@ namespace Principal
         {
             DBCalendario dbCalendario = new DBCalendario();
             List<Calendario> list = dbCalendario.CompPossivelAudiencia("Possível audência processo:%");
-            List<Calendario> listTemp = new List<Calendario>();
             if (list.Count > 0)
             {
             }
@@ -628,7 +626,7 @@ namespace Principal
                     "<hr size=1 width='100%' align='center' color='#1E528C'>" +
                     "<center><img src='https://www.alertas.example/imagens/cabecalho.jpg' border='0'></center>" +
                     "<BR><center><font size='5'>Andamentos Novos</font></center><br>";
-                string epquipeAtu = processosEquipe[0].Equipe;
+                string equipeAtu = processosEquipe[0].Equipe;
                 foreach(Processo p in processosEquipe)
                 {                    
                     string processoCNJ = "";
@@ -727,7 +725,7 @@ namespace Principal
                         email.TpTab = "N";
                         email.IdTabela = 0;
                         email.Tipo = "S";
-                        email.Titulo = "Alnevo - Processos com andamentos novos (" + epquipeAtu + ")";
+                        email.Titulo = "Alnevo - Processos com andamentos novos (" + equipeAtu + ")";
                         email.Para = m.Address;
                         email.DataHora = DateTime.Now; 
                         email.Formato = "H";
@@ -756,7 +754,7 @@ namespace Principal
                     if (destinatarios.Count == 0)
                         tituloEmail = "Alnevo - Processos com andamentos novos (sem equipe definida e/ou processo não cadastrado)";
                     else
-                        tituloEmail = "Alnevo - Processos com andamentos novos (" + epquipeAtu + ")";
+                        tituloEmail = "Alnevo - Processos com andamentos novos (" + equipeAtu + ")";
                     foreach (MailAddress m in destinos)
                     {
                         Email email = new Email();
@@ -790,7 +788,7 @@ namespace Principal
                     "  <td width='30%' align='center'>Último Andamento</td>" +
                     "</tr>";
                 // Same team-name rule as above: the list holds at least one case when flushed.
-                string epquipeAtu = processosEquipe[0].Equipe;
+                string equipeAtu = processosEquipe[0].Equipe;
                 foreach (Processo p in processosEquipe)
                 {
                     string processoCNJ = "";
@@ -819,7 +817,7 @@ namespace Principal
                         email.TpTab = "N";
                         email.IdTabela = 0;
                         email.Tipo = "S";
-                        email.Titulo = "Alnevo - Processos parados (" + epquipeAtu + ")";
+                        email.Titulo = "Alnevo - Processos parados (" + equipeAtu + ")";
                         email.Para = m.Address;
                         email.DataHora = DateTime.Now;
                         email.Formato = "H";
@@ -856,7 +854,7 @@ namespace Principal
                     if (destinatarios.Count == 0)
                         tituloEmail = "Alnevo - Processos parados (sem equipe definida e/ou processo não cadastrado)";
                     else
-                        tituloEmail = "Alnevo - Processos parados (" + epquipeAtu + ")";
+                        tituloEmail = "Alnevo - Processos parados (" + equipeAtu + ")";
                     foreach (MailAddress m in destinos)
                     {
                         Email email = new Email();
@@ -947,8 +945,7 @@ namespace Principal
                         destinos.Add(mailG);
                     }
                 }
-                string tituloEmail = "";
-                tituloEmail = "Alnevo - Empréstimos em Atraso";
+                string tituloEmail = "Alnevo - Empréstimos em Atraso";
 
                 foreach (MailAddress m in destinos)
                 {
@@ -979,16 +976,16 @@ namespace Principal
                 List<DebitePendente> listTemp = new List<DebitePendente>();
                 if (listDebPend.Count > 0)
                 {                    
-                    int nUsuarioAtual = listDebPend[0].IdPessoa;
+                    int nPessoaAtual = listDebPend[0].IdPessoa;
                     for (int i = 0; i < listDebPend.Count; i++)
                     {
                         // Grouping assumes rows ordered by IdPessoa; the flush and regroup follow
                         // the same pattern as the appointment agenda.
-                        DebitePendente teste = listDebPend[i];
+                        DebitePendente debite = listDebPend[i];
                         //toda a lista de debites da pessoa atual é adicionada e, quando as pessoas são diferentes, esses debites são removidos.
-                        if (teste.IdPessoa == nUsuarioAtual)
-                            listTemp.Add(teste);
-                        if ((teste.IdPessoa != nUsuarioAtual) || (i == listDebPend.Count-1))
+                        if (debite.IdPessoa == nPessoaAtual)
+                            listTemp.Add(debite);
+                        if ((debite.IdPessoa != nPessoaAtual) || (i == listDebPend.Count-1))
                         {
                             try
                             {
@@ -1052,13 +1049,13 @@ namespace Principal
                                     dbEmail.IncluirEmail(email);
                                 }
                             }
-                            catch (Exception erroTESTE)
+                            catch (Exception erroEnvio)
                             {
-                                ControleLog.GravaErro("Erro Thread Email - Debites Pendentes - Envio Unitário: " + erroTESTE.ToString(), 33);
+                                ControleLog.GravaErro("Erro Thread Email - Debites Pendentes - Envio Unitário: " + erroEnvio.ToString(), 33);
                             }
-                            if (teste.IdPessoa != nUsuarioAtual)
+                            if (debite.IdPessoa != nPessoaAtual)
                                 i--;
-                            nUsuarioAtual = teste.IdPessoa;
+                            nPessoaAtual = debite.IdPessoa;
                             listTemp.Clear();
                         }
                     }
@@ -1653,12 +1650,12 @@ namespace Principal
                         dbEmail.IncluirEmail(email);
                     }
                 }
-                DateTime ontem = DateTime.Now.Date;
+                DateTime hoje = DateTime.Now.Date;
                 DBParametro dbParametro = new DBParametro();
                 // The stored date is always today, not contData. The catch-up loop still works
                 // because it counts with its own local copy.
-                dbParametro.atualizarDataUEAniv(ontem);
-                Servidor.parametro.DataUEAniv = ontem;
+                dbParametro.atualizarDataUEAniv(hoje);
+                Servidor.parametro.DataUEAniv = hoje;
             }
             catch (Exception erro)
             {
@@ -1691,8 +1688,7 @@ namespace Principal
                     {
                         //é campanha de marketing, que possui 1 email tela emails e, muitos na tab DestEmailM.
                         //busca os emails do DestEmailM
-                        List<DestEmailM> destinos = new List<DestEmailM>();
-                        destinos = dbEmail.BuscaDestEmailM(email.Idaut);
+                        List<DestEmailM> destinos = dbEmail.BuscaDestEmailM(email.Idaut);
                         foreach(DestEmailM dest in destinos){
                             try{
                                 List<MailAddress> p_destinatarios = new List<MailAddress>();
@@ -1798,8 +1794,7 @@ namespace Principal
         private string enviar(bool BodyHtml, string assunto, List<MailAddress> p_destinatarios, List<MailAddress> CCopias, List<MailAddress> CCOs, string texto, int idUsuario, string tipoEnvio, int idEmail, byte[] anexo, string nomeAnexo)
         {
             MailAddress de;
-            List<MailAddress> destinatarios = new List<MailAddress>();
-            destinatarios = p_destinatarios;
+            List<MailAddress> destinatarios = p_destinatarios;
 
             MailMessage mail = new MailMessage();
             SmtpClientEx SmtpServer;
@@ -1830,9 +1825,8 @@ namespace Principal
             // Amazon SES without a copy.
             if ((tipoEnvio.ToUpper().Equals("P") || tipoEnvio.ToUpper().Equals("T")) && idUsuario > 0)
             {
-                Usuario usuario = new Usuario();
                 DBUsuario dbUsuario = new DBUsuario();
-                usuario = dbUsuario.buscarPorIdUsuario(idUsuario);
+                Usuario usuario = dbUsuario.buscarPorIdUsuario(idUsuario);
                 List<MailAddress> copia1 = new List<MailAddress>();
                 // The sending user is passed as a copy only on the Amazon path.
                 copia1.Add(new MailAddress(usuario.Email, usuario.Nome));
