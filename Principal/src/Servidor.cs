@@ -70,7 +70,7 @@ namespace Principal
         public static int quantAndImp = 0;
         public static int quantAndAlertas = 0;
 
-        public static DateTime horaIniBuscaAndamentos = System.Convert.ToDateTime(new DateTime(1900, 1, 1));
+        public static DateTime horaIniBuscaAndamentos = new DateTime(1900, 1, 1);
         public static int horaConsultaAdvise = 12;
         public static int horaConsultaWebJur = 12;
         public static int horaConsultaDestaque = 12;
@@ -81,12 +81,12 @@ namespace Principal
         public static Parametro parametro;
         public static List<Impressao> impressoes = new List<Impressao>();
 
-        public static DateTime dataHoraUltBusca = Convert.ToDateTime(new DateTime(1900, 1, 1));
-        private static DateTime dataHoraAnterior = Convert.ToDateTime(new DateTime(1900, 1, 1));
+        public static DateTime dataHoraUltBusca = new DateTime(1900, 1, 1);
+        private static DateTime dataHoraAnterior = new DateTime(1900, 1, 1);
         private static int licenciamento = -1;
 
         public static int contBackup;
-        public static DateTime DataHoraAlertaBackup = Convert.ToDateTime(new DateTime(1900, 1, 1));
+        public static DateTime DataHoraAlertaBackup = new DateTime(1900, 1, 1);
 
         public Servidor() 
         {
@@ -204,7 +204,7 @@ namespace Principal
                 envinoIminedTxt = iniFile.Read("DIV", "EnvioImediato", "N");
                 if (envinoIminedTxt.Equals("S") || envinoIminedTxt.Equals("T"))
                 {
-                    dataHoraAnterior = Convert.ToDateTime(new DateTime(1900, 1, 1, 23, 59, 0));
+                    dataHoraAnterior = new DateTime(1900, 1, 1, 23, 59, 0);
                 }
                                
 
@@ -579,7 +579,7 @@ namespace Principal
                 {
                     ControleLog.GravaLog("Disparado Busca AlnevoWS: Iniciado conforme programado.",
                        (int)1003);                    
-                    new ThreadAndamentos(null, "S", "SYS", Convert.ToDateTime(new DateTime(1900, 1, 1)));
+                    new ThreadAndamentos(null, "S", "SYS", new DateTime(1900, 1, 1));
                 }
 
                 // Inicia busca de andamentos no banco de dados local
@@ -589,7 +589,7 @@ namespace Principal
                 {
                     ControleLog.GravaLog("Disparado Busca Andamentos Local: Iniciado conforme programado.",
                        (int) 1003);
-                    new ThreadBuscaAndamentos(null, "S", "SYS", Convert.ToDateTime(new DateTime(1900, 1, 1)));                  
+                    new ThreadBuscaAndamentos(null, "S", "SYS", new DateTime(1900, 1, 1));                  
                 }
 
                 // Inicia thread que busca os índices financeiros

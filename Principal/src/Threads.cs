@@ -476,9 +476,9 @@ namespace Principal
 
                 // If no time was accepted hora and minuto are 0, giving midnight, which
                 // InserirCompromisso treats as all day.
-                return Convert.ToDateTime(new DateTime(ano, mes, dia, hora, minuto, 0));
+                return new DateTime(ano, mes, dia, hora, minuto, 0);
             }
-            catch (Exception) { return Convert.ToDateTime(new DateTime(1900, 1, 1, 0, 0, 0)); }
+            catch (Exception) { return new DateTime(1900, 1, 1, 0, 0, 0); }
         }
 
         private static void InserirCompromisso(DateTime dataHoraCompromisso, String nrProcesso, int idDesdProc, String historico)
