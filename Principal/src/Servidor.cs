@@ -122,7 +122,7 @@ namespace Principal
             //Obtem caminho do executável do FenviZa.exe e atribui a iniFile
             try
             {
-                localArquivoIni = System.Environment.CommandLine.ToString();
+                localArquivoIni = System.Environment.CommandLine;
 
                 if (localArquivoIni.Length < 3)
                 {
@@ -502,7 +502,7 @@ namespace Principal
                    parametro.UltBackup.Date < DateTime.Now.Date)
                 {
                     ControleLog.GravaLog("Disparado Comando para Backup.",
-                       (int)1001);
+                       1001);
                     new ThreadBackup(parametro.DiasBackup, parametro.ContBackup);
                 }
                 else if (parametro.UltBackupWS.Date < parametro.UltBackup.Date & alterouMinuto)
@@ -530,7 +530,7 @@ namespace Principal
                 if (rotinasImportTxt.Equals("S") & !executandoAdvise & alterouMinuto &
                     (DateTime.Now.Hour == horaConsultaAdvise))
                 {
-                    ControleLog.GravaLog("Disparado Busca Advise.", (int) 1002);
+                    ControleLog.GravaLog("Disparado Busca Advise.", 1002);
                     new ThreadAdvise(null, "SYS", DateTime.Now);
                 }
 
@@ -538,21 +538,21 @@ namespace Principal
                 if (rotinasImportTxt.Equals("S") & !executandoWebJur & alterouMinuto &
                    (DateTime.Now.Hour == horaConsultaWebJur))
                 {
-                    ControleLog.GravaLog("Disparado Busca WebJur.", (int)10002);
+                    ControleLog.GravaLog("Disparado Busca WebJur.", 10002);
                     new ThreadWebJur(null, "SYS", DateTime.Now);
                 }
 
                 //Inicia thread que importa processos da Solucionare
                 if (rotinasImportTxt.Equals("S") & !executandoSolucionare & alterouMinuto)
                 {
-                    ControleLog.GravaLog("Disparado Busca Solucionare.", (int)10003);
+                    ControleLog.GravaLog("Disparado Busca Solucionare.", 10003);
                     new ThreadSolucionare(null, "SYS", DateTime.Now);
                 }
 
                 //Inicia thread que busca Andamentos a partir de documentos da Solucionare
                 if (rotinasImportTxt.Equals("S") & !executandoSolucionareAndamento & alterouMinuto)
                 {
-                    ControleLog.GravaLog("Disparado Busca Solucionare de Andamentos.", (int)100003);
+                    ControleLog.GravaLog("Disparado Busca Solucionare de Andamentos.", 100003);
                     new ThreadSolucionareAndamento(null, "SYS");
                 }
 
@@ -560,7 +560,7 @@ namespace Principal
                 if (rotinasImportTxt.Equals("S") & !executandoDestaque & alterouMinuto &
                    (DateTime.Now.Hour == horaConsultaDestaque))
                 {
-                    ControleLog.GravaLog("Disparado Busca Destaque.", (int)10002);
+                    ControleLog.GravaLog("Disparado Busca Destaque.", 10002);
                     new ThreadDestaque(null, "SYS", DateTime.Now);
                 }
 
@@ -578,7 +578,7 @@ namespace Principal
                     DateTime.Now.Hour == horaBuscaAndamentos))
                 {
                     ControleLog.GravaLog("Disparado Busca AlnevoWS: Iniciado conforme programado.",
-                       (int)1003);                    
+                       1003);                    
                     new ThreadAndamentos(null, "S", "SYS", new DateTime(1900, 1, 1));
                 }
 
@@ -588,7 +588,7 @@ namespace Principal
                     if (!executandoBuscaAndamentos && (rotinasImportTxt.Equals("S") & !parametro.HoraImport.Trim().Equals("")))
                 {
                     ControleLog.GravaLog("Disparado Busca Andamentos Local: Iniciado conforme programado.",
-                       (int) 1003);
+                       1003);
                     new ThreadBuscaAndamentos(null, "S", "SYS", new DateTime(1900, 1, 1));                  
                 }
 
@@ -596,7 +596,7 @@ namespace Principal
                 if (rotinasImportTxt.Equals("S") && licenciamento.Equals(0) && !executandoBuscaIndFinanceiro &&
                    parametro.ImportaIdFin == 1 && alterouHora && DateTime.Now.Hour >= 10)
                 {
-                    ControleLog.GravaLog("Disparado Busca Índices.", (int) 1006);
+                    ControleLog.GravaLog("Disparado Busca Índices.", 1006);
                     new ThreadIndFinanceiro();
                 }
             }
