@@ -145,7 +145,7 @@ namespace Principal
 
                     if (objBilheteTransf.Erro.Trim().Equals("") && objBilheteTransf.Idaut > 0)
                     {
-                        DateTime dataHoraFinal = objBilheteTransf.DataHora.AddSeconds(Convert.ToDouble(objBilheteTransf.Duracao));
+                        DateTime dataHoraFinal = objBilheteTransf.DataHora.AddSeconds(objBilheteTransf.Duracao);
 
                         if (dataHoraFinal.AddMinutes(1) > objBilhete.DataHora)
                         {
@@ -187,7 +187,7 @@ namespace Principal
                         {
                             foreach (CamadaMetadados.Usuario destinatario in lstUsuarios)
                             {
-                                idUsuario = destinatario.Id.ToString();
+                                idUsuario = destinatario.Id;
 
                                 foreach (DictionaryEntry Item in Servidor.clientsList)
                                 {
@@ -221,7 +221,7 @@ namespace Principal
 
                                 foreach (CamadaMetadados.Usuario destinatario in lstUsuarios)
                                 {
-                                    idUsuario = destinatario.Id.ToString();
+                                    idUsuario = destinatario.Id;
                                     RotinasMsn.unicast("40" + idUsuario + "@#TELEFONE*" + idBilhete, clientSocket);
                                 }
                             }
