@@ -105,9 +105,9 @@ namespace Principal
         public void Principal()
         {
             string ipTxt = "";
-            int portaTxt = 1020;
-            double intervalTimerTxt = 60000;
-            string envinoIminedTxt = "N";
+            int porta = 1020;
+            double intervaloTimer = 60000;
+            string envioImediatoTxt = "N";
             
             if (!System.Diagnostics.EventLog.SourceExists("FenviZa"))
             {
@@ -199,10 +199,10 @@ namespace Principal
                     ipTxt = "127.0.0.1";
                 }
 
-                portaTxt = Conversores.Inteiro(iniFile.Read("DIV", "Porta", "1010"));
-                intervalTimerTxt = Conversores.Double(iniFile.Read("DIV", "Intervalo", "60000"));
-                envinoIminedTxt = iniFile.Read("DIV", "EnvioImediato", "N");
-                if (envinoIminedTxt.Equals("S") || envinoIminedTxt.Equals("T"))
+                porta = Conversores.Inteiro(iniFile.Read("DIV", "Porta", "1010"));
+                intervaloTimer = Conversores.Double(iniFile.Read("DIV", "Intervalo", "60000"));
+                envioImediatoTxt = iniFile.Read("DIV", "EnvioImediato", "N");
+                if (envioImediatoTxt.Equals("S") || envioImediatoTxt.Equals("T"))
                 {
                     dataHoraAnterior = new DateTime(1900, 1, 1, 23, 59, 0);
                 }
@@ -259,7 +259,7 @@ namespace Principal
                     horaConsultaDestaque = (DateTime.Now.Hour + 1) % 24;
 
                 //Cria timer para controlar horário de envio das mensagens
-                System.Timers.Timer timer = new System.Timers.Timer(intervalTimerTxt);
+                System.Timers.Timer timer = new System.Timers.Timer(intervaloTimer);
                 timer.Elapsed += new System.Timers.ElapsedEventHandler(ProcessaThreadTimer);
                 timer.Enabled = true;
                 timer.Start();
@@ -280,12 +280,12 @@ namespace Principal
 
                     if (!ipTxt.Equals(""))
                     {
-                        serverSocket = new TcpListener(IPAddress.Parse(ipTxt), portaTxt);
+                        serverSocket = new TcpListener(IPAddress.Parse(ipTxt), porta);
                     }
                     else
                     {
                         IPAddress localAddr = IPAddress.Any;
-                        serverSocket = new TcpListener(localAddr, portaTxt);
+                        serverSocket = new TcpListener(localAddr, porta);
                     }
 
                     while (true)
