@@ -284,8 +284,7 @@ namespace Principal
                     }
                     else
                     {
-                        IPAddress localAddr = IPAddress.Any;
-                        serverSocket = new TcpListener(localAddr, porta);
+                        serverSocket = new TcpListener(IPAddress.Any, porta);
                     }
 
                     while (true)
@@ -295,13 +294,10 @@ namespace Principal
                             serverSocket.Start();
                             ControleLog.GravaLog("Servidor Socket FenviZa iniciado...",
                                2001);
-                            int maxClients = 0;
                             while (true)
                             {
                                 try
                                 {
-                                    maxClients++;
-
                                     clientSocket = serverSocket.AcceptTcpClient();
                                     NetworkStream stream = clientSocket.GetStream();
                                     if (stream.CanRead)
@@ -330,7 +326,6 @@ namespace Principal
 
                                             RotinasMsn.unicast("10" + "Conexão estabilizada com o AlnevoServ", clientSocket);
 
-                                            ThreadConexao tc;
                                             // Verifica se o cliente desta comunicação já estava logado
                                             try
                                             {
@@ -364,7 +359,7 @@ namespace Principal
                                             if (!nomeUsuario.ToUpper().Equals("FENVIZA"))
                                                 RotinasMsn.enviaListaUsuarios();
 
-                                            tc = new ThreadConexao(clientSocket, nomeUsuario, clientsList);
+                                            new ThreadConexao(clientSocket, nomeUsuario, clientsList);
                                             clientSocket = null; // a conexão agora é da ThreadConexao
 
                                         }
@@ -628,7 +623,7 @@ namespace Principal
             while (true)
             {
                 ManagementBaseObject obj = observ.WaitForNextEvent(); //Aguarda até que ocorra impressao
-                ThreadImpressao threadImpressao = new ThreadImpressao(obj);
+                new ThreadImpressao(obj);
             }
         }
 

@@ -6,7 +6,7 @@ namespace Principal
     {
         static void Main(string[] args)
         {
-            Servidor obj = new Servidor();
+            new Servidor();
             Console.WriteLine("Servidor SiseaSrv iniciado via console...");
         }      
     }
