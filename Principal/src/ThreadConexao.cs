@@ -151,7 +151,7 @@ namespace Principal
                                     String tipoConsulta = mensagemRecebida.Substring(7, 1);
                                     ControleLog.GravaLog("Disparado Busca SiseaWS: Solicitado manualmente.", 1003);
 
-                                    ThreadAndamentos call = new ThreadAndamentos(clientSocket, tipoConsulta, remetente, dataLimite);
+                                    new ThreadAndamentos(clientSocket, tipoConsulta, remetente, dataLimite);
                                 }
                             }
                             else if (mensagemRecebida.Contains("INOTAEXP"))
@@ -177,7 +177,7 @@ namespace Principal
                                 if (tipoJornal.Trim().Equals("1"))     ////// Advise 1
                                 {                                    
                                     ControleLog.GravaLog("Disparado Busca Advise: Solicitado manualmente.", 1008);
-                                    ThreadAdvise call2 = new ThreadAdvise(clientSocket, remetente, dataLimite);
+                                    new ThreadAdvise(clientSocket, remetente, dataLimite);
                                 }
                                 else
                                 {
@@ -188,7 +188,7 @@ namespace Principal
                                     else     ////// WebJur
                                     {   
                                         ControleLog.GravaLog("Disparado Busca WebJur: Solicitado manualmente.", 1010);
-                                        ThreadWebJur call2 = new ThreadWebJur(clientSocket, remetente, dataLimite);
+                                        new ThreadWebJur(clientSocket, remetente, dataLimite);
                                     }
                                 }
                             }
@@ -211,7 +211,7 @@ namespace Principal
 
                                 Servidor.usuarioSolReprocImp = remetente;
 
-                                ThreadReprocImp call3 = new ThreadReprocImp(clientSocket, remetente, dataLimite);
+                                new ThreadReprocImp(clientSocket, remetente, dataLimite);
                             }
                             else
                                 RotinasMsn.broadcast(mensagemRecebida, remetente);
