@@ -181,9 +181,6 @@ namespace Principal
                                     //Endereço da porta de comunicação com os clientes
                                     clientSocket.Connect(ServerAddr, Convert.ToInt32(Servidor.parametro.PortMens));
 
-                                    CamadaMetadados.Conexao objConexao = new CamadaMetadados.Conexao();
-                                    objConexao.clientSocket = clientSocket;
-
                                     RotinasMsn.unicast("10" + "SISEASRV", clientSocket);
                                     RotinasMsn.unicast("40" + usuarioLogado.Id + "@#IMPRESSAO*" + retornoLog, clientSocket);
                                 }

@@ -111,8 +111,7 @@ namespace Principal
 
         private void processaBilhete(CamadaMetadados.Bilhete p_bilhete)
         {
-            CamadaMetadados.Bilhete objBilhete = new CamadaMetadados.Bilhete();
-            objBilhete = p_bilhete;
+            CamadaMetadados.Bilhete objBilhete = p_bilhete;
 
             if (objBilhete.Numero.Length >= 8)
             {
@@ -213,9 +212,6 @@ namespace Principal
 
                                 //Endereço da porta de comunicação com os clientes
                                 clientSocket.Connect(ServerAddr, Convert.ToInt32(Servidor.parametro.PortMens));
-
-                                CamadaMetadados.Conexao objConexao = new CamadaMetadados.Conexao();
-                                objConexao.clientSocket = clientSocket;
 
                                 RotinasMsn.unicast("10" + "SISEASRV", clientSocket);
 
