@@ -81,9 +81,6 @@ namespace Principal
                     String WsenhaWebJur = xmlWebJur.GetElementsByTagName("SenhaWebJur").Item(0).InnerText;
 
                     // Consulta publicacoes ainda nao exportadas
-                    String dtBusca = dataInicial.Year + "-" + dataInicial.Month + "-" + dataInicial.Day;
-                    DateTime dtHoje = DateTime.Now;
-                    var dtRef = dtHoje.Year + "-" + dtHoje.Month + "-" + dtHoje.Day;
                     publicacao[] teste = wsPubWebJur.getPublicacoesNaoExportadas(WusuarioWebJur, WsenhaWebJur, 0);
                     String listPubExp = "";
 
@@ -746,9 +743,6 @@ namespace Principal
                                                     {
                                                         IPAddress serverAddr = IPAddress.Parse(Servidor.parametro.ServMens);
                                                         tcpClient.Connect(serverAddr, Convert.ToInt32(Servidor.parametro.PortMens));
-
-                                                        Conexao reqConn = new Conexao();
-                                                        reqConn.clientSocket = tcpClient;
 
                                                         // Logs into the message server, sends the print
                                                         // notification for the user, then closes; the
