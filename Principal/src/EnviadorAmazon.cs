@@ -32,7 +32,6 @@ namespace Principal
                 }
             }
             string retorno;
-            SendEmailResponse response;
 
             // The credentials and the US East region are fixed here, so every send uses the same
             // account and endpoint.
@@ -74,7 +73,7 @@ namespace Principal
                 // success; callers must check the prefix because nothing is thrown.
                 try
                 {
-                    response = client.SendEmail(request);
+                    client.SendEmail(request);
                     retorno = "OK";
                 }
                 catch (Exception ex)
