@@ -81,10 +81,10 @@ namespace Principal
                     String WsenhaWebJur = xmlWebJur.GetElementsByTagName("SenhaWebJur").Item(0).InnerText;
 
                     // Consulta publicacoes ainda nao exportadas
-                    publicacao[] teste = wsPubWebJur.getPublicacoesNaoExportadas(WusuarioWebJur, WsenhaWebJur, 0);
+                    publicacao[] publicacoes = wsPubWebJur.getPublicacoesNaoExportadas(WusuarioWebJur, WsenhaWebJur, 0);
                     String listPubExp = "";
 
-                    foreach (publicacao andWebJur in teste)
+                    foreach (publicacao andWebJur in publicacoes)
                     {
                         bool contado = false;
                         try
@@ -246,7 +246,7 @@ namespace Principal
                     htmlMail.Append("<html><head></head><title>E-mail enviado pelo Alnevo</title><body><hr size=1 width='100%' align='center' color='#1E528C'><center><img src='https://www.vendor.example/site/imagens/Cabecalho_CentralAlertas.jpg' border='0'></center><BR><center><font size='5'>Notas de Expediente</font></center><br>");
                     // The e-mail lists every publication returned by the service, including ones
                     // whose insert failed.
-                    foreach (publicacao publicacao in teste)
+                    foreach (publicacao publicacao in publicacoes)
                     {
                         htmlMail.Append("<hr size=1 width='100%' align='center' color='#1E528C'><table width='100%' border='0' cellspacing='0' cellpadding='0'><tr><td align='left' bgcolor='#EDEDED'>Advogado(a)/Vinculo: " + publicacao.nomeVinculo
                             + " | OAB: " + publicacao.OABNumero
@@ -264,7 +264,7 @@ namespace Principal
                             + "</td></tr></table>");
                     }
 
-                    if (teste.Length == 0)
+                    if (publicacoes.Length == 0)
                         htmlMail.Append("<hr size=1 width='100%' align='center' color='#1E528C'><table width='100%' border='0' cellspacing='0' cellpadding='0'><tr><td align='center' bgcolor='#EDEDED'>Não foram localizadas publicações na presente data.</td></tr></table>");
 
                     htmlMail.Append("<hr size=1 width='100%' align='center' color='#1E528C'></body></html>");
