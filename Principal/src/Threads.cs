@@ -400,37 +400,37 @@ namespace Principal
                 // The index is found in the transformed string but then used on the original
                 // andamento; this relies on the transformation keeping lengths aligned up to that
                 // point.
-                int data = RemoverAcentos(andamento).Trim().ToUpper().IndexOf("AUDIENCIA"); //Andamentos com "Audiência" prefixado
+                int posicao = RemoverAcentos(andamento).Trim().ToUpper().IndexOf("AUDIENCIA"); //Andamentos com "Audiência" prefixado
 
-                if ((data > -1) && andamento.IndexOf("/", data) >= 0)
+                if ((posicao > -1) && andamento.IndexOf("/", posicao) >= 0)
                 {
                     // Scans each "/" after the keyword: left number must be a day 1-31, right
                     // number a month 1-12, then the number after the next "/" is the year; a year
                     // above 2050 restarts the search.
                     while (true)
                     {
-                        data = andamento.IndexOf("/", data + 1);
+                        posicao = andamento.IndexOf("/", posicao + 1);
 
-                        if (data == -1)
+                        if (posicao == -1)
                             break;
 
-                        dia = BuscaNumero(-1, data, andamento);
+                        dia = BuscaNumero(-1, posicao, andamento);
 
                         if ((dia < 1) || (dia > 31))
                             continue; //Nro Entre dia, descarta
 
-                        mes = BuscaNumero(1, data, andamento);
+                        mes = BuscaNumero(1, posicao, andamento);
 
                         if ((mes < 1) || (mes > 12))
                             continue; //Nro Entre 1 e 12, descarta
 
-                        data = andamento.IndexOf("/", data + 1);
+                        posicao = andamento.IndexOf("/", posicao + 1);
 
                         // A missing second "/" (-1) stops the search: no year is read.
-                        if (data == -1)
+                        if (posicao == -1)
                             break;
 
-                        ano = BuscaNumero(1, data, andamento);
+                        ano = BuscaNumero(1, posicao, andamento);
 
                         // A two-digit year (e.g. 27) is taken as 2000 + that year.
                         if (ano > -1 && ano < 100)
@@ -448,21 +448,21 @@ namespace Principal
                     // 0-59; with no accepted time hora and minuto go back to 0.
                     while (true)
                     {
-                        data = andamento.IndexOf(":", data + 1);
+                        posicao = andamento.IndexOf(":", posicao + 1);
 
-                        if (data == -1)
+                        if (posicao == -1)
                         {
                             hora = 0;
                             minuto = 0;
                             break;
                         }
 
-                        hora = BuscaNumero(-1, data, andamento);
+                        hora = BuscaNumero(-1, posicao, andamento);
 
                         if ((hora < 0) || (hora > 23))
                             continue; //Nro Entre 0 e 23 descarta
 
-                        minuto = BuscaNumero(1, data, andamento);
+                        minuto = BuscaNumero(1, posicao, andamento);
 
                         if ((minuto < 0) || (minuto > 59))
                             continue; //Nro entre 0 e 59 descarta
