@@ -291,9 +291,7 @@ namespace Principal
                 NetworkStream networkStream = destinatarioSocket.GetStream();
 
                 //Monta Byte a ser enviado ao usuário
-                Byte[] sendBytes = null;
-
-                sendBytes = Encoding.Default.GetBytes(mensagem + "\r\n");
+                Byte[] sendBytes = Encoding.Default.GetBytes(mensagem + "\r\n");
 
                 //Envia mensagem para o cliente destinatáro
                 networkStream.Write(sendBytes, 0, sendBytes.Length);
