@@ -70,7 +70,7 @@ namespace Principal
         public static int quantAndImp = 0;
         public static int quantAndAlertas = 0;
 
-        public static DateTime horaIniBuscaAndamentos = System.Convert.ToDateTime(new DateTime(1900, 1, 1));
+        public static DateTime horaIniBuscaAndamentos = new DateTime(1900, 1, 1);
         public static int horaConsultaAdvise = 12;
         public static int horaConsultaWebJur = 12;
         public static int horaConsultaDestaque = 12;
@@ -81,12 +81,12 @@ namespace Principal
         public static Parametro parametro;
         public static List<Impressao> impressoes = new List<Impressao>();
 
-        public static DateTime dataHoraUltBusca = Convert.ToDateTime(new DateTime(1900, 1, 1));
-        private static DateTime dataHoraAnterior = Convert.ToDateTime(new DateTime(1900, 1, 1));
+        public static DateTime dataHoraUltBusca = new DateTime(1900, 1, 1);
+        private static DateTime dataHoraAnterior = new DateTime(1900, 1, 1);
         private static int licenciamento = -1;
 
         public static int contBackup;
-        public static DateTime DataHoraAlertaBackup = Convert.ToDateTime(new DateTime(1900, 1, 1));
+        public static DateTime DataHoraAlertaBackup = new DateTime(1900, 1, 1);
 
         public Servidor() 
         {
@@ -105,9 +105,9 @@ namespace Principal
         public void Principal()
         {
             string ipTxt = "";
-            int portaTxt = 1020;
-            double intervalTimerTxt = 60000;
-            string envinoIminedTxt = "N";
+            int porta = 1020;
+            double intervaloTimer = 60000;
+            string envioImediatoTxt = "N";
             
             if (!System.Diagnostics.EventLog.SourceExists("FenviZa"))
             {
@@ -122,7 +122,7 @@ namespace Principal
             //Obtem caminho do executável do FenviZa.exe e atribui a iniFile
             try
             {
-                localArquivoIni = System.Environment.CommandLine.ToString();
+                localArquivoIni = System.Environment.CommandLine;
 
                 if (localArquivoIni.Length < 3)
                 {
@@ -199,12 +199,12 @@ namespace Principal
                     ipTxt = "127.0.0.1";
                 }
 
-                portaTxt = Conversores.Inteiro(iniFile.Read("DIV", "Porta", "1010"));
-                intervalTimerTxt = Conversores.Double(iniFile.Read("DIV", "Intervalo", "60000"));
-                envinoIminedTxt = iniFile.Read("DIV", "EnvioImediato", "N");
-                if (envinoIminedTxt.Equals("S") || envinoIminedTxt.Equals("T"))
+                porta = Conversores.Inteiro(iniFile.Read("DIV", "Porta", "1010"));
+                intervaloTimer = Conversores.Double(iniFile.Read("DIV", "Intervalo", "60000"));
+                envioImediatoTxt = iniFile.Read("DIV", "EnvioImediato", "N");
+                if (envioImediatoTxt.Equals("S") || envioImediatoTxt.Equals("T"))
                 {
-                    dataHoraAnterior = Convert.ToDateTime(new DateTime(1900, 1, 1, 23, 59, 0));
+                    dataHoraAnterior = new DateTime(1900, 1, 1, 23, 59, 0);
                 }
                                
 
@@ -259,7 +259,7 @@ namespace Principal
                     horaConsultaDestaque = (DateTime.Now.Hour + 1) % 24;
 
                 //Cria timer para controlar horário de envio das mensagens
-                System.Timers.Timer timer = new System.Timers.Timer(intervalTimerTxt);
+                System.Timers.Timer timer = new System.Timers.Timer(intervaloTimer);
                 timer.Elapsed += new System.Timers.ElapsedEventHandler(ProcessaThreadTimer);
                 timer.Enabled = true;
                 timer.Start();
@@ -280,12 +280,11 @@ namespace Principal
 
                     if (!ipTxt.Equals(""))
                     {
-                        serverSocket = new TcpListener(IPAddress.Parse(ipTxt), portaTxt);
+                        serverSocket = new TcpListener(IPAddress.Parse(ipTxt), porta);
                     }
                     else
                     {
-                        IPAddress localAddr = IPAddress.Any;
-                        serverSocket = new TcpListener(localAddr, portaTxt);
+                        serverSocket = new TcpListener(IPAddress.Any, porta);
                     }
 
                     while (true)
@@ -295,13 +294,10 @@ namespace Principal
                             serverSocket.Start();
                             ControleLog.GravaLog("Servidor Socket FenviZa iniciado...",
                                2001);
-                            int maxClients = 0;
                             while (true)
                             {
                                 try
                                 {
-                                    maxClients++;
-
                                     clientSocket = serverSocket.AcceptTcpClient();
                                     NetworkStream stream = clientSocket.GetStream();
                                     if (stream.CanRead)
@@ -330,7 +326,6 @@ namespace Principal
 
                                             RotinasMsn.unicast("10" + "Conexão estabilizada com o AlnevoServ", clientSocket);
 
-                                            ThreadConexao tc;
                                             // Verifica se o cliente desta comunicação já estava logado
                                             try
                                             {
@@ -364,7 +359,7 @@ namespace Principal
                                             if (!nomeUsuario.ToUpper().Equals("FENVIZA"))
                                                 RotinasMsn.enviaListaUsuarios();
 
-                                            tc = new ThreadConexao(clientSocket, nomeUsuario, clientsList);
+                                            new ThreadConexao(clientSocket, nomeUsuario, clientsList);
                                             clientSocket = null; // a conexão agora é da ThreadConexao
 
                                         }
@@ -502,7 +497,7 @@ namespace Principal
                    parametro.UltBackup.Date < DateTime.Now.Date)
                 {
                     ControleLog.GravaLog("Disparado Comando para Backup.",
-                       (int)1001);
+                       1001);
                     new ThreadBackup(parametro.DiasBackup, parametro.ContBackup);
                 }
                 else if (parametro.UltBackupWS.Date < parametro.UltBackup.Date & alterouMinuto)
@@ -530,7 +525,7 @@ namespace Principal
                 if (rotinasImportTxt.Equals("S") & !executandoAdvise & alterouMinuto &
                     (DateTime.Now.Hour == horaConsultaAdvise))
                 {
-                    ControleLog.GravaLog("Disparado Busca Advise.", (int) 1002);
+                    ControleLog.GravaLog("Disparado Busca Advise.", 1002);
                     new ThreadAdvise(null, "SYS", DateTime.Now);
                 }
 
@@ -538,21 +533,21 @@ namespace Principal
                 if (rotinasImportTxt.Equals("S") & !executandoWebJur & alterouMinuto &
                    (DateTime.Now.Hour == horaConsultaWebJur))
                 {
-                    ControleLog.GravaLog("Disparado Busca WebJur.", (int)10002);
+                    ControleLog.GravaLog("Disparado Busca WebJur.", 10002);
                     new ThreadWebJur(null, "SYS", DateTime.Now);
                 }
 
                 //Inicia thread que importa processos da Solucionare
                 if (rotinasImportTxt.Equals("S") & !executandoSolucionare & alterouMinuto)
                 {
-                    ControleLog.GravaLog("Disparado Busca Solucionare.", (int)10003);
+                    ControleLog.GravaLog("Disparado Busca Solucionare.", 10003);
                     new ThreadSolucionare(null, "SYS", DateTime.Now);
                 }
 
                 //Inicia thread que busca Andamentos a partir de documentos da Solucionare
                 if (rotinasImportTxt.Equals("S") & !executandoSolucionareAndamento & alterouMinuto)
                 {
-                    ControleLog.GravaLog("Disparado Busca Solucionare de Andamentos.", (int)100003);
+                    ControleLog.GravaLog("Disparado Busca Solucionare de Andamentos.", 100003);
                     new ThreadSolucionareAndamento(null, "SYS");
                 }
 
@@ -560,7 +555,7 @@ namespace Principal
                 if (rotinasImportTxt.Equals("S") & !executandoDestaque & alterouMinuto &
                    (DateTime.Now.Hour == horaConsultaDestaque))
                 {
-                    ControleLog.GravaLog("Disparado Busca Destaque.", (int)10002);
+                    ControleLog.GravaLog("Disparado Busca Destaque.", 10002);
                     new ThreadDestaque(null, "SYS", DateTime.Now);
                 }
 
@@ -578,8 +573,8 @@ namespace Principal
                     DateTime.Now.Hour == horaBuscaAndamentos))
                 {
                     ControleLog.GravaLog("Disparado Busca AlnevoWS: Iniciado conforme programado.",
-                       (int)1003);                    
-                    new ThreadAndamentos(null, "S", "SYS", Convert.ToDateTime(new DateTime(1900, 1, 1)));
+                       1003);                    
+                    new ThreadAndamentos(null, "S", "SYS", new DateTime(1900, 1, 1));
                 }
 
                 // Inicia busca de andamentos no banco de dados local
@@ -588,15 +583,15 @@ namespace Principal
                     if (!executandoBuscaAndamentos && (rotinasImportTxt.Equals("S") & !parametro.HoraImport.Trim().Equals("")))
                 {
                     ControleLog.GravaLog("Disparado Busca Andamentos Local: Iniciado conforme programado.",
-                       (int) 1003);
-                    new ThreadBuscaAndamentos(null, "S", "SYS", Convert.ToDateTime(new DateTime(1900, 1, 1)));                  
+                       1003);
+                    new ThreadBuscaAndamentos(null, "S", "SYS", new DateTime(1900, 1, 1));                  
                 }
 
                 // Inicia thread que busca os índices financeiros
                 if (rotinasImportTxt.Equals("S") && licenciamento.Equals(0) && !executandoBuscaIndFinanceiro &&
                    parametro.ImportaIdFin == 1 && alterouHora && DateTime.Now.Hour >= 10)
                 {
-                    ControleLog.GravaLog("Disparado Busca Índices.", (int) 1006);
+                    ControleLog.GravaLog("Disparado Busca Índices.", 1006);
                     new ThreadIndFinanceiro();
                 }
             }
@@ -628,7 +623,7 @@ namespace Principal
             while (true)
             {
                 ManagementBaseObject obj = observ.WaitForNextEvent(); //Aguarda até que ocorra impressao
-                ThreadImpressao threadImpressao = new ThreadImpressao(obj);
+                new ThreadImpressao(obj);
             }
         }
 

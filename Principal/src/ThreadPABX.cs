@@ -111,8 +111,7 @@ namespace Principal
 
         private void processaBilhete(CamadaMetadados.Bilhete p_bilhete)
         {
-            CamadaMetadados.Bilhete objBilhete = new CamadaMetadados.Bilhete();
-            objBilhete = p_bilhete;
+            CamadaMetadados.Bilhete objBilhete = p_bilhete;
 
             if (objBilhete.Numero.Length >= 8)
             {
@@ -145,7 +144,7 @@ namespace Principal
 
                     if (objBilheteTransf.Erro.Trim().Equals("") && objBilheteTransf.Idaut > 0)
                     {
-                        DateTime dataHoraFinal = objBilheteTransf.DataHora.AddSeconds(Convert.ToDouble(objBilheteTransf.Duracao));
+                        DateTime dataHoraFinal = objBilheteTransf.DataHora.AddSeconds(objBilheteTransf.Duracao);
 
                         if (dataHoraFinal.AddMinutes(1) > objBilhete.DataHora)
                         {
@@ -187,7 +186,7 @@ namespace Principal
                         {
                             foreach (CamadaMetadados.Usuario destinatario in lstUsuarios)
                             {
-                                idUsuario = destinatario.Id.ToString();
+                                idUsuario = destinatario.Id;
 
                                 foreach (DictionaryEntry Item in Servidor.clientsList)
                                 {
@@ -214,14 +213,11 @@ namespace Principal
                                 //Endereço da porta de comunicação com os clientes
                                 clientSocket.Connect(ServerAddr, Convert.ToInt32(Servidor.parametro.PortMens));
 
-                                CamadaMetadados.Conexao objConexao = new CamadaMetadados.Conexao();
-                                objConexao.clientSocket = clientSocket;
-
                                 RotinasMsn.unicast("10" + "SISEASRV", clientSocket);
 
                                 foreach (CamadaMetadados.Usuario destinatario in lstUsuarios)
                                 {
-                                    idUsuario = destinatario.Id.ToString();
+                                    idUsuario = destinatario.Id;
                                     RotinasMsn.unicast("40" + idUsuario + "@#TELEFONE*" + idBilhete, clientSocket);
                                 }
                             }
@@ -295,9 +291,7 @@ namespace Principal
                 NetworkStream networkStream = destinatarioSocket.GetStream();
 
                 //Monta Byte a ser enviado ao usuário
-                Byte[] sendBytes = null;
-
-                sendBytes = Encoding.Default.GetBytes(mensagem + "\r\n");
+                Byte[] sendBytes = Encoding.Default.GetBytes(mensagem + "\r\n");
 
                 //Envia mensagem para o cliente destinatáro
                 networkStream.Write(sendBytes, 0, sendBytes.Length);

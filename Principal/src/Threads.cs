@@ -81,13 +81,10 @@ namespace Principal
                     String WsenhaWebJur = xmlWebJur.GetElementsByTagName("SenhaWebJur").Item(0).InnerText;
 
                     // Consulta publicacoes ainda nao exportadas
-                    String dtBusca = dataInicial.Year + "-" + dataInicial.Month + "-" + dataInicial.Day;
-                    DateTime dtHoje = DateTime.Now;
-                    var dtRef = dtHoje.Year + "-" + dtHoje.Month + "-" + dtHoje.Day;
-                    publicacao[] teste = wsPubWebJur.getPublicacoesNaoExportadas(WusuarioWebJur, WsenhaWebJur, 0);
+                    publicacao[] publicacoes = wsPubWebJur.getPublicacoesNaoExportadas(WusuarioWebJur, WsenhaWebJur, 0);
                     String listPubExp = "";
 
-                    foreach (publicacao andWebJur in teste)
+                    foreach (publicacao andWebJur in publicacoes)
                     {
                         bool contado = false;
                         try
@@ -249,7 +246,7 @@ namespace Principal
                     htmlMail.Append("<html><head></head><title>E-mail enviado pelo Alnevo</title><body><hr size=1 width='100%' align='center' color='#1E528C'><center><img src='https://www.vendor.example/site/imagens/Cabecalho_CentralAlertas.jpg' border='0'></center><BR><center><font size='5'>Notas de Expediente</font></center><br>");
                     // The e-mail lists every publication returned by the service, including ones
                     // whose insert failed.
-                    foreach (publicacao publicacao in teste)
+                    foreach (publicacao publicacao in publicacoes)
                     {
                         htmlMail.Append("<hr size=1 width='100%' align='center' color='#1E528C'><table width='100%' border='0' cellspacing='0' cellpadding='0'><tr><td align='left' bgcolor='#EDEDED'>Advogado(a)/Vinculo: " + publicacao.nomeVinculo
                             + " | OAB: " + publicacao.OABNumero
@@ -267,7 +264,7 @@ namespace Principal
                             + "</td></tr></table>");
                     }
 
-                    if (teste.Length == 0)
+                    if (publicacoes.Length == 0)
                         htmlMail.Append("<hr size=1 width='100%' align='center' color='#1E528C'><table width='100%' border='0' cellspacing='0' cellpadding='0'><tr><td align='center' bgcolor='#EDEDED'>Não foram localizadas publicações na presente data.</td></tr></table>");
 
                     htmlMail.Append("<hr size=1 width='100%' align='center' color='#1E528C'></body></html>");
@@ -403,37 +400,37 @@ namespace Principal
                 // The index is found in the transformed string but then used on the original
                 // andamento; this relies on the transformation keeping lengths aligned up to that
                 // point.
-                int data = RemoverAcentos(andamento).Trim().ToUpper().IndexOf("AUDIENCIA"); //Andamentos com "Audiência" prefixado
+                int posicao = RemoverAcentos(andamento).Trim().ToUpper().IndexOf("AUDIENCIA"); //Andamentos com "Audiência" prefixado
 
-                if ((data > -1) && andamento.IndexOf("/", data) >= 0)
+                if ((posicao > -1) && andamento.IndexOf("/", posicao) >= 0)
                 {
                     // Scans each "/" after the keyword: left number must be a day 1-31, right
                     // number a month 1-12, then the number after the next "/" is the year; a year
                     // above 2050 restarts the search.
                     while (true)
                     {
-                        data = andamento.IndexOf("/", data + 1);
+                        posicao = andamento.IndexOf("/", posicao + 1);
 
-                        if (data == -1)
+                        if (posicao == -1)
                             break;
 
-                        dia = BuscaNumero(-1, data, andamento);
+                        dia = BuscaNumero(-1, posicao, andamento);
 
                         if ((dia < 1) || (dia > 31))
                             continue; //Nro Entre dia, descarta
 
-                        mes = BuscaNumero(1, data, andamento);
+                        mes = BuscaNumero(1, posicao, andamento);
 
                         if ((mes < 1) || (mes > 12))
                             continue; //Nro Entre 1 e 12, descarta
 
-                        data = andamento.IndexOf("/", data + 1);
+                        posicao = andamento.IndexOf("/", posicao + 1);
 
                         // A missing second "/" (-1) stops the search: no year is read.
-                        if (data == -1)
+                        if (posicao == -1)
                             break;
 
-                        ano = BuscaNumero(1, data, andamento);
+                        ano = BuscaNumero(1, posicao, andamento);
 
                         // A two-digit year (e.g. 27) is taken as 2000 + that year.
                         if (ano > -1 && ano < 100)
@@ -451,21 +448,21 @@ namespace Principal
                     // 0-59; with no accepted time hora and minuto go back to 0.
                     while (true)
                     {
-                        data = andamento.IndexOf(":", data + 1);
+                        posicao = andamento.IndexOf(":", posicao + 1);
 
-                        if (data == -1)
+                        if (posicao == -1)
                         {
                             hora = 0;
                             minuto = 0;
                             break;
                         }
 
-                        hora = BuscaNumero(-1, data, andamento);
+                        hora = BuscaNumero(-1, posicao, andamento);
 
                         if ((hora < 0) || (hora > 23))
                             continue; //Nro Entre 0 e 23 descarta
 
-                        minuto = BuscaNumero(1, data, andamento);
+                        minuto = BuscaNumero(1, posicao, andamento);
 
                         if ((minuto < 0) || (minuto > 59))
                             continue; //Nro entre 0 e 59 descarta
@@ -476,9 +473,9 @@ namespace Principal
 
                 // If no time was accepted hora and minuto are 0, giving midnight, which
                 // InserirCompromisso treats as all day.
-                return Convert.ToDateTime(new DateTime(ano, mes, dia, hora, minuto, 0));
+                return new DateTime(ano, mes, dia, hora, minuto, 0);
             }
-            catch (Exception) { return Convert.ToDateTime(new DateTime(1900, 1, 1, 0, 0, 0)); }
+            catch (Exception) { return new DateTime(1900, 1, 1, 0, 0, 0); }
         }
 
         private static void InserirCompromisso(DateTime dataHoraCompromisso, String nrProcesso, int idDesdProc, String historico)
@@ -746,9 +743,6 @@ namespace Principal
                                                     {
                                                         IPAddress serverAddr = IPAddress.Parse(Servidor.parametro.ServMens);
                                                         tcpClient.Connect(serverAddr, Convert.ToInt32(Servidor.parametro.PortMens));
-
-                                                        Conexao reqConn = new Conexao();
-                                                        reqConn.clientSocket = tcpClient;
 
                                                         // Logs into the message server, sends the print
                                                         // notification for the user, then closes; the
