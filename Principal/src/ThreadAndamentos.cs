@@ -438,11 +438,11 @@ namespace Principal
 				}
 				// If no date was found, the zeros make the DateTime constructor throw, and the
 				// catch returns the 1900 marker.
-				return Convert.ToDateTime(new DateTime(ano, mes, dia, hora, min, 0));
+				return new DateTime(ano, mes, dia, hora, min, 0);
 			}
 			catch(Exception)
 			{
-				return Convert.ToDateTime(new DateTime(1900, 01, 01));
+				return new DateTime(1900, 01, 01);
 			}
 		}
 

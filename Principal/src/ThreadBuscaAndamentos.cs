@@ -283,11 +283,11 @@ namespace Principal
 
                 // If no date was found, the zeros make the DateTime constructor throw, which
                 // results in 1900.
-                return Convert.ToDateTime(new DateTime(anoAud, mesAud, diaAud, horaAud, minAud, 0));
+                return new DateTime(anoAud, mesAud, diaAud, horaAud, minAud, 0);
             }
             catch (Exception e)
             {
-                return Convert.ToDateTime(new DateTime(1900, 1, 1));
+                return new DateTime(1900, 1, 1);
             }
         }
 

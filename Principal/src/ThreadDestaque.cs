@@ -286,8 +286,8 @@ namespace Principal {
                     // InserirCompromisso treats midnight as an all-day event.
                     if (cont == -1) { nHor = 0; nMin = 0; }
                 }
-                return Convert.ToDateTime(new DateTime(nAno, nMes, nDia, nHor, nMin, 0));
-            } catch (Exception) { return Convert.ToDateTime(new DateTime(1900, 01, 01)); }
+                return new DateTime(nAno, nMes, nDia, nHor, nMin, 0);
+            } catch (Exception) { return new DateTime(1900, 01, 01); }
         }
         /// <summary>
         /// Creates a calendar entry for the admin user (idAdmin = 1), tied to the case behind

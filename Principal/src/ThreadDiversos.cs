@@ -598,11 +598,11 @@ namespace Principal
                     }
                 }
 
-                return Convert.ToDateTime(new DateTime(ano, mes, dia, hora, minuto, 0));
+                return new DateTime(ano, mes, dia, hora, minuto, 0);
             }
             catch (Exception)
             {
-                return Convert.ToDateTime(new DateTime(1900, 1, 1));
+                return new DateTime(1900, 1, 1);
             }
         }
 

@@ -360,11 +360,11 @@ namespace Principal
 
                 // If no valid time follows the date, hour and minute are 0 and the result is
                 // midnight of that date.
-                return Convert.ToDateTime(new DateTime(intAno, intMes, intDia, intHora, intMinuto, 0));
+                return new DateTime(intAno, intMes, intDia, intHora, intMinuto, 0);
             }
             catch (Exception)
             {
-                return Convert.ToDateTime(new DateTime(1900, 1, 1));
+                return new DateTime(1900, 1, 1);
             }
         }
 

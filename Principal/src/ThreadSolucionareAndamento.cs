@@ -182,8 +182,8 @@ namespace Principal {
                     // No accepted time: midnight, not a rejected leftover.
                     if (cont == -1) { nHor = 0; nMin = 0; }
                 }
-                return Convert.ToDateTime(new DateTime(nAno, nMes, nDia, nHor, nMin, 0));
-            } catch (Exception) { return Convert.ToDateTime(new DateTime(1900, 01, 01)); }
+                return new DateTime(nAno, nMes, nDia, nHor, nMin, 0);
+            } catch (Exception) { return new DateTime(1900, 01, 01); }
         }
         private static void InserirCompromisso(DateTime dataHoraCompromisso, string nrProcesso, int idDesdProc, string historico) {
             try {
