@@ -79,7 +79,7 @@ namespace Principal
 
 
             try {
-                Buscador objImp = new Buscador();
+                new Buscador();
             }
             catch (Exception e) {
                 ControleLog.GravaErro("Erro ao processar a thead de andamentos. Detalhes: " + e.ToString(), 54);
@@ -364,7 +364,7 @@ namespace Principal
                 {
                     try
                     {
-                        int n = Convert.ToInt16(str.Substring(i, 1));
+                        Convert.ToInt16(str.Substring(i, 1));
                         numeroStr = numeroStr + str.Substring(i, 1);
                     }
                     catch (Exception e)
@@ -378,7 +378,7 @@ namespace Principal
                 {
                     try
                     {
-                        int n = Convert.ToInt16(str.Substring(i, 1));
+                        Convert.ToInt16(str.Substring(i, 1));
                         numeroStr = str.Substring(i, 1) + numeroStr;
                     }
                     catch (Exception e)
