@@ -67,7 +67,7 @@ namespace Principal
                 if (_dt.Rows.Count > 0)
                 {
                     DataRow _dr = _dt.Rows[0];  //Objeto de leitura (row)
-                    dbNome = _dr["NomeDB"].ToString(); ;
+                    dbNome = _dr["NomeDB"].ToString();
                     // This is the file name SMO writes into dirBackup. It is later copied or moved
                     // under the rotating name held in nomeArqFinal.
                     nomeArqAtual = dbNome + "_" + Servidor.parametro.CodCliente + ".bak";
