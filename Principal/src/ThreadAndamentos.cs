@@ -96,7 +96,6 @@ namespace Principal
                         }//formato antigo
                         else if (processo.Tribunal.Trim().Equals("819") && !processo.NrProcesso.Trim().Equals(""))  //bloqueio para tirar o +1 do caso unificado
                         {
-                            nrBuscado = "";
                             nrBuscado = processo.Tribunal.Substring(0, 1) + "." + processo.Tribunal.Substring(1, 2) + "," + processo.NrProcesso;
                         }//formato antigo
                         // A process with no number to query is skipped. It still counts as a

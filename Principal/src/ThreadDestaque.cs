@@ -65,12 +65,6 @@ namespace Principal {
                     string login = docLogin.GetElementsByTagName("UsuarioDestaque").Item(0).InnerText;
                     string senha = docLogin.GetElementsByTagName("SenhaDestaque").Item(0).InnerText;
 
-                    // The month and day are not zero-padded. For example, 5 March 2024 becomes
-                    // "2024-3-5".
-                    string dataIni = dataInicial.Year + "-" + dataInicial.Month + "-" + dataInicial.Day;
-                    DateTime dataHoje = DateTime.Now;
-                    string dataFim = dataHoje.Year + "-" + dataHoje.Month + "-" + dataHoje.Day;
-
                     PublicacaoInfo[] publiInfo = tdMod.GetPublicacao(login, senha);
                     string codigos = "";
 

@@ -319,8 +319,6 @@ namespace Principal
 
                     Principal.AdviseWS.publicacao[] publicacoes = advise.getPublicacoes(usuario, senha, dataDe, dataAte, grupoAdvise, 0);
 
-                    string codAtualizados = "";
-
                     foreach (Principal.AdviseWS.publicacao p in publicacoes)
                     {
                         bool contado = false;
