@@ -123,19 +123,19 @@ namespace Principal
                         andamento.Interno = 0;
                         andamento.CodPublicacao = Convert.ToInt32(node.SelectSingleNode("codPublicacao").InnerText);
                         andamento.CodigoHash = node.SelectSingleNode("hashPublicaco").InnerText;
-                        andamento.Diario = node.SelectSingleNode("siglaDiario").InnerText.ToString() + " | Ed. " + node.SelectSingleNode("numEdicao").InnerText.ToString();
-                        andamento.Observacoes = "[Data Disponibilização] " + Conversores.Data(node.SelectSingleNode("dataDisponibilizacao").InnerText.ToString()).ToShortDateString() + "\n\n" +
-                                                "[Data Publicação] " + Conversores.Data(node.SelectSingleNode("dataPublicacao").InnerText.ToString()).ToShortDateString() + "\n\n" +
-                                                "[Esfera Diário] " + node.SelectSingleNode("esferaDiario").InnerText.ToString() + "\n\n" +
-                                                "[Estado] " + node.SelectSingleNode("estado").InnerText.ToString() + "\n\n" +
-                                                "[Nome Diário] " + node.SelectSingleNode("nomeDiario").InnerText.ToString() + "\n\n" +
-                                                "[Nome Pesquisado] " + node.SelectSingleNode("nomePesquisado").InnerText.ToString() + "\n\n" +
-                                                "[Numero Edição] " + node.SelectSingleNode("numEdicao").InnerText.ToString() + "\n\n" +
-                                                "[OAB] " + node.SelectSingleNode("oab").InnerText.ToString() + "\n\n" +
-                                                "[Sigla Diário] " + node.SelectSingleNode("siglaDiario").InnerText.ToString() + "\n\n" +
-                                                "[Termo Pesquisado] " + node.SelectSingleNode("termoPesquisado").InnerText.ToString() + "\n\n" +
-                                                "[UF] " + node.SelectSingleNode("uf").InnerText.ToString() + "\n\n" +
-                                                "[Vara] " + node.SelectSingleNode("vara").InnerText.ToString();
+                        andamento.Diario = node.SelectSingleNode("siglaDiario").InnerText + " | Ed. " + node.SelectSingleNode("numEdicao").InnerText;
+                        andamento.Observacoes = "[Data Disponibilização] " + Conversores.Data(node.SelectSingleNode("dataDisponibilizacao").InnerText).ToShortDateString() + "\n\n" +
+                                                "[Data Publicação] " + Conversores.Data(node.SelectSingleNode("dataPublicacao").InnerText).ToShortDateString() + "\n\n" +
+                                                "[Esfera Diário] " + node.SelectSingleNode("esferaDiario").InnerText + "\n\n" +
+                                                "[Estado] " + node.SelectSingleNode("estado").InnerText + "\n\n" +
+                                                "[Nome Diário] " + node.SelectSingleNode("nomeDiario").InnerText + "\n\n" +
+                                                "[Nome Pesquisado] " + node.SelectSingleNode("nomePesquisado").InnerText + "\n\n" +
+                                                "[Numero Edição] " + node.SelectSingleNode("numEdicao").InnerText + "\n\n" +
+                                                "[OAB] " + node.SelectSingleNode("oab").InnerText + "\n\n" +
+                                                "[Sigla Diário] " + node.SelectSingleNode("siglaDiario").InnerText + "\n\n" +
+                                                "[Termo Pesquisado] " + node.SelectSingleNode("termoPesquisado").InnerText + "\n\n" +
+                                                "[UF] " + node.SelectSingleNode("uf").InnerText + "\n\n" +
+                                                "[Vara] " + node.SelectSingleNode("vara").InnerText;
 
                         // Indica se deverá consultar sistema de Automação
                         if (Servidor.parametro.ConsAndAutom == 1 && processo.Idaut > 0)
@@ -161,16 +161,16 @@ namespace Principal
                                 strHtml += "<hr size=1 width='100%' align='center' color='#1E528C'>"
                                         + "<table width='100%' border='0' cellspacing='0' cellpadding='0'>"
                                         + "<tr><td align='left' bgcolor='#EDEDED'>"
-                                        + "<B>Advogado(a)/Vinculo:</B> " + node.SelectSingleNode("nomePesquisado").InnerText.ToString()
-                                        + " | <B>OAB:</B> " + node.SelectSingleNode("oab").InnerText.ToString()
-                                        + "<BR><B>Diário:</B> " + node.SelectSingleNode("siglaDiario").InnerText.ToString()
-                                        + "<BR><B>Data:</B> " + node.SelectSingleNode("dataPublicacao").InnerText.ToString()
-                                        + " (<B>Disponibilizado em:</B> " + node.SelectSingleNode("dataDisponibilizacao").InnerText.ToString() + ")"
-                                        + "<BR><B>Processo:</B> " + node.SelectSingleNode("numProcesso").InnerText.ToString()
-                                        + " | <B>Cidade:</B> " + node.SelectSingleNode("estado").InnerText.ToString()
-                                        + "<BR><B>Orgão:</B> " + node.SelectSingleNode("nomeDiario").InnerText.ToString()
-                                        + " | <B>Vara:</B> " + node.SelectSingleNode("vara").InnerText.ToString()
-                                        + "<BR><B>Histórico:</B> " + node.SelectSingleNode("conteudoPublicacao").InnerText.ToString()
+                                        + "<B>Advogado(a)/Vinculo:</B> " + node.SelectSingleNode("nomePesquisado").InnerText
+                                        + " | <B>OAB:</B> " + node.SelectSingleNode("oab").InnerText
+                                        + "<BR><B>Diário:</B> " + node.SelectSingleNode("siglaDiario").InnerText
+                                        + "<BR><B>Data:</B> " + node.SelectSingleNode("dataPublicacao").InnerText
+                                        + " (<B>Disponibilizado em:</B> " + node.SelectSingleNode("dataDisponibilizacao").InnerText + ")"
+                                        + "<BR><B>Processo:</B> " + node.SelectSingleNode("numProcesso").InnerText
+                                        + " | <B>Cidade:</B> " + node.SelectSingleNode("estado").InnerText
+                                        + "<BR><B>Orgão:</B> " + node.SelectSingleNode("nomeDiario").InnerText
+                                        + " | <B>Vara:</B> " + node.SelectSingleNode("vara").InnerText
+                                        + "<BR><B>Histórico:</B> " + node.SelectSingleNode("conteudoPublicacao").InnerText
                                         + "</table>";
 
                                 // inserir compromisso de audiência conforme parâmetro

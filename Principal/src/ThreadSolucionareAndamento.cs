@@ -100,7 +100,7 @@ namespace Principal {
 
                             qtdeImport++;
                             contado = true;
-                            sEmailGenerico = sEmailGenerico + "<hr size=1 width='100%' align='center' color='#1E528C'><table width='100%' border='0' cellspacing='0' cellpadding='0'><tr><td align='left' bgcolor='#EDEDED'><B>Data:</B> " + WebUtility.HtmlEncode(nodeAndam.SelectSingleNode("Data").InnerText.ToString()) + "<BR><B>Processo:</B> " + WebUtility.HtmlEncode(nodeAndam.SelectSingleNode("NrProcesso").InnerText.ToString()) + "<BR><B>Histórico:</B> " + WebUtility.HtmlEncode(nodeAndam.SelectSingleNode("Historico").InnerText.ToString()) + "</table>";
+                            sEmailGenerico = sEmailGenerico + "<hr size=1 width='100%' align='center' color='#1E528C'><table width='100%' border='0' cellspacing='0' cellpadding='0'><tr><td align='left' bgcolor='#EDEDED'><B>Data:</B> " + WebUtility.HtmlEncode(nodeAndam.SelectSingleNode("Data").InnerText) + "<BR><B>Processo:</B> " + WebUtility.HtmlEncode(nodeAndam.SelectSingleNode("NrProcesso").InnerText) + "<BR><B>Histórico:</B> " + WebUtility.HtmlEncode(nodeAndam.SelectSingleNode("Historico").InnerText) + "</table>";
 
                             // gera audiências nos andamentos da Solucionare
                             if (Servidor.parametro.GeraAudiencia > 0) {
