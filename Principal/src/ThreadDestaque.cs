@@ -42,19 +42,19 @@ namespace Principal {
             }
 
             string menssage = "Ocorreu algum problema na sua solicitação de comunicação. ";
-            AlnevoServicos ser = new AlnevoServicos();
-            Publicacao tdMod = new Publicacao();
+            AlnevoServicos alnevoServicos = new AlnevoServicos();
+            Publicacao destaque = new Publicacao();
             // A timeout of -1 means the SOAP calls wait with no limit. A provider that never
             // answers keeps this thread and the running flag held.
-            ser.Timeout = -1;
-            tdMod.Timeout = -1;
+            alnevoServicos.Timeout = -1;
+            destaque.Timeout = -1;
 
             XmlDocument docLogin = new XmlDocument();
-            DBProcesso dataB = new DBProcesso();
+            DBProcesso dbProcesso = new DBProcesso();
 
             int qtdeDown = 0, qtdeImport = 0, qtdeSemProcesso = 0;
             try {
-                string xmlLogin = ser.LoginDestaque(Servidor.parametro.CodCliente, "");
+                string xmlLogin = alnevoServicos.LoginDestaque(Servidor.parametro.CodCliente, "");
                 docLogin.LoadXml(xmlLogin);
                 // Item(0) is null when the login XML has no "Erro" element, so the outer catch
                 // takes that case.
@@ -65,7 +65,7 @@ namespace Principal {
                     string login = docLogin.GetElementsByTagName("UsuarioDestaque").Item(0).InnerText;
                     string senha = docLogin.GetElementsByTagName("SenhaDestaque").Item(0).InnerText;
 
-                    PublicacaoInfo[] publiInfo = tdMod.GetPublicacao(login, senha);
+                    PublicacaoInfo[] publiInfo = destaque.GetPublicacao(login, senha);
                     string codigos = "";
 
                     foreach (PublicacaoInfo info in publiInfo) {
@@ -80,7 +80,7 @@ namespace Principal {
                             // Longer ones are kept as they came.
                             if (andamento.NrProcesso.Trim().Length < 25) processo.NrUnificado = Conversores.NrCNJ(andamento.NrProcesso);
                             else processo.NrUnificado = andamento.NrProcesso;
-                            dataB.complementaDados(processo, 0);
+                            dbProcesso.complementaDados(processo, 0);
                             // The notice is still stored without a case, with both ids set to
                             // zero, and it is counted as unlinked.
                             if (processo.Idaut == 0) {
@@ -136,8 +136,8 @@ namespace Principal {
                             // insert worked.
                             qtdeDown++;
 
-                            DBAndamento dataBase = new DBAndamento();
-                            if (dataBase.incluir(andamento) != 0) {
+                            DBAndamento dbAndamento = new DBAndamento();
+                            if (dbAndamento.incluir(andamento) != 0) {
                                 // codigos builds entries like "123,2024|456,2024". Here it only
                                 // controls whether CommitDownload is called.
                                 if (codigos.Trim().Equals("")) codigos = (info.Codigo + "," + info.Data.Year);
@@ -162,12 +162,12 @@ namespace Principal {
                     List<MailAddress> list = new List<MailAddress>();
                     // Splitting on both '\r' and '\n' leaves empty entries between them, and the
                     // checks below skip those.
-                    string[] remetentes = Servidor.parametro.DestImport.Split("\r\n".ToCharArray());
-                    for (int cont = 0; cont < remetentes.Length; cont++) {
+                    string[] destinatarios = Servidor.parametro.DestImport.Split("\r\n".ToCharArray());
+                    for (int cont = 0; cont < destinatarios.Length; cont++) {
                         // Blank entries and those without "@" are skipped, as in the loop that queues
                         // the e-mails below.
-                        if ((!remetentes[cont].Trim().Equals("")) && remetentes[cont].Trim().Contains("@")) {
-                            MailAddress maSD = new MailAddress(remetentes[cont].Trim(), "");
+                        if ((!destinatarios[cont].Trim().Equals("")) && destinatarios[cont].Trim().Contains("@")) {
+                            MailAddress maSD = new MailAddress(destinatarios[cont].Trim(), "");
                             list.Add(maSD);
                         }
                     }
@@ -187,24 +187,24 @@ namespace Principal {
 
                     // One queued e-mail row is written per valid recipient, each with the same
                     // body. Entries without "@" are only logged.
-                    for (int cont = 0; cont < remetentes.Length; cont++) {
-                        if ((!remetentes[cont].Trim().Equals("")) && remetentes[cont].Trim().Contains("@")) {
+                    for (int cont = 0; cont < destinatarios.Length; cont++) {
+                        if ((!destinatarios[cont].Trim().Equals("")) && destinatarios[cont].Trim().Contains("@")) {
                             Email nEmail = new Email();
                             nEmail.IdUsuario = 0;
                             nEmail.TpTab = "N";
                             nEmail.IdTabela = 0;
                             nEmail.Tipo = "S";
                             nEmail.Titulo = "Notas de Expediente - " + DateTime.Now;
-                            nEmail.Para = remetentes[cont];
+                            nEmail.Para = destinatarios[cont];
                             nEmail.DataHora = DateTime.Now;
                             nEmail.Formato = "H";
                             nEmail.Corpo = sEmailGenerico;
                             nEmail.StatusEnv = 0;
 
-                            DBEmail dataBaseMail = new DBEmail();
-                            dataBaseMail.IncluirEmail(nEmail);
+                            DBEmail dbEmail = new DBEmail();
+                            dbEmail.IncluirEmail(nEmail);
                         } else {
-                            if ((!remetentes[cont].Trim().Equals("")) && !remetentes[cont].Trim().Contains("@")) ControleLog.GravaLog("E-mail inválido! (" + remetentes[cont].Trim() + ").", 2015);
+                            if ((!destinatarios[cont].Trim().Equals("")) && !destinatarios[cont].Trim().Contains("@")) ControleLog.GravaLog("E-mail inválido! (" + destinatarios[cont].Trim() + ").", 2015);
                         }
                     }
 
@@ -213,8 +213,8 @@ namespace Principal {
                     // later run.
                     if (!codigos.Trim().Equals("")) {
                         try {
-                            tdMod.CommitDownload(login, senha);
-                        } catch (Exception commitExched) { menssage = "Ocorreu algum erro na marcação das notas como exportadas (Destaque): " + commitExched.ToString(); }
+                            destaque.CommitDownload(login, senha);
+                        } catch (Exception erroCommit) { menssage = "Ocorreu algum erro na marcação das notas como exportadas (Destaque): " + erroCommit.ToString(); }
                     }
                 }
             } catch (Exception ex) {
@@ -298,10 +298,10 @@ namespace Principal {
                 cEvents.Assunto = "Possível audência processo: " + nrProcesso;
                 cEvents.Notas = historico;
                 cEvents.IdDesdProc = idDesdProc;
-                DBProcesso bd1 = new DBProcesso();
-                cEvents.IdProcesso = bd1.BuscaIdCaso(idDesdProc);
-                DBPessoa bd2 = new DBPessoa();
-                cEvents.IdPessoa = bd2.BuscaIdPessoa(cEvents.IdProcesso);
+                DBProcesso dbProcesso = new DBProcesso();
+                cEvents.IdProcesso = dbProcesso.BuscaIdCaso(idDesdProc);
+                DBPessoa dbPessoa = new DBPessoa();
+                cEvents.IdPessoa = dbPessoa.BuscaIdPessoa(cEvents.IdProcesso);
                 cEvents.StartDate = dataHoraCompromisso.Date;
                 cEvents.EndDate = dataHoraCompromisso.Date;
 
@@ -323,8 +323,8 @@ namespace Principal {
                 cEvents.DireitosUsu = 2;
                 cEvents.Concluido = 0;
 
-                DBCalendario calendario = new DBCalendario();
-                calendario.IncluirCompromisso(cEvents);
+                DBCalendario dbCalendario = new DBCalendario();
+                dbCalendario.IncluirCompromisso(cEvents);
             } catch (Exception eEvents) { ControleLog.GravaErro("ERRO: Falha ao gravar compromisso de audiência. Detalhes: " + eEvents.ToString(), 53); }
         }
         /// <summary>
