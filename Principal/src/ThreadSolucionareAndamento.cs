@@ -35,20 +35,20 @@ namespace Principal {
                     RotinasMsn.unicast("41ADMIN@#MENSAGEM*O processo de importação dos andamentos via WebService foi iniciado pelo servidor. Você será notificado ao concluir.", clientSocket);
                 }
 
-                AlnevoImp.AlnevoImp ser = new AlnevoImp.AlnevoImp();
+                AlnevoImp.AlnevoImp alnevoImp = new AlnevoImp.AlnevoImp();
                 // The SOAP calls time out after 120000 ms, which is 2 minutes.
-                ser.Timeout = 120000;
-                XmlDocument dataHis = new XmlDocument();
-                DBProcesso dataB = new DBProcesso();
+                alnevoImp.Timeout = 120000;
+                XmlDocument xmlDocument = new XmlDocument();
+                DBProcesso dbProcesso = new DBProcesso();
 
                 int qtdeDown = 0, qtdeImport = 0, qtdeErro = 0, qtdeSemProcesso = 0;
 
                 string sEmailGenerico = "<html><head></head><title>E-mail enviado pelo Alnevo</title><body><hr size=1 width='100%' align='center' color='#1E528C'><center><img src='https://www.alnevo.example/Alnevo_site/AlnevoImagens/Cabecalho_CentralAlertas.jpg' border='0'></center><BR><center><font size='5'>Andamentos Site Tribunais</font></center><br>";
 
-                String docAndamSolucionareCont = ser.BuscaSolucionareAndamento(Servidor.parametro.CodCliente);
+                String docAndamSolucionareCont = alnevoImp.BuscaSolucionareAndamento(Servidor.parametro.CodCliente);
 
-                dataHis.LoadXml(docAndamSolucionareCont);
-                XmlNodeList listNodes = dataHis.SelectNodes("/ArrayOfAndamento/Andamento");
+                xmlDocument.LoadXml(docAndamSolucionareCont);
+                XmlNodeList listNodes = xmlDocument.SelectNodes("/ArrayOfAndamento/Andamento");
 
                 ControleLog.GravaLog("Andamentos da Solucionare quantidade encontrada para gravação: " + listNodes.Count, 100003);
                 foreach (XmlNode nodeAndam in listNodes) {
@@ -75,7 +75,7 @@ namespace Principal {
                         else if (andamento.NrProcesso.Trim().Length == 20) processo.NrUnificado = Conversores.NrCNJ(andamento.NrProcesso);
                         else processo.NrProcesso = andamento.NrProcesso;
                         andamento.Origem = -1;
-                        dataB.complementaDados(processo, andamento.Origem);
+                        dbProcesso.complementaDados(processo, andamento.Origem);
 
                         if (processo.Idaut == 0) {
                             processo.IdProcesso = 0;
@@ -95,8 +95,8 @@ namespace Principal {
                         else andamento.IdServico = -1;
                         qtdeDown++;
 
-                        DBAndamento dataBase = new DBAndamento();
-                        if (dataBase.incluir(andamento) != 0) {
+                        DBAndamento dbAndamento = new DBAndamento();
+                        if (dbAndamento.incluir(andamento) != 0) {
 
                             qtdeImport++;
                             contado = true;
@@ -116,8 +116,8 @@ namespace Principal {
                         try {
                             // Delivery is confirmed only after the insert. An item the insert
                             // returned 0 for is left unconfirmed, so it is delivered again.
-                            ser.BuscaSolucionareAndamentoConfirma(Servidor.parametro.CodCliente, andamento.CodPublicacao);
-                        } catch (Exception erroTV2) {
+                            alnevoImp.BuscaSolucionareAndamentoConfirma(Servidor.parametro.CodCliente, andamento.CodPublicacao);
+                        } catch (Exception) {
                             ControleLog.GravaErro("Erro ao confirmar a entrega do andamento da Solucionare. CodAndamento: " + andamento.CodPublicacao, 33);
                         }
                     } catch (Exception erroLin) {
@@ -196,10 +196,10 @@ namespace Principal {
                 cEvents.Assunto = "Possível audência processo: " + nrProcesso;
                 cEvents.Notas = historico;
                 cEvents.IdDesdProc = idDesdProc;
-                DBProcesso bd1 = new DBProcesso();
-                cEvents.IdProcesso = bd1.BuscaIdCaso(idDesdProc);
-                DBPessoa bd2 = new DBPessoa();
-                cEvents.IdPessoa = bd2.BuscaIdPessoa(cEvents.IdProcesso);
+                DBProcesso dbProcesso = new DBProcesso();
+                cEvents.IdProcesso = dbProcesso.BuscaIdCaso(idDesdProc);
+                DBPessoa dbPessoa = new DBPessoa();
+                cEvents.IdPessoa = dbPessoa.BuscaIdPessoa(cEvents.IdProcesso);
                 cEvents.StartDate = dataHoraCompromisso.Date;
                 cEvents.EndDate = dataHoraCompromisso.Date;
 
@@ -219,8 +219,8 @@ namespace Principal {
                 cEvents.DireitosUsu = 2;
                 cEvents.Concluido = 0;
 
-                DBCalendario calendario = new DBCalendario();
-                calendario.IncluirCompromisso(cEvents);
+                DBCalendario dbCalendario = new DBCalendario();
+                dbCalendario.IncluirCompromisso(cEvents);
             } catch (Exception eEvents) { ControleLog.GravaErro("ERRO: Falha ao gravar compromisso de audiência. Detalhes: " + eEvents.ToString(), 53); }
         }
         private static int BuscaNumero(int sentido, int posInicial, string str) {
