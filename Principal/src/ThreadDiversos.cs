@@ -73,9 +73,9 @@ namespace Principal
                                     c.Valor = Convert.ToDecimal(XmlIndices.GetElementsByTagName("DolarOV").Item(0).InnerText.Replace(".", ","));
                                     break;
                                 case 5:
-                                    decimal dolarOVC = Convert.ToDecimal(XmlIndices.GetElementsByTagName("DolarOC").Item(0).InnerText.Replace(".", ","));
-                                    decimal dolarOVV = Convert.ToDecimal(XmlIndices.GetElementsByTagName("DolarOV").Item(0).InnerText.Replace(".", ","));
-                                    c.Valor = (dolarOVC + dolarOVV) / 2;
+                                    decimal dolarOC = Convert.ToDecimal(XmlIndices.GetElementsByTagName("DolarOC").Item(0).InnerText.Replace(".", ","));
+                                    decimal dolarOV = Convert.ToDecimal(XmlIndices.GetElementsByTagName("DolarOV").Item(0).InnerText.Replace(".", ","));
+                                    c.Valor = (dolarOC + dolarOV) / 2;
                                     break;
                                 case 6:
                                     c.Valor = Convert.ToDecimal(XmlIndices.GetElementsByTagName("DolarTC").Item(0).InnerText.Replace(".", ","));
@@ -273,8 +273,8 @@ namespace Principal
             remetente = _remetente;
             dataInicial = _dataInicial;
 
-            Thread tlembretes = new Thread(ImportaAdvise);
-            tlembretes.Start();
+            Thread tAdvise = new Thread(ImportaAdvise);
+            tAdvise.Start();
         }
 
         private void ImportaAdvise()
@@ -297,7 +297,7 @@ namespace Principal
 
             int TotalNotas = 0;
             int TotalAndAdicionados = 0;
-            int TotalProcessos = 0;
+            int TotalSemProcesso = 0;
             string codImportados = "";
 
             try
@@ -333,7 +333,7 @@ namespace Principal
                             {
                                 processo.IdProcesso = 0;
                                 processo.Idaut = 0;
-                                TotalProcessos++;
+                                TotalSemProcesso++;
                             }
 
                             andamento.IdProcesso = processo.IdProcesso;
