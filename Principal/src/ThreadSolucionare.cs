@@ -53,7 +53,7 @@ namespace Principal
                 int contadorTotal = 0;
                 int contadorImportados = 0;
                 int contadorErro = 0;
-                int dsvculado = 0;
+                int contadorDesvinculados = 0;
                 string strHtml = "<html><head></head>"
                                + "<title>E-mail enviado pelo Sisea</title><body>"
                                + "<hr size=1 width='100%' align='center' color='#1E528C'>"
@@ -110,11 +110,11 @@ namespace Principal
                         dbProcesso.complementaDados(processo, andamento.Origem);
 
                         // No case matched, so both ids are zeroed and the entry is saved unlinked
-                        // and counted in dsvculado.
+                        // and counted in contadorDesvinculados.
                         if (processo.Idaut == 0)
                         {
                             processo.IdProcesso = 0; processo.Idaut = 0;
-                            dsvculado++;
+                            contadorDesvinculados++;
                         }
 
                         andamento.IdProcesso = processo.IdProcesso;
