@@ -128,11 +128,11 @@ namespace Principal
             foreach (Processo objProcesso in objProcessos)
             {
 
-                List<Andamento> objAndamento = objProcesso.Andamentos;
+                List<Andamento> objAndamentos = objProcesso.Andamentos;
 
 
                 //ANALIZA CADA ANDAMENTO
-                foreach (Andamento andamento in objAndamento)
+                foreach (Andamento andamento in objAndamentos)
                 {
                     int idTpAcomp = 0;
                     // A new movement type is created as an "AC" table row the first time its
@@ -312,8 +312,8 @@ namespace Principal
                 DBProcesso objProc = new DBProcesso();
                 objCalendario.IdProcesso = objProc.BuscaIdCaso(idDesdProc);
 
-                DBPessoa objPessoa = new DBPessoa();
-                objCalendario.IdPessoa = objPessoa.BuscaIdPessoa(objCalendario.IdProcesso);
+                DBPessoa objDBPessoa = new DBPessoa();
+                objCalendario.IdPessoa = objDBPessoa.BuscaIdPessoa(objCalendario.IdProcesso);
 
                 objCalendario.StartDate = dataHoraCompromisso.Date;
                 objCalendario.EndDate = dataHoraCompromisso.Date;
