@@ -51,7 +51,7 @@ namespace Principal
             // is used in its place.
             if (dataInicial.Equals(Convert.ToDateTime("01/01/1900")))
                 dataInicial = Servidor.parametro.DataIniAndam;
-			string erroGeral = "Ocorreu algum problema na sua solicitação de comunicação. ";
+			string mensagemStatus = "Ocorreu algum problema na sua solicitação de comunicação. ";
 			SiseaImp.SiseaImp objSiseaImp = new SiseaImp.SiseaImp();
 			objSiseaImp.Timeout = 300000;
 			objSiseaImp.RequestEncoding = System.Text.Encoding.UTF8;
@@ -223,12 +223,12 @@ namespace Principal
                 processosImportados.Clear();
                 if (Servidor.quantProcessos > 0)
 				{
-					erroGeral = "A sua solicitação de busca, realizada em " + Servidor.dataHoraUltBusca + " foi concluída.";
+					mensagemStatus = "A sua solicitação de busca, realizada em " + Servidor.dataHoraUltBusca + " foi concluída.";
                     // When nothing was imported, the next search hour moves forward by one,
                     // wrapping from 23 to 0.
                     if (Servidor.quantProcessosExito == 0)
                     {
-                        erroGeral += " Porém NENHUM processo foi importado a partir dos " + Servidor.quantProcessos + " processados.";
+                        mensagemStatus += " Porém NENHUM processo foi importado a partir dos " + Servidor.quantProcessos + " processados.";
                         if (Servidor.horaBuscaAndamentos == 23)
                             Servidor.horaBuscaAndamentos = 0;
                         else
@@ -236,7 +236,7 @@ namespace Principal
                     }
                     else
                     {
-                        erroGeral += " Foram importados " + Servidor.quantProcessosExito
+                        mensagemStatus += " Foram importados " + Servidor.quantProcessosExito
                             + " processos com sucesso a partir dos " + Servidor.quantProcessos + " processados.";
                         if(Servidor.idReqAndamentoStr.Equals("0") && !Servidor.parametro.HoraImport.Trim().Equals(""))
                             Servidor.horaBuscaAndamentos = Convert.ToInt16(Servidor.parametro.HoraImport.Trim().Substring(0, 2));
@@ -246,7 +246,7 @@ namespace Principal
 			catch(Exception erro)
 			{
 				ControleLog.GravaErro("Parada 2: Erro Geral na busca, mas continuará a ser processada. Detalhes: " + erro.ToString(), 18);
-				erroGeral = erroGeral + "Referência: " + erro.ToString();
+				mensagemStatus = mensagemStatus + "Referência: " + erro.ToString();
 				logImportacao.Observacao = "Ocorreu um erro geral na importação: " + erro.ToString();
 				// After a general failure, hour 23 wraps to 0. Otherwise the search hour is raised
 				// to the current hour if it was earlier.
@@ -278,7 +278,7 @@ namespace Principal
                 }
             }
             if (clientSocket != null)
-                RotinasMsn.unicast("41ADMIN@#MENSIMP*" + erroGeral, clientSocket);
+                RotinasMsn.unicast("41ADMIN@#MENSIMP*" + mensagemStatus, clientSocket);
             // The pending requests were searched; the next hourly poll tells whether more came.
             Servidor.idReqAndamentoStr = "0";
             Servidor.executandoBusca = false;
