@@ -79,7 +79,7 @@ namespace Principal
 
 
             try {
-                Buscador objImp = new Buscador();
+                new Buscador();
             }
             catch (Exception e) {
                 ControleLog.GravaErro("Erro ao processar a thead de andamentos. Detalhes: " + e.ToString(), 54);
@@ -128,11 +128,11 @@ namespace Principal
             foreach (Processo objProcesso in objProcessos)
             {
 
-                List<Andamento> objAndamento = objProcesso.Andamentos;
+                List<Andamento> objAndamentos = objProcesso.Andamentos;
 
 
                 //ANALIZA CADA ANDAMENTO
-                foreach (Andamento andamento in objAndamento)
+                foreach (Andamento andamento in objAndamentos)
                 {
                     int idTpAcomp = 0;
                     // A new movement type is created as an "AC" table row the first time its
@@ -283,11 +283,11 @@ namespace Principal
 
                 // If no date was found, the zeros make the DateTime constructor throw, which
                 // results in 1900.
-                return Convert.ToDateTime(new DateTime(anoAud, mesAud, diaAud, horaAud, minAud, 0));
+                return new DateTime(anoAud, mesAud, diaAud, horaAud, minAud, 0);
             }
             catch (Exception e)
             {
-                return Convert.ToDateTime(new DateTime(1900, 1, 1));
+                return new DateTime(1900, 1, 1);
             }
         }
 
@@ -312,8 +312,8 @@ namespace Principal
                 DBProcesso objProc = new DBProcesso();
                 objCalendario.IdProcesso = objProc.BuscaIdCaso(idDesdProc);
 
-                DBPessoa objPessoa = new DBPessoa();
-                objCalendario.IdPessoa = objPessoa.BuscaIdPessoa(objCalendario.IdProcesso);
+                DBPessoa objDBPessoa = new DBPessoa();
+                objCalendario.IdPessoa = objDBPessoa.BuscaIdPessoa(objCalendario.IdProcesso);
 
                 objCalendario.StartDate = dataHoraCompromisso.Date;
                 objCalendario.EndDate = dataHoraCompromisso.Date;
@@ -364,7 +364,7 @@ namespace Principal
                 {
                     try
                     {
-                        int n = Convert.ToInt16(str.Substring(i, 1));
+                        Convert.ToInt16(str.Substring(i, 1));
                         numeroStr = numeroStr + str.Substring(i, 1);
                     }
                     catch (Exception e)
@@ -378,7 +378,7 @@ namespace Principal
                 {
                     try
                     {
-                        int n = Convert.ToInt16(str.Substring(i, 1));
+                        Convert.ToInt16(str.Substring(i, 1));
                         numeroStr = str.Substring(i, 1) + numeroStr;
                     }
                     catch (Exception e)
