@@ -253,32 +253,32 @@ namespace Principal {
         private static DateTime DataHoraAudiencia(string andamento) {
             try {
                 int nAno = 0, nMes = 0, nDia = 0, nHor = 0, nMin = 0;
-                int cont = RemoverAcentos(andamento).Trim().ToUpper().IndexOf("AUDIENCIA");
-                if (cont > -1 && andamento.IndexOf("/", cont) >= 0) {
-                    while ((cont = andamento.IndexOf("/", ++cont)) != -1) {
-                        nDia = BuscaNumero(-1, cont, andamento);
+                int posicao = RemoverAcentos(andamento).Trim().ToUpper().IndexOf("AUDIENCIA");
+                if (posicao > -1 && andamento.IndexOf("/", posicao) >= 0) {
+                    while ((posicao = andamento.IndexOf("/", ++posicao)) != -1) {
+                        nDia = BuscaNumero(-1, posicao, andamento);
                         if (nDia < 1 || nDia > 31) continue;
-                        nMes = BuscaNumero(1, cont, andamento);
+                        nMes = BuscaNumero(1, posicao, andamento);
                         if (nMes < 1 || nMes > 12) continue;
                         // No second slash (IndexOf gives -1) ends the search.
-                        if ((cont = andamento.IndexOf("/", ++cont)) == -1) break;
-                        nAno = BuscaNumero(1, cont, andamento);
+                        if ((posicao = andamento.IndexOf("/", ++posicao)) == -1) break;
+                        nAno = BuscaNumero(1, posicao, andamento);
                         if (nAno > -1 && nAno < 100) nAno += 2000;
                         // Years up to 2050 are accepted, and a larger number keeps the search
                         // going. A two-digit year such as "5/3/24" gives year 2024.
                         if (nAno <= 2050) break;
                     }
 
-                    while ((cont = andamento.IndexOf(":", ++cont)) != -1) {
-                        nHor = BuscaNumero(-1, cont, andamento);
+                    while ((posicao = andamento.IndexOf(":", ++posicao)) != -1) {
+                        nHor = BuscaNumero(-1, posicao, andamento);
                         if (nHor < 0 || nHor > 23) continue;
-                        nMin = BuscaNumero(1, cont, andamento);
+                        nMin = BuscaNumero(1, posicao, andamento);
                         if (nMin < 0 || nMin > 59) continue;
                         break;
                     }
                     // If no time was accepted, hour and minute go back to 0, which gives midnight.
                     // InserirCompromisso treats midnight as an all-day event.
-                    if (cont == -1) { nHor = 0; nMin = 0; }
+                    if (posicao == -1) { nHor = 0; nMin = 0; }
                 }
                 return new DateTime(nAno, nMes, nDia, nHor, nMin, 0);
             } catch (Exception) { return new DateTime(1900, 01, 01); }

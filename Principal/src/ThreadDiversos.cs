@@ -542,29 +542,29 @@ namespace Principal
                 int hora = 0;
                 int minuto = 0;
 
-                int aux = RemoverAcentos(andamento).Trim().ToUpper().IndexOf("AUDIENCIA");
+                int posicao = RemoverAcentos(andamento).Trim().ToUpper().IndexOf("AUDIENCIA");
 
-                if ((aux > -1) && (andamento.IndexOf("/", aux) >= 0))
+                if ((posicao > -1) && (andamento.IndexOf("/", posicao) >= 0))
                 {
                     while (true)
                     {
-                        aux = andamento.IndexOf("/", aux + 1);
-                        if (aux == -1)
+                        posicao = andamento.IndexOf("/", posicao + 1);
+                        if (posicao == -1)
                             break;
 
-                        dia = BuscaNumero(-1, aux, andamento);
+                        dia = BuscaNumero(-1, posicao, andamento);
                         if (dia < 1 || dia > 31)
                             continue;
 
-                        mes = BuscaNumero(1, aux, andamento);
+                        mes = BuscaNumero(1, posicao, andamento);
                         if (mes < 1 || mes > 12)
                             continue;
 
-                        aux = andamento.IndexOf("/", aux + 1);
-                        if (aux == -1)
+                        posicao = andamento.IndexOf("/", posicao + 1);
+                        if (posicao == -1)
                             break;
 
-                        ano = BuscaNumero(1, aux, andamento);
+                        ano = BuscaNumero(1, posicao, andamento);
                         if (ano > -1 && ano < 100)
                             ano += 2000;
                         if (ano > 2050)
@@ -575,8 +575,8 @@ namespace Principal
 
                     while (true)
                     {
-                        aux = andamento.IndexOf(":", aux + 1);
-                        if (aux == -1)
+                        posicao = andamento.IndexOf(":", posicao + 1);
+                        if (posicao == -1)
                         {
                             // Nenhum horário aceito: meia-noite (compromisso de dia todo).
                             hora = 0;
@@ -584,11 +584,11 @@ namespace Principal
                             break;
                         }
 
-                        hora = BuscaNumero(-1, aux, andamento);
+                        hora = BuscaNumero(-1, posicao, andamento);
                         if (hora < 0 || hora > 23)
                             continue;
 
-                        minuto = BuscaNumero(1, aux, andamento);
+                        minuto = BuscaNumero(1, posicao, andamento);
                         if (minuto < 0 || minuto > 59)
                             continue;
                         else
