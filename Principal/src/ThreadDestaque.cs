@@ -41,7 +41,7 @@ namespace Principal {
                 RotinasMsn.unicast("41ADMIN@#MENSAGEM*O processo de importação da Destaque foi iniciado pelo servidor. Você será notificado ao concluir.", clientSocket);
             }
 
-            string menssage = "Ocorreu algum problema na sua solicitação de comunicação. ";
+            string mensagemStatus = "Ocorreu algum problema na sua solicitação de comunicação. ";
             AlnevoServicos alnevoServicos = new AlnevoServicos();
             Publicacao destaque = new Publicacao();
             // A timeout of -1 means the SOAP calls wait with no limit. A provider that never
@@ -60,7 +60,7 @@ namespace Principal {
                 // takes that case.
                 string erroXML = docLogin.GetElementsByTagName("Erro").Item(0).InnerText;
                 if (!erroXML.Trim().Equals("")) {
-                    menssage = erroXML;
+                    mensagemStatus = erroXML;
                 } else {
                     string login = docLogin.GetElementsByTagName("UsuarioDestaque").Item(0).InnerText;
                     string senha = docLogin.GetElementsByTagName("SenhaDestaque").Item(0).InnerText;
@@ -214,22 +214,22 @@ namespace Principal {
                     if (!codigos.Trim().Equals("")) {
                         try {
                             destaque.CommitDownload(login, senha);
-                        } catch (Exception erroCommit) { menssage = "Ocorreu algum erro na marcação das notas como exportadas (Destaque): " + erroCommit.ToString(); }
+                        } catch (Exception erroCommit) { mensagemStatus = "Ocorreu algum erro na marcação das notas como exportadas (Destaque): " + erroCommit.ToString(); }
                     }
                 }
             } catch (Exception ex) {
-                menssage = "Ocorreu algum erro no processo de importação Destaque: " + ex.ToString();
+                mensagemStatus = "Ocorreu algum erro no processo de importação Destaque: " + ex.ToString();
             }
 
             // An error text set above is kept; otherwise the user gets the summary built from the
             // counters.
-            if (menssage.StartsWith("Ocorreu algum problema")) menssage = "A sua solicitação de busca das notas do fornecedor Destaque, realizada em " + inicioImportacao + " foi concluída.";
+            if (mensagemStatus.StartsWith("Ocorreu algum problema")) mensagemStatus = "A sua solicitação de busca das notas do fornecedor Destaque, realizada em " + inicioImportacao + " foi concluída.";
             if (qtdeDown > 0) {
-                if (qtdeImport == 0) menssage += " Porém NENHUM andamento foi importado a partir dos " + qtdeDown + " processados.";
-                else menssage += " Foram importados " + qtdeImport + " andamentos com sucesso a partir dos " + qtdeDown + " processados.";
-            } else menssage += " Não foram localizadas publicações no período informado.";
+                if (qtdeImport == 0) mensagemStatus += " Porém NENHUM andamento foi importado a partir dos " + qtdeDown + " processados.";
+                else mensagemStatus += " Foram importados " + qtdeImport + " andamentos com sucesso a partir dos " + qtdeDown + " processados.";
+            } else mensagemStatus += " Não foram localizadas publicações no período informado.";
 
-            if (clientSocket != null) RotinasMsn.unicast("41ADMIN@#MENSIMP*" + menssage, clientSocket);
+            if (clientSocket != null) RotinasMsn.unicast("41ADMIN@#MENSIMP*" + mensagemStatus, clientSocket);
 
             Servidor.executandoDestaque = false;
         }

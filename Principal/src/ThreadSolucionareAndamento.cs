@@ -29,7 +29,7 @@ namespace Principal {
         void ImportaSolucionareAndamento() {
             Servidor.executandoSolucionareAndamento = true;
 
-            string menssage = "Ocorreu algum problema na sua solicitação de comunicação. ";
+            string mensagemStatus = "Ocorreu algum problema na sua solicitação de comunicação. ";
             try {
                 if (clientSocket != null) {
                     RotinasMsn.unicast("41ADMIN@#MENSAGEM*O processo de importação dos andamentos via WebService foi iniciado pelo servidor. Você será notificado ao concluir.", clientSocket);
@@ -130,19 +130,19 @@ namespace Principal {
 
                 ControleLog.GravaLog("Andamento da Solucionare quantidade de êxito gravado: " + qtdeImport.ToString(),100003);
 
-                menssage = "A sua solicitação de busca dos andamentos via Alnevo, realizada em " + inicioImportacao + " foi concluída.";
+                mensagemStatus = "A sua solicitação de busca dos andamentos via Alnevo, realizada em " + inicioImportacao + " foi concluída.";
                 if (qtdeDown > 0) {
-                    if (qtdeImport == 0) menssage += " Porém NENHUM andamento foi importado a partir dos " + qtdeDown + " processados.";
-                    else menssage += " Foram importados " + qtdeImport + " andamentos com sucesso a partir dos " + qtdeDown + " processados.";
-                } else menssage += " Não foram localizados andamentos no período informado.";
+                    if (qtdeImport == 0) mensagemStatus += " Porém NENHUM andamento foi importado a partir dos " + qtdeDown + " processados.";
+                    else mensagemStatus += " Foram importados " + qtdeImport + " andamentos com sucesso a partir dos " + qtdeDown + " processados.";
+                } else mensagemStatus += " Não foram localizados andamentos no período informado.";
                 // The success message is sent from inside the try. After an outer exception the
                 // catch sends the error text instead.
-                if (clientSocket != null) RotinasMsn.unicast("41ADMIN@#MENSIMP*" + menssage, clientSocket);
+                if (clientSocket != null) RotinasMsn.unicast("41ADMIN@#MENSIMP*" + mensagemStatus, clientSocket);
 
             } catch (Exception ex) {
-                menssage = "Ocorreu algum erro no processo de importação dos Andamentos da Solucionare: " + ex.ToString();
-                ControleLog.GravaErro(menssage, 33);
-                if (clientSocket != null) RotinasMsn.unicast("41ADMIN@#MENSIMP*" + menssage, clientSocket);
+                mensagemStatus = "Ocorreu algum erro no processo de importação dos Andamentos da Solucionare: " + ex.ToString();
+                ControleLog.GravaErro(mensagemStatus, 33);
+                if (clientSocket != null) RotinasMsn.unicast("41ADMIN@#MENSIMP*" + mensagemStatus, clientSocket);
             } finally {
                 // Running this in finally makes sure the running flag is cleared, even after an
                 // outer exception.
