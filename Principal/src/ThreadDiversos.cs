@@ -150,8 +150,8 @@ namespace Principal
 
         public ThreadRotinasDiaria()
         {
-            Thread tlembretes = new Thread(ProcessaAlertas);
-            tlembretes.Start();
+            Thread tRotinasDiaria = new Thread(ProcessaAlertas);
+            tRotinasDiaria.Start();
         }
 
         private void ProcessaAlertas()
